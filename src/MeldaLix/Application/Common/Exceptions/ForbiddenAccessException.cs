@@ -1,0 +1,14 @@
+namespace MeldaLix.Application.Common.Exceptions;
+
+public class ForbiddenAccessException : Exception
+{
+    public ForbiddenAccessException()
+        : base()
+    {
+    }
+
+    public ForbiddenAccessException(string message)
+        : base(message)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using MeldaLix.Domain.Common;
+
+namespace MeldaLix.Domain.Entities;
+
+public class Organization : BaseAuditableEntity
+{
+    public string Name { get; set; } = string.Empty;
+    public int InactivityTimeoutMinutes { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum FeeScheduleStatus
+{
+    Inactive = 0,
+    Active = 1
+}
