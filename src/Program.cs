@@ -1,6 +1,7 @@
 using System.Text;
 using MeldaLix.Api.Infrastructure;
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Settings;
 using MeldaLix.Infrastructure.Identity;
 using MeldaLix.Infrastructure.Persistence;
 using MeldaLix.Infrastructure.Services;
@@ -25,6 +26,11 @@ builder.Services.AddScoped<IApplicationDbContext>(sp => sp.GetRequiredService<Ap
 builder.Services.AddScoped<CurrentUser>();
 builder.Services.AddScoped<IUser>(sp => sp.GetRequiredService<CurrentUser>());
 builder.Services.AddScoped<ICurrentOrganizationIdProvider>(sp => sp.GetRequiredService<CurrentUser>());
+builder.Services.AddScoped<ICurrentUserContextService>(sp => sp.GetRequiredService<CurrentUser>());
+// Each area's import (SettingsImportType) is an ISettingsImporter in this assembly.
+foreach (var importer in typeof(Program).Assembly.GetTypes()
+             .Where(t => t is { IsClass: true, IsAbstract: false } && typeof(ISettingsImporter).IsAssignableFrom(t)))
+    builder.Services.AddScoped(typeof(ISettingsImporter), importer);
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
 builder.Services.AddScoped<SessionActivityService>();

@@ -2,7 +2,7 @@ using MeldaLix.Domain.Common;
 
 namespace MeldaLix.Domain.Entities;
 
-public class Organization : BaseAuditableEntity
+public partial class Organization : BaseAuditableEntity
 {
     public string Name { get; set; } = string.Empty;
     public int InactivityTimeoutMinutes { get; set; }

@@ -2,7 +2,7 @@ using MeldaLix.Domain.Common;
 
 namespace MeldaLix.Domain.Entities;
 
-public class User : BaseAuditableEntity
+public partial class User : BaseAuditableEntity
 {
     public Guid? OrganizationId { get; set; }
     public Organization? Organization { get; set; }
