@@ -19,20 +19,13 @@ using System.Security.Claims;
 
 namespace MeldaLix.Api.Controllers;
 
-[Route("api/Auth")]
-public class AuthController : BaseApiController
+public partial class AuthController
 {
     /// <summary>
     /// Bound once from IOptions in the constructor. Only RefreshTokenExpiryDays is read, to set the
     /// refresh cookie's lifetime.
     /// </summary>
     private readonly JwtOptions _jwt;
-
-    public AuthController(IMediator mediator, IOptions<JwtOptions> jwt)
-        : base(mediator)
-    {
-        _jwt = jwt.Value;
-    }
 
     /// <summary>Login — returns accessToken + refreshToken in HttpOnly cookies + user info</summary>
     [AllowAnonymous] // ✅ skip JWT auth — that's the whole point of login
@@ -76,7 +69,8 @@ public class AuthController : BaseApiController
     [HttpPost("logout")]
     public async Task<IActionResult> Logout(CancellationToken ct)
     {
-        int userId = GetUserId();
+        if (!Guid.TryParse(_currentUser.Id, out var userId))
+            return Unauthorized("User not authenticated.");
 
         // Revocation runs before the cookies are cleared. If the handler fails, the cookies stay
         // in place and the error is returned.

@@ -1,25 +1,32 @@
 using Ardalis.Result;
+using MediatR;
 using MeldaLix.Api.Infrastructure;
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Infrastructure.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Options;
 using System.Linq;
 
 namespace MeldaLix.Api.Controllers;
 
 [ApiController]
 [Route("api/[controller]")]
-public class AuthController : ControllerBase
+public partial class AuthController : BaseApiController
 {
     private readonly IAuthenticationService _authService;
     private readonly MeldaLix.Application.Common.Interfaces.IUser _currentUser;
 
     public AuthController(
         IAuthenticationService authService,
-        MeldaLix.Application.Common.Interfaces.IUser currentUser)
+        MeldaLix.Application.Common.Interfaces.IUser currentUser,
+        IMediator mediator,
+        IOptions<JwtOptions> jwt)
+        : base(mediator)
     {
         _authService = authService;
         _currentUser = currentUser;
+        _jwt = jwt.Value;
     }
 
     /// <summary>
@@ -192,24 +199,6 @@ public class AuthController : ControllerBase
     public async Task<IActionResult> ResetPassword([FromBody] ResetPasswordRequest request, CancellationToken cancellationToken)
     {
         var result = await _authService.ResetPasswordAsync(request, cancellationToken);
-        return MapResult(result);
-    }
-
-    /// <summary>
-    /// Logs out the current user.
-    /// </summary>
-    [HttpPost("logout")]
-    [Authorize]
-    [ProducesResponseType(200)]
-    [ProducesResponseType(401)]
-    public async Task<IActionResult> Logout(CancellationToken cancellationToken)
-    {
-        if (string.IsNullOrEmpty(_currentUser.Id) || !Guid.TryParse(_currentUser.Id, out var userId))
-        {
-            return ControllerResponseHelpers.UnauthorizedWithDetail("User not authenticated.");
-        }
-
-        var result = await _authService.LogoutAsync(userId, cancellationToken);
         return MapResult(result);
     }
 
