@@ -81,7 +81,7 @@ public class AuthenticationService : IAuthenticationService
 
     private Task SendVerificationAsync(User user, CancellationToken ct) =>
         _mail.SendAsync(user.Email, "Verify your MeldaLix account",
-            $"Verify your account with this token at api/Auth/verify-account.\r\nVerification token: {user.VerificationToken}\r\n", ct);
+            $"Verification token: {user.VerificationToken}", ct);
 
     public async Task<Result> VerifyAccountAsync(AccountVerificationRequest request, CancellationToken cancellationToken)
     {
@@ -203,7 +203,7 @@ public class AuthenticationService : IAuthenticationService
         user.PasswordResetExpiresAt = DateTime.UtcNow.AddHours(1);
         await _db.SaveChangesAsync(cancellationToken);
         await _mail.SendAsync(user.Email, "Reset your MeldaLix password",
-            $"Reset your password at api/Auth/reset-password within an hour.\r\nReset token: {token}\r\n", cancellationToken);
+            $"Reset token: {token}", cancellationToken);
         return Result.Success();
     }
 
