@@ -84,4 +84,18 @@ public class AuthTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("api/Auth/authenticate", new { email, password = "wrong-password" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/Auth/authenticate", new { email = "", password = Password })).StatusCode);
     }
+
+    [Fact]
+    public async Task Forgot_password_mails_a_token_that_resets_the_password_and_resend_after_verification_conflicts()
+    {
+        var email = NewEmail();
+        var client = await RegisterAndSignInAsync(email);
+        Assert.Equal(HttpStatusCode.Conflict, (await client.PostAsJsonAsync("api/Auth/resend-account-verification-email", new { email })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("api/Auth/forgot-password", new { email })).StatusCode);
+
+        var reset = new { email, resetToken = MailedToken(email, "Reset token"), newPassword = "Fresh-pass3", confirmPassword = "Fresh-pass3" };
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/Auth/reset-password", reset with { resetToken = "00" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("api/Auth/reset-password", reset)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("api/Auth/authenticate", new { email, password = "Fresh-pass3" })).StatusCode);
+    }
 }
