@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum EntityStatus
+{
+    Active = 1,
+    Inactive = 2
+}
