@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Mvc;
 using MeldaLix.Application.Entities.Commands.CreateEntity;
 using MeldaLix.Application.Entities.Commands.DeleteEntity;
 using MeldaLix.Application.Entities.Commands.UpdateEntity;
-using MeldaLix.Application.Entities.Queries.GetEntitiesList;
-using MeldaLix.Application.Entities.Queries.GetEntity;
 using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Api.Controllers;

@@ -5,6 +5,7 @@ using MeldaLix.Application.EntityLocations.Commands.DeleteEntityLocation;
 using MeldaLix.Application.EntityLocations.Commands.LinkEntityLocations;
 using MeldaLix.Application.EntityLocations.Commands.UpdateEntityLocation;
 using MeldaLix.Application.EntityLocations.Commands.UnlinkEntityLocation;
+using MeldaLix.Application.Settings.Queries.GetBulkImportTemplate;
 using MeldaLix.Domain.Enums;
 using Microsoft.AspNetCore.Authorization;
 using MediatR;

@@ -1,0 +1,22 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Domain.Enums;
+
+namespace MeldaLix.Application.Entities.Commands.UpdateEntity;
+
+public record UpdateEntityCommand(
+    Guid Id,
+    string LegalName,
+    string? Dba,
+    string? GroupNpi,
+    string TaxId,
+    EntityType Type,
+    List<Specialty> Specialties,
+    string? StateLicensedFacilityType,
+    string? OtherTypeDescription,
+    Guid OrganizationId,
+    EntityStatus Status,
+    string? ContactName,
+    string? ContactRole,
+    string? ContactEmail,
+    string? ContactPhone) : IRequest<Result>;

@@ -1,0 +1,6 @@
+using Ardalis.Result;
+using MediatR;
+
+namespace MeldaLix.Application.EntityLocations.Commands.DeleteEntityLocation;
+
+public record DeleteEntityLocationCommand(Guid Id) : IRequest<Result>;
