@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using MeldaLix.Admin.Application.Users.Commands.AssignNewUserManager;
 using MeldaLix.Admin.Application.Users.Commands.CreateAdminUser;
-using MeldaLix.Admin.Application.Users.Commands.CreateUser;
 using MeldaLix.Admin.Application.Users.Commands.DeleteUser;
 using MeldaLix.Admin.Application.Users.Commands.RemoveUserFromOrgModule;
 using MeldaLix.Admin.Application.Users.Commands.ToggleUserStatus;
@@ -43,14 +42,8 @@ namespace MeldaLix.Api.Controllers;
 ///
 /// As the rest of the system migrates, the legacy endpoints can be retired.
 /// </summary>
-public class UsersController : BaseApiController
+public partial class UsersController
 {
-    /// <summary>
-    /// Keeps no state of its own. The mediator goes to the base class, which exposes it to every
-    /// action as _mediator.
-    /// </summary>
-    public UsersController(IMediator mediator) : base(mediator) { }
-
     // ════════════════════════════════════════════════════════════════════════
     //  V3 ADMIN_USER CREATE (E01 Slice 3)
     // ════════════════════════════════════════════════════════════════════════
@@ -232,20 +225,6 @@ public class UsersController : BaseApiController
         return Ok("User session forcefully revoked.");
     }
 
-    /// <summary>Sets the initial password for a newly provisioned account utilizing single-use tokens.</summary>
-    [AllowAnonymous]
-    [HttpPost("set-initial-password")]
-    public async Task<IActionResult> SetInitialPassword([FromBody] SetInitialPasswordRequest request, CancellationToken ct)
-    {
-        // The request record is copied field by field into the command, which keeps the HTTP
-        // contract apart from the command type. NewPassword and ConfirmPassword are not compared
-        // here.
-        var command = new SetInitialPasswordCommand { Token = request.Token, NewPassword = request.NewPassword, ConfirmPassword = request.ConfirmPassword };
-        var result = await _mediator.Send(command, ct);
-        if (!result.IsSuccess) return Error(result.Errors);
-        return Ok("Password successfully configured. You can now log in.");
-    }
-
     /// <summary>Initiates the forgot password process, generating and emailing a reset token.</summary>
     [AllowAnonymous]
     [HttpPost("forgot-password")]
@@ -274,19 +253,6 @@ public class UsersController : BaseApiController
     // ════════════════════════════════════════════════════════════════════════
     //  LEGACY USERS — CRUD ADMINISTRATION
     // ════════════════════════════════════════════════════════════════════════
-
-    /// <summary>Creates a standard subscriber User account (and seeds Permission records for org)</summary>
-    [HttpPost("users")]
-    [Authorize]
-    public async Task<IActionResult> CreateUser([FromBody] CreateUserRequest request, CancellationToken ct)
-    {
-        // CreateUserCommand takes positional arguments, so this order must match its constructor.
-        // Optional request fields left out by the client are null and are passed on as null.
-        var command = new CreateUserCommand(request.UserName, request.Email, request.Password, request.OrganizationId, request.RoleId, request.ModuleIds, request.Status);
-        var result = await _mediator.Send(command, ct);
-        if (!result.IsSuccess) return Error(result.Errors);
-        return Ok(result.Value);
-    }
 
     /// <summary>Retrieves legacy User credentials filtering by organization dynamically</summary>
     [HttpGet("users/{id:int}")]

@@ -17,13 +17,14 @@ namespace MeldaLix.Api.Controllers;
 [ApiController]
 [Route("api/[controller]")]
 [Authorize]
-public class UsersController : ControllerBase
+public partial class UsersController : BaseApiController
 {
     private readonly ISender _sender;
     private readonly IUser _currentUser;
     private readonly ICurrentOrganizationIdProvider _currentOrg;
 
-    public UsersController(ISender sender, IUser currentUser, ICurrentOrganizationIdProvider currentOrg)
+    public UsersController(ISender sender, IUser currentUser, ICurrentOrganizationIdProvider currentOrg, IMediator mediator)
+        : base(mediator)
     {
         _sender = sender;
         _currentUser = currentUser;
@@ -91,6 +92,7 @@ public class UsersController : ControllerBase
     /// Create a new user. If Password is provided, sets it; otherwise sends set-password email.
     /// </summary>
     [HttpPost]
+    [HttpPost("users")]
     [ProducesResponseType(typeof(Guid), 201)]
     [ProducesResponseType(400)]
     [ProducesResponseType(409)]

@@ -1,0 +1,45 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.Common.Interfaces;
+using Microsoft.EntityFrameworkCore;
+
+namespace MeldaLix.Admin.Application.Users.Commands.UpdateUser;
+
+/// <summary>Partial update of an admin user: only the fields given are changed.</summary>
+public record UpdateAdminUserCommand : IRequest<Result<AdminUserDto>>
+{
+    public int AdminUserId { get; init; }
+    public string? UserName { get; init; }
+    public string? Email { get; init; }
+    public string? FirstName { get; init; }
+    public string? LastName { get; init; }
+    public Guid? RoleId { get; init; }
+    public Guid? OrganizationId { get; init; }
+}
+
+public class UpdateAdminUserCommandHandler(IApplicationDbContext context) : IRequestHandler<UpdateAdminUserCommand, Result<AdminUserDto>>
+{
+    public async Task<Result<AdminUserDto>> Handle(UpdateAdminUserCommand r, CancellationToken ct)
+    {
+        var user = await context.Users.FirstOrDefaultAsync(u => u.Number == r.AdminUserId && u.IsAdminUser, ct);
+        if (user is null) return Result.NotFound($"Admin user {r.AdminUserId} not found.");
+        if (r.Email != null)
+        {
+            var email = r.Email.Trim();
+            if (!email.Contains('@')) return Result.Error("A valid email is required.");
+            if (await context.Users.AnyAsync(u => u.Id != user.Id && u.Email.ToLower() == email.ToLower(), ct))
+                return Result.Conflict($"A user with email '{email}' already exists.");
+            user.Email = email;
+        }
+        if (r.RoleId.HasValue && !await context.Roles.AnyAsync(x => x.Id == r.RoleId, ct)) return Result.NotFound("Role not found.");
+        if (r.OrganizationId.HasValue && !await context.Organizations.AnyAsync(o => o.Id == r.OrganizationId, ct))
+            return Result.NotFound("Organization not found.");
+        if (!string.IsNullOrWhiteSpace(r.UserName)) user.UserName = r.UserName.Trim();
+        user.FirstName = r.FirstName ?? user.FirstName;
+        user.LastName = r.LastName ?? user.LastName;
+        user.RoleId = r.RoleId ?? user.RoleId;
+        user.OrganizationId = r.OrganizationId ?? user.OrganizationId;
+        await context.SaveChangesAsync(ct);
+        return AdminUserDto.From(user, "updated");
+    }
+}
