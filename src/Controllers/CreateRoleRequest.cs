@@ -2,11 +2,6 @@
  * Defines the request body for creating a role as an immutable positional record.
  */
 using MeldaLix.Application.Common.Models;
-using MeldaLix.Application.Features.Roles.Commands.AssignPermissionsToRole;
-using MeldaLix.Application.Features.Roles.Commands.CreateRole;
-using MeldaLix.Application.Features.Roles.Commands.DeleteRole;
-using MeldaLix.Application.Features.Roles.Queries.GetRoleById;
-using MeldaLix.Application.Features.Roles.Queries.GetRoles;
 using MeldaLix.Infrastructure.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http.HttpResults;
