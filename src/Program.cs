@@ -33,6 +33,7 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
     builder.Services.AddScoped(typeof(ISettingsImporter), importer);
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
+builder.Services.AddScoped<IProfileService, ProfileService>();
 builder.Services.AddScoped<SessionActivityService>();
 builder.Services.AddScoped<ISessionSettingsService>(sp => sp.GetRequiredService<SessionActivityService>());
 builder.Services.AddScoped<IUserLastAccessService>(sp => sp.GetRequiredService<SessionActivityService>());

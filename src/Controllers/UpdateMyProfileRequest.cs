@@ -5,5 +5,5 @@ public record UpdateMyProfileRequest(
     string UserName,
     string Email,
     string? ProfilePictureUrl,
-    string NewPassword,
+    string? NewPassword,
     string? Phone = null);
