@@ -34,7 +34,7 @@ public class EntitiesImporter : ISettingsImporter
             if (row.Get("Status").Length > 0 && !EntityRules.TryEnum(row.Get("Status"), out status))
                 errors.Add($"Status '{row.Get("Status")}' is not valid.");
             var specialties = new List<Specialty>();
-            foreach (var name in row.Get("Specialties").Split(',', ';', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
+            foreach (var name in row.Get("Specialties").Split(new[] { ',', ';' }, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
             {
                 if (EntityRules.TryEnum<Specialty>(name, out var specialty)) specialties.Add(specialty);
                 else errors.Add($"Specialty '{name}' is not valid.");
