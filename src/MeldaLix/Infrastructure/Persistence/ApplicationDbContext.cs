@@ -29,7 +29,7 @@ public partial class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<User>().HasIndex(u => u.Email).IsUnique();
     }
 
-    public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
+    public override async Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
     {
         var now = DateTime.UtcNow;
         foreach (var entry in ChangeTracker.Entries<BaseAuditableEntity>())
@@ -46,6 +46,7 @@ public partial class ApplicationDbContext : DbContext, IApplicationDbContext
             }
         }
 
-        return base.SaveChangesAsync(cancellationToken);
+        await AddAuditLogsAsync(now, cancellationToken);
+        return await base.SaveChangesAsync(cancellationToken);
     }
 }

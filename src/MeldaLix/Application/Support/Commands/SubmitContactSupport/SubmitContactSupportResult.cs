@@ -1,0 +1,5 @@
+using MeldaLix.Application.Support.Common;
+
+namespace MeldaLix.Application.Support.Commands.SubmitContactSupport;
+
+public class SubmitContactSupportResult : SupportSubmissionResult;

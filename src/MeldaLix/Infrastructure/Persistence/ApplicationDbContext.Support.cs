@@ -1,0 +1,39 @@
+using System.Text.Json;
+using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Domain.Common;
+using MeldaLix.Domain.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace MeldaLix.Infrastructure.Persistence;
+
+public partial class ApplicationDbContext
+{
+    public DbSet<SupportRequest> SupportRequests => Set<SupportRequest>();
+    public DbSet<AuditLog> AuditLogs => Set<AuditLog>();
+
+    /// <summary>Adds an AuditLog row for every added, modified or deleted auditable record.</summary>
+    private async Task AddAuditLogsAsync(DateTime now, CancellationToken ct)
+    {
+        var claimOrg = _user is ICurrentOrganizationIdProvider p ? await p.GetCurrentOrganizationIdAsync(ct) : null;
+        var entries = ChangeTracker.Entries<BaseAuditableEntity>()
+            .Where(e => e.State is EntityState.Added or EntityState.Modified or EntityState.Deleted).ToList();
+        foreach (var e in entries)
+        {
+            var props = e.Properties.Where(p => e.State != EntityState.Modified || p.IsModified)
+                .Where(p => p.Metadata.Name != nameof(User.PasswordHash))
+                .ToDictionary(p => p.Metadata.Name, p => e.State == EntityState.Deleted ? p.OriginalValue : p.CurrentValue);
+            var org = e.Entity is Organization o ? o.Id
+                : e.Metadata.FindProperty("OrganizationId") is { } op ? e.Property(op.Name).CurrentValue as Guid? ?? claimOrg : claimOrg;
+            AuditLogs.Add(new AuditLog
+            {
+                OrganizationId = org,
+                UserId = _user?.Id,
+                Action = e.State switch { EntityState.Added => "Create", EntityState.Modified => "Update", _ => "Delete" },
+                EntityName = e.Metadata.ClrType.Name,
+                EntityId = e.Entity.Id.ToString(),
+                Changes = JsonSerializer.Serialize(props),
+                Timestamp = now,
+            });
+        }
+    }
+}
