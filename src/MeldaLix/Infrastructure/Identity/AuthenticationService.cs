@@ -6,6 +6,7 @@ using Ardalis.Result;
 using MeldaLix.Admin.Domain.Enums;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
+using MeldaLix.Domain.Enums;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
@@ -119,8 +120,11 @@ public class AuthenticationService : IAuthenticationService
         if (user is null || string.IsNullOrEmpty(user.PasswordHash)
             || Hasher.VerifyHashedPassword(user, user.PasswordHash, request.Password) == PasswordVerificationResult.Failed)
             return Result<TokenResponse>.Unauthorized("Invalid email or password.");
-        if (!user.IsVerified)
+        // Self-registered accounts wait for their mailed token; users made by an admin carry none.
+        if (!user.IsVerified && user.VerificationToken is not null)
             return Result<TokenResponse>.Forbidden("The account is not verified yet.");
+        if (user.Status != UserStatus.Active)
+            return Result<TokenResponse>.Forbidden("The account is not active.");
 
         if (MfaDue(user))
         {
@@ -166,7 +170,8 @@ public class AuthenticationService : IAuthenticationService
             return Result<TokenResponse>.Invalid(Error("Refresh token is required."));
         var hash = Hash(request.RefreshToken.Trim());
         var user = await _db.Users.FirstOrDefaultAsync(u => u.RefreshTokenHash == hash && u.RefreshTokenExpiresAt > DateTime.UtcNow, cancellationToken);
-        if (user is null)
+        // Force-logout (SessionsRevokedAt) voids refresh tokens issued before it.
+        if (user is null || user.SessionsRevokedAt > user.RefreshTokenExpiresAt!.Value.AddDays(-_jwt.RefreshTokenExpiryDays))
             return Result<TokenResponse>.Unauthorized("Invalid or expired refresh token.");
         if (!string.IsNullOrEmpty(request.AccessToken))
         {
