@@ -21,7 +21,7 @@ public class Payer : BaseAuditableEntity
 
 public class PayerAddress
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
+    public Guid Id { get; set; }
     public Guid PayerId { get; set; }
     public string AddressLine1 { get; set; } = string.Empty;
     public string AddressLine2 { get; set; } = string.Empty;
@@ -33,7 +33,7 @@ public class PayerAddress
 
 public class PayerPhone
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
+    public Guid Id { get; set; }
     public Guid PayerId { get; set; }
     public string PhoneNumber { get; set; } = string.Empty;
     public string Label { get; set; } = string.Empty;
@@ -41,7 +41,7 @@ public class PayerPhone
 
 public class PayerEmail
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
+    public Guid Id { get; set; }
     public Guid PayerId { get; set; }
     public string EmailAddress { get; set; } = string.Empty;
     public string? Label { get; set; }

@@ -40,36 +40,36 @@ public class GetPayersQueryHandler(IApplicationDbContext db) : IRequestHandler<G
         if (r.FilterCreatedFrom is { } from) q = q.Where(p => p.CreatedAt >= from.ToUniversalTime());
         if (r.FilterCreatedTo is { } to) q = q.Where(p => p.CreatedAt <= to.ToUniversalTime());
 
-        var items = q.Select(p => new PayerListItemDto
-        {
-            PayerId = p.Id, PayerName = p.PayerName, PayerEntityType = p.EntityType, InsuranceSubCategory = p.InsuranceSubCategory,
-            Aliases = p.Aliases, Status = p.Status, CreatedOn = p.CreatedAt, CreatedBy = p.CreatedBy,
-            CurrentPlanNames = string.Join(", ", p.Plans.OrderBy(x => x.PlanName).Select(x => x.PlanName))
-        });
-
         if (!string.IsNullOrWhiteSpace(r.SearchText))
         {
             var f = QueryHelpers.Fields(r.SearchField, r.SearchFields);
             var pattern = QueryHelpers.Like(r.SearchText);
             bool all = f.Count == 0, name = all || f.Contains("payername"), alias = all || f.Contains("aliases"),
                 plans = all || f.Contains("currentplannames"), by = all || f.Contains("createdby");
-            items = items.Where(p => (name && EF.Functions.ILike(p.PayerName, pattern)) || (alias && EF.Functions.ILike(p.Aliases, pattern))
-                || (plans && EF.Functions.ILike(p.CurrentPlanNames, pattern)) || (by && p.CreatedBy != null && EF.Functions.ILike(p.CreatedBy, pattern)));
+            q = q.Where(p => (name && EF.Functions.ILike(p.PayerName, pattern)) || (alias && EF.Functions.ILike(p.Aliases, pattern))
+                || (plans && p.Plans.Any(x => EF.Functions.ILike(x.PlanName, pattern))) || (by && p.CreatedBy != null && EF.Functions.ILike(p.CreatedBy, pattern)));
         }
 
-        items = (r.SortBy ?? string.Empty).ToLowerInvariant() switch
+        q = (r.SortBy ?? string.Empty).ToLowerInvariant() switch
         {
-            "payerid" => QueryHelpers.Sort(items, p => p.PayerId, r.SortOrder),
-            "payername" => QueryHelpers.Sort(items, p => p.PayerName, r.SortOrder),
-            "payerentitytype" => QueryHelpers.Sort(items, p => p.PayerEntityType, r.SortOrder),
-            "insurancesubcategory" => QueryHelpers.Sort(items, p => p.InsuranceSubCategory, r.SortOrder),
-            "aliases" => QueryHelpers.Sort(items, p => p.Aliases, r.SortOrder),
-            "status" => QueryHelpers.Sort(items, p => p.Status, r.SortOrder),
-            "currentplannames" => QueryHelpers.Sort(items, p => p.CurrentPlanNames, r.SortOrder),
-            "createdby" => QueryHelpers.Sort(items, p => p.CreatedBy, r.SortOrder),
-            "createdon" => QueryHelpers.Sort(items, p => p.CreatedOn, r.SortOrder),
-            _ => items.OrderByDescending(p => p.CreatedOn).ThenBy(p => p.PayerId)
+            "payerid" => QueryHelpers.Sort(q, p => p.Id, r.SortOrder),
+            "payername" => QueryHelpers.Sort(q, p => p.PayerName, r.SortOrder),
+            "payerentitytype" => QueryHelpers.Sort(q, p => p.EntityType, r.SortOrder),
+            "insurancesubcategory" => QueryHelpers.Sort(q, p => p.InsuranceSubCategory, r.SortOrder),
+            "aliases" => QueryHelpers.Sort(q, p => p.Aliases, r.SortOrder),
+            "status" => QueryHelpers.Sort(q, p => p.Status, r.SortOrder),
+            "currentplannames" => QueryHelpers.Sort(q, p => p.Plans.Min(x => x.PlanName), r.SortOrder),
+            "createdby" => QueryHelpers.Sort(q, p => p.CreatedBy, r.SortOrder),
+            "createdon" => QueryHelpers.Sort(q, p => p.CreatedAt, r.SortOrder),
+            _ => q.OrderByDescending(p => p.CreatedAt).ThenBy(p => p.Id)
         };
+
+        var items = q.Select(p => new PayerListItemDto
+        {
+            PayerId = p.Id, PayerName = p.PayerName, PayerEntityType = p.EntityType, InsuranceSubCategory = p.InsuranceSubCategory,
+            Aliases = p.Aliases, Status = p.Status, CreatedOn = p.CreatedAt, CreatedBy = p.CreatedBy,
+            CurrentPlanNames = string.Join(", ", p.Plans.OrderBy(x => x.PlanName).Select(x => x.PlanName))
+        });
         return PaginatedList<PayerListItemDto>.CreateAsync(items, r.PageNumber, r.PageSize, cancellationToken);
     }
 }
