@@ -34,6 +34,7 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
+builder.Services.AddScoped<IAuthenticatorService, AuthenticatorService>();
 builder.Services.AddScoped<IProfileService, ProfileService>();
 builder.Services.AddScoped<SessionActivityService>();
 builder.Services.AddScoped<ISessionSettingsService>(sp => sp.GetRequiredService<SessionActivityService>());

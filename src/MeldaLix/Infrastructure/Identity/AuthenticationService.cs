@@ -19,7 +19,7 @@ namespace MeldaLix.Infrastructure.Identity;
 /// Accounts and sign-in: passwords hashed with PasswordHasher, tokens for verification and reset mailed
 /// through IEmailSender, a JWT access token plus a refresh token kept hashed on the user, and the MFA step.
 /// </summary>
-public class AuthenticationService : IAuthenticationService
+public partial class AuthenticationService : IAuthenticationService
 {
     private static readonly PasswordHasher<User> Hasher = new();
     private readonly IApplicationDbContext _db;
@@ -248,16 +248,4 @@ public class AuthenticationService : IAuthenticationService
         await _db.SaveChangesAsync(cancellationToken);
         return Result.Success();
     }
-
-    public Task<Result> EnrollMfaViaEmailAsync(string userId, CancellationToken cancellationToken) =>
-        Task.FromResult(Result.NotFound());
-
-    public Task<Result> SendMfaEmailOtpAsync(string userId, CancellationToken cancellationToken) =>
-        Task.FromResult(Result.NotFound());
-
-    public Task<Result<TokenResponse>> VerifyMfaAsync(MfaVerifyRequest request, CancellationToken cancellationToken) =>
-        Task.FromResult(Result<TokenResponse>.NotFound());
-
-    public Task<Result<TokenResponse>> VerifyMfaResetPasskeyAsync(MfaPasskeyVerifyRequest request, CancellationToken cancellationToken) =>
-        Task.FromResult(Result<TokenResponse>.NotFound());
 }

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.SecurityAccess.Queries.GetSecuritySettings;
+
+public record SecuritySettingsDto(bool MfaRequiredForAllUsers, string MfaFrequency, int InactivityTimeoutMinutes, bool DailySessionResetEnabled);
