@@ -7,7 +7,6 @@
  * Clone and CreateLine copy field by field into their commands.
  */
 using MeldaLix.Application.Commands.FeeSchedules;
-using MeldaLix.Application.Interfaces;
 using MeldaLix.Application.Queries.FeeSchedules;
 using MeldaLix.Domain.Enums;
 using MediatR;
@@ -21,43 +20,10 @@ namespace MeldaLix.Api.Controllers;
 /// Sprint H.1: Clone changes for fee reduction (+5% multiplier)
 /// </summary>
 [Authorize]
-[ApiController]
 [Route("api/v1/fee-schedules")]
-[Produces("application/json")]
-public class FeeSchedulesController : ControllerBase
+public partial class FeeSchedulesController : ControllerBase
 {
-    private readonly IMediator _mediator;
-    private readonly ICurrentUser _currentUser;
-
-    /// <summary>
-    /// Both dependencies are supplied by dependency injection for each request, and the controller
-    /// only stores them.
-    /// </summary>
-    public FeeSchedulesController(IMediator mediator, ICurrentUser currentUser)
-    {
-        _mediator = mediator;
-        _currentUser = currentUser;
-    }
-
-    /// <summary>
-    /// Get fee schedule by ID with summary
-    /// </summary>
-    [HttpGet("{id:guid}")]
-    public async Task<IActionResult> GetById(Guid id, CancellationToken ct = default)
-    {
-        // Sends a search for the first page with a page size of one. No other criteria are set on
-        // the query.
-        var result = await _mediator.Send(new SearchFeeSchedulesQuery
-        {
-            PageNumber = 1,
-            PageSize = 1
-        }, ct);
-
-        // Value is null when the search gives no value, and the null-conditional then yields null.
-        // FirstOrDefault also yields null when no item has the requested id, and either way the
-        // null is passed to Ok.
-        return Ok(result.Value?.Items.FirstOrDefault(s => s.Id == id));
-    }
+    private ISender _mediator => _sender;
 
     /// <summary>
     /// Search fee schedules with lines
@@ -140,7 +106,7 @@ public class FeeSchedulesController : ControllerBase
 
         // The Location header is built from the GetById route using the new schedule's id. The
         // body carries only Id, ScheduleCode and Message, not the whole handler result.
-        return CreatedAtAction(nameof(GetById), new { id = result.Value.Id },
+        return CreatedAtAction(nameof(GetFeeScheduleById), new { id = result.Value.Id },
             new { result.Value.Id, result.Value.ScheduleCode, result.Value.Message });
     }
 
@@ -165,80 +131,6 @@ public class FeeSchedulesController : ControllerBase
         return Ok(result.Value);
     }
 
-    /// <summary>
-    /// Create a new fee schedule
-    /// </summary>
-    [HttpPost]
-    public async Task<IActionResult> Create(
-        [FromBody] CreateFeeScheduleCommand command,
-        CancellationToken ct = default)
-    {
-        var result = await _mediator.Send(command, ct);
-
-        // Problem takes the first error as its detail and answers with status 500 by default. When
-        // Errors is empty, the fixed message is used instead.
-        if (result.Value == null)
-            return Problem(result.Errors.FirstOrDefault() ?? "Failed to create fee schedule");
-
-        return CreatedAtAction(nameof(GetById), new { id = result.Value.Id }, result.Value);
-    }
-
-    /// <summary>
-    /// Create a new fee schedule line
-    /// </summary>
-    [HttpPost("{id:guid}/lines")]
-    public async Task<IActionResult> CreateLine(
-        Guid id,
-        [FromBody] CreateFeeScheduleLineRequest request,
-        CancellationToken ct = default)
-    {
-        // The schedule id always comes from the route, because the body record has no schedule id
-        // field. The eight percentile fees default to null when the client omits them.
-        var command = new CreateFeeScheduleLineCommand
-        {
-            FeeScheduleId = id,
-            Zip = request.Zip,
-            CptHcpcs = request.CptHcpcs,
-            Modifier = request.Modifier,
-            FeeAmount = request.FeeAmount,
-            Rv = request.Rv,
-            PctcIndicator = request.PctcIndicator,
-            Fee50th = request.Fee50th,
-            Fee60th = request.Fee60th,
-            Fee70th = request.Fee70th,
-            Fee75th = request.Fee75th,
-            Fee80th = request.Fee80th,
-            Fee85th = request.Fee85th,
-            Fee90th = request.Fee90th,
-            Fee95th = request.Fee95th
-        };
-        var result = await _mediator.Send(command, ct);
-
-        if (result.Value == null)
-            return Problem(result.Errors.FirstOrDefault() ?? "Failed to create fee schedule line");
-
-        // The Location header points at the parent schedule through GetById, not at the new line.
-        // The body is the handler's full value.
-        return CreatedAtAction(nameof(GetById), new { id }, result.Value);
-    }
-
-    /// <summary>
-    /// Delete a fee schedule (soft delete)
-    /// </summary>
-    [HttpDelete("{id:guid}")]
-    public async Task<IActionResult> Delete(Guid id, CancellationToken ct = default)
-    {
-        var command = new DeleteFeeScheduleCommand { FeeScheduleId = id };
-        // Deletion is decided by IsSuccess rather than by Value, and no value is read from the
-        // result.
-        var result = await _mediator.Send(command, ct);
-
-        if (!result.IsSuccess)
-            return Problem(result.Errors.FirstOrDefault() ?? "Failed to delete fee schedule");
-
-        // Success answers 204 with no body.
-        return NoContent();
-    }
 }
 
 /// <summary>

@@ -29,7 +29,7 @@ namespace MeldaLix.Api.Controllers;
 [ApiController]
 [Route("api/[controller]")]
 [Authorize]
-public class FeeSchedulesController : ControllerBase
+public partial class FeeSchedulesController : ControllerBase
 {
     private readonly ISender _sender;
     private readonly ICurrentOrganizationIdProvider _currentOrg;

@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum BillingType
+{
+    Professional = 0,
+    Institutional = 1
+}
