@@ -32,6 +32,7 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
              .Where(t => t is { IsClass: true, IsAbstract: false } && typeof(ISettingsImporter).IsAssignableFrom(t)))
     builder.Services.AddScoped(typeof(ISettingsImporter), importer);
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
+builder.Services.AddScoped<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<IAuthenticatorService, AuthenticatorService>();
