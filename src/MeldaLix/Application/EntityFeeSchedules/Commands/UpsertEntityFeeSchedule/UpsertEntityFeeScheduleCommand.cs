@@ -68,9 +68,9 @@ public class UpsertEntityFeeScheduleCommandHandler(IApplicationDbContext db, ICu
             return null;
         old.ForEach(l => db.EntityFeeScheduleCustomLines.Remove(l));
         foreach (var line in parsed.Lines)
-            schedule.CustomLines.Add(new EntityFeeScheduleCustomLine
+            db.EntityFeeScheduleCustomLines.Add(new EntityFeeScheduleCustomLine
             {
-                Kind = kind, PayerName = line.PayerName, PlaceOfServiceId = line.PlaceOfServiceId, ServiceTypeCodes = line.ServiceTypeCodes,
+                EntityFeeScheduleId = schedule.Id, Kind = kind, PayerName = line.PayerName, PlaceOfServiceId = line.PlaceOfServiceId, ServiceTypeCodes = line.ServiceTypeCodes,
                 AmountCharged = line.AmountCharged, AmountAllowed = line.AmountAllowed, Notes = line.Notes
             });
         return null;
