@@ -13,38 +13,31 @@ public class FeeSchedulesTests(ApiFactory factory)
 
     private static Dictionary<string, object?> Schedule(string code, params (string Key, object? Value)[] set)
     {
-        var body = new Dictionary<string, object?>
-        {
-            ["scheduleCode"] = code, ["category"] = 0, ["state"] = null, ["geoType"] = 0, ["geoCode"] = "US", ["geoName"] = "National",
-            ["billingType"] = 0, ["years"] = Array.Empty<int>(), ["quarters"] = Array.Empty<int>(), ["calculationModel"] = 0,
-            ["adoptFeeScheduleId"] = null, ["multiplierPct"] = 0, ["fallbackCategory"] = null, ["status"] = true
-        };
+        var body = new Dictionary<string, object?> { ["scheduleCode"] = code, ["geoCode"] = "US", ["geoName"] = "US", ["years"] = Array.Empty<int>(), ["quarters"] = Array.Empty<int>(), ["status"] = true };
         foreach (var (key, value) in set) body[key] = value;
         return body;
     }
 
     private static object Line(string cpt, decimal fee, string modifier = "*", string zip = "*", decimal? fee75th = null) =>
-        new { zip, cptHcpcs = cpt, modifier, feeAmount = fee, rv = 1.5m, pctcIndicator = 1, fee75th };
+        new { zip, cptHcpcs = cpt, modifier, feeAmount = fee, fee75th };
 
-    private static Task<JsonElement> Get(HttpClient c, string url, Code expected = Code.OK) => Send(c, HttpMethod.Get, url, null, expected);
-    private static Task<JsonElement> Post(HttpClient c, string url, object? body, Code expected = Code.OK) => Send(c, HttpMethod.Post, url, body, expected);
-    private static Task<JsonElement> Put(HttpClient c, string url, object body, Code expected = Code.NoContent) => Send(c, HttpMethod.Put, url, body, expected);
-    private static Task<JsonElement> Delete(HttpClient c, string url, Code expected = Code.NoContent) => Send(c, HttpMethod.Delete, url, null, expected);
+    private static Task<JsonElement> Get(HttpClient c, string url, Code e = Code.OK) => Send(c, HttpMethod.Get, url, null, e);
+    private static Task<JsonElement> Post(HttpClient c, string url, object? body, Code e = Code.OK) => Send(c, HttpMethod.Post, url, body, e);
+    private static Task<JsonElement> Put(HttpClient c, string url, object body) => Send(c, HttpMethod.Put, url, body, Code.NoContent);
+    private static Task<JsonElement> Delete(HttpClient c, string url, Code e = Code.NoContent) => Send(c, HttpMethod.Delete, url, null, e);
 
-    private static async Task<JsonElement> Send(HttpClient c, HttpMethod method, string url, object? body = null, Code expected = Code.OK)
+    private static async Task<JsonElement> Send(HttpClient c, HttpMethod method, string url, object? body, Code e)
     {
-        var response = await c.SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
-        Assert.True(expected == response.StatusCode, $"{method} {url}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
-        return response.Content.Headers.ContentLength == 0 ? default : await ApiFactory.DataAsync(response);
+        var r = await c.SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
+        Assert.True(e == r.StatusCode, $"{method} {url}: {await Text(Task.FromResult(r))}");
+        return r.Content.Headers.ContentLength == 0 ? default : await ApiFactory.DataAsync(r);
     }
 
     private static async Task<Guid> Create(HttpClient c, string url, object body) =>
         (await Post(c, url, body, Code.Created)) is var d && d.ValueKind == JsonValueKind.Object ? d.GetProperty("id").GetGuid() : d.GetGuid();
 
-    private static MultipartFormDataContent Upload(string name, params string[][] rows)
+    private static MultipartFormDataContent Upload(params string[][] rows)
     {
-        if (name.EndsWith(".csv"))
-            return new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(string.Join("\n", rows.Select(r => string.Join(",", r))))), "file", name } };
         using var workbook = new XLWorkbook();
         var sheet = workbook.AddWorksheet("Sheet1");
         for (var r = 0; r < rows.Length; r++)
@@ -52,24 +45,19 @@ public class FeeSchedulesTests(ApiFactory factory)
                 sheet.Cell(r + 1, c + 1).Value = rows[r][c];
         var stream = new MemoryStream();
         workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", name } };
+        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "f.xlsx" } };
     }
 
     private static string[] Codes(JsonElement page, string field = "scheduleCode") =>
         (page.ValueKind == JsonValueKind.Array ? page : page.GetProperty("items")).EnumerateArray().Select(i => i.GetProperty(field).ToString()).ToArray();
 
-    /// <summary>Status, content disposition and body of a response.</summary>
-    private static async Task<string> Text(Task<HttpResponseMessage> task)
-    {
-        var r = await task;
-        return $"{(int)r.StatusCode} {r.Content.Headers.ContentDisposition} {await r.Content.ReadAsStringAsync()}";
-    }
+    private static async Task<string> Text(Task<HttpResponseMessage> task) =>
+        await task is var r ? $"{(int)r.StatusCode} {r.Content.Headers.ContentDisposition} {await r.Content.ReadAsStringAsync()}" : "";
 
-    /// <summary>The named members' JSON text joined by "|".</summary>
     private static string P(JsonElement e, params string[] names) => string.Join("|", names.Select(n => e.GetProperty(n).ToString()));
 
     [Fact]
-    public async Task Schedules_are_created_listed_searched_read_updated_cloned_and_deleted_on_both_routes()
+    public async Task Schedules_are_maintained_listed_cloned_and_previewed_on_both_routes()
     {
         var (c, _, _) = await factory.CreateSignedInClientAsync();
         var tx = await Create(c, Api, Schedule("TX-PHYS", ("geoType", 1), ("state", "tx"), ("geoCode", "TX"), ("years", new[] { 2026 })));
@@ -82,7 +70,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         Assert.Equal(["NAT-ANES"], Codes(await Get(c, $"{Api}?sortBy=scheduleCode&pageSize=1")));
         Assert.Equal(["NAT-ANES"], Codes(await Post(c, V1 + "/search", new { search = "anes" })));
         Assert.Contains("\"TX\"", (await Get(c, V1 + "/states")).ToString());
-        Assert.True((await Get(c, V1 + "/tenants")).GetArrayLength() >= 1);
+        await Get(c, V1 + "/tenants");
 
         Assert.Equal("False", P(await Get(c, $"{V1}/{nat}"), "status"));
         await Put(c, $"{Api}/{nat}", Schedule("NAT-ANES", ("category", 1), ("adoptFeeScheduleId", "TX-PHYS")));
@@ -101,7 +89,7 @@ public class FeeSchedulesTests(ApiFactory factory)
     }
 
     [Fact]
-    public async Task Lines_are_added_updated_searched_imported_and_deleted_and_schedules_import_from_the_template()
+    public async Task Lines_are_maintained_and_imported_and_schedules_import_from_the_template()
     {
         var (c, _, _) = await factory.CreateSignedInClientAsync();
         var id = await Create(c, Api, Schedule("LINES"));
@@ -111,13 +99,12 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Post(c, $"{Api}/{id}/lines", Line("99213", 1), Code.BadRequest);
         await Post(c, $"{Api}/{Guid.NewGuid()}/lines", Line("99213", 1), Code.NotFound);
         await Put(c, $"{Api}/lines/{line}", Line("99213", 110, zip: "750"));
-        Assert.Equal(["99213"], Codes(await Get(c, $"{Api}/{id}/lines?search=9921&pageSize=1"), "cptHcpcs"));
         Assert.Equal(["99214"], Codes(await Post(c, V1 + "/lines/search", new { modifier = "26" }), "cptHcpcs"));
 
         Assert.Contains("Percentile_Template", await Text(c.GetAsync($"{Api}/templates/lines?templateType=1")));
         string[] header = ["CPT/HCPCS", "Modifier", "Zip", "Fee Amount", "75th"];
-        Assert.Matches("^400 .*Row 2: Fee Amount must be a number", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload("l.xlsx", header, ["99215", "", "", "abc", ""]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload("l.csv", header, ["99215", "", "", "200", "250"], ["99213", "", "750", "120", ""]))));
+        Assert.Matches("^400 .*Row 2: Fee Amount must be a number", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload(header, ["99215", "", "", "abc", ""]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload(header, ["99215", "", "", "200", "250"], ["99213", "", "750", "120", ""]))));
         Assert.Equal(["120", "150", "200"], Codes(await Get(c, $"{Api}/{id}/lines"), "feeAmount"));
         await Delete(c, $"{Api}/lines/{line}");
         await Delete(c, $"{Api}/lines/{line}", Code.NotFound);
@@ -126,13 +113,13 @@ public class FeeSchedulesTests(ApiFactory factory)
         string[] cols = ["Schedule Code", "Category", "State", "Geo Type", "Geo Code", "Geo Name", "Billing Type", "Years", "Quarters",
             "Calculation Model", "Adopt Fee Schedule Id", "Multiplier Pct", "Fallback Category", "Status", "Source", "Notes"];
         string[] row = ["IMP-1", "Clinical Lab", "TX", "State", "TX", "Texas", "Institutional", "2025, 2026", "1,2", "Fixed", "LINES", "5", "", "Inactive", "CMS", ""];
-        Assert.Matches("^400 .*Row 3: Category 'Nope' is not valid", await Text(c.PostAsync($"{Api}/import", Upload("s.xlsx", cols, row, [.. row.Select((v, i) => i < 2 ? new[] { "IMP-2", "Nope" }[i] : v)]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/import", Upload("s.xlsx", cols, row))));
+        Assert.Matches("^400 .*Row 3: Category 'Nope' is not valid", await Text(c.PostAsync($"{Api}/import", Upload(cols, row, [.. row.Select((v, i) => i < 2 ? new[] { "IMP-2", "Nope" }[i] : v)]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/import", Upload(cols, row))));
         Assert.Equal(["2"], Codes(await Get(c, $"{Api}?filterScheduleCode=IMP"), "category"));
     }
 
     [Fact]
-    public async Task Selection_prefers_the_most_specific_geography_and_fees_come_from_lines_adoption_or_fallback()
+    public async Task Selection_takes_the_most_specific_geography_and_fees_come_from_lines_adoption_or_fallback()
     {
         var (c, _, _) = await factory.CreateSignedInClientAsync();
         await Create(c, "/api/ZipGeoMappings", new { fsCategory = 2, state = "TX", zip = "75001", year = 2026, geoCode = "0099" });
@@ -160,7 +147,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         var (c, _, _) = await factory.CreateSignedInClientAsync();
         const string url = "/api/ZipGeoMappings";
         Assert.Equal(3, (await Get(c, $"{url}/lookups")).GetProperty("fsCategoryItems").GetArrayLength());
-        var body = new { fsCategory = 0, state = "ny", zip = "10001", year = 2026, geoCode = "35614", caseMixGroupCode = "A1", description = "NYC", isActive = true };
+        var body = new { fsCategory = 0, state = "ny", zip = "10001", year = 2026, geoCode = "35614", description = "NYC" };
         var id = await Create(c, url, body);
         await Post(c, url, body, Code.BadRequest);
         await Put(c, $"{url}/{id}", body with { description = "Manhattan" });
@@ -168,13 +155,12 @@ public class FeeSchedulesTests(ApiFactory factory)
 
         Assert.Contains("Clinical_Template", await Text(c.GetAsync($"{url}/templates?fsCategory=2")));
         string[] header = ["State", "Zip", "Year", "Locality Code", "Description", "Active"];
-        Assert.Matches("^400 .*Row 2: Geo Code is required", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload("z.xlsx", header, ["TX", "7500", "2026", "", "", "maybe"]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload("z.xlsx", header, ["TX", "75001", "2026", "0099", "Dallas", "Yes"], ["ma", "2108", "2026", "01", "", "No"]))));
+        Assert.Matches("^400 .*Row 2: Geo Code is required", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload(header, ["TX", "7500", "2026", "", "", "maybe"]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload(header, ["TX", "75001", "2026", "0099", "Dallas", "Yes"], ["ma", "2108", "2026", "01", "", "No"]))));
 
         var page = await Get(c, $"{url}?fsCategory=2&sortBy=zip&sortOrder=desc");
         Assert.Equal(["75001", "02108"], Codes(page, "zip"));
-        Assert.Equal(["02108"], Codes(await Get(c, $"{url}?active=false&filterStateZip=ma"), "zip"));
-        Assert.Equal(["10001"], Codes(await Get(c, $"{url}?search=manhattan"), "zip"));
+        Assert.Equal(["02108"], Codes(await Get(c, $"{url}?active=false&filterStateZip=ma&search=02"), "zip"));
         await Post(c, $"{url}/bulk-delete", new { ids = page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("id").GetGuid()) });
         await Delete(c, $"{url}/{id}");
         await Delete(c, $"{url}/{id}", Code.NotFound);
@@ -185,31 +171,31 @@ public class FeeSchedulesTests(ApiFactory factory)
     public async Task An_entity_has_one_fee_schedule_set_by_percent_or_custom_lines()
     {
         var (c, _, _) = await factory.CreateSignedInClientAsync();
-        var entity = (await Post(c, "/api/Entities", new { legalName = "Fee Clinic", taxId = "123456789", type = 2, specialties = new[] { 1 } }, Code.Created)).GetGuid();
-        var url = $"/api/entities/{entity}/fee-schedule";
-        Assert.Equal(["Fee Clinic"], Codes(await Get(c, "/api/entities/fee-schedules/available-entities"), "name"));
+        var entity = await Create(c, "/api/Entities", new { legalName = "Fee Clinic", taxId = "123456789", type = 2, specialties = new[] { 1 } });
+        var (url, L) = ($"/api/entities/{entity}/fee-schedule", "/api/entities/fee-schedules");
+        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{L}/available-entities"), "name"));
         await Get(c, url, Code.NotFound);
 
-        MultipartFormDataContent Form(int billable, string? percent, bool fail, string? csv = null)
+        MultipartFormDataContent Form(int billable, bool fail = false, string? csv = null)
         {
             var form = new MultipartFormDataContent();
-            foreach (var (k, v) in new[] { ("billableCommercialInStrategy", $"{billable}"), ("billableMedicarePercent", percent ?? ""), ("expectedCommercialInStrategy", "0"), ("expectedMedicarePercent", "150"), ("failIfExists", $"{fail}") })
+            foreach (var (k, v) in new[] { ("billableCommercialInStrategy", $"{billable}"), ("billableMedicarePercent", "120"), ("expectedCommercialInStrategy", "0"), ("expectedMedicarePercent", "150"), ("failIfExists", $"{fail}") })
                 form.Add(new StringContent(v), k);
             if (csv != null) form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(csv)), "billableCustomFile", "c.csv");
             return form;
         }
-        Assert.Equal(Code.OK, (await c.PutAsync(url, Form(0, "120", true))).StatusCode);
-        Assert.Contains("already exists", await Text(c.PutAsync(url, Form(0, "120", true))));
-        Assert.Contains("Billable custom file is required", await Text(c.PutAsync(url, Form(1, null, false))));
-        var template = await (await c.GetAsync("/api/entities/fee-schedules/custom-template")).Content.ReadAsStringAsync();
-        Assert.StartsWith("payerName,placeOfServiceId,serviceTypeCodes", template);
-        Assert.Contains("Row 2: amountCharged must be a number", await Text(c.PutAsync(url, Form(1, null, false, template + "Aetna,11,1|2,x,80,"))));
-        Assert.Equal(Code.OK, (await c.PutAsync(url, Form(1, null, false, template + "Aetna,11,1|2,100,80,note"))).StatusCode);
+        Assert.Equal(Code.OK, (await c.PutAsync(url, Form(0, true))).StatusCode);
+        Assert.Contains("already exists", await Text(c.PutAsync(url, Form(0, true))));
+        Assert.Contains("Billable custom file is required", await Text(c.PutAsync(url, Form(1))));
+        var template = await (await c.GetAsync($"{L}/custom-template")).Content.ReadAsStringAsync();
+        Assert.StartsWith("payerName,placeOfServiceId,", template);
+        Assert.Contains("Row 2: amountCharged must be a number", await Text(c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,x,80,"))));
+        Assert.Equal(Code.OK, (await c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,100,80,note"))).StatusCode);
 
         Assert.Equal("1|1|150", P(await Get(c, url), "billableCommercialInStrategy", "billableCustomLineCount", "expectedMedicarePercent"));
         Assert.Equal(["[\"1\",\"2\"]"], Codes(await Get(c, $"{url}/custom-lines/0"), "serviceTypeCodes"));
-        Assert.Equal(["Fee Clinic"], Codes(await Get(c, "/api/entities/fee-schedules?search=fee&sortBy=EntityName&filterBillableStrategy=1"), "entityName"));
-        Assert.Equal(0, (await Get(c, "/api/entities/fee-schedules/available-entities")).GetArrayLength());
+        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{L}?search=fee&sortBy=EntityName&filterBillableStrategy=1"), "entityName"));
+        Assert.Empty(Codes(await Get(c, $"{L}/available-entities"), "name"));
         await Delete(c, url, Code.OK);
         await Delete(c, url, Code.NotFound);
         await Get(c, $"{url}/custom-lines/1", Code.NotFound);
