@@ -1,0 +1,12 @@
+using MeldaLix.Application.CodeSets;
+using MeldaLix.Domain.Enums;
+
+namespace MeldaLix.Application.ProcedureGroupingRules.Queries.GetProcedureGroupingRules;
+
+public class ProcedureGroupingRuleDto : CodeSetDto
+{
+    public string GroupCode { get; set; } = string.Empty;
+    public string GroupName { get; set; } = string.Empty;
+    public string CptHcpcsCode { get; set; } = string.Empty;
+    public string? Description { get; set; }
+}
