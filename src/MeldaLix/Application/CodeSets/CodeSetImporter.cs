@@ -38,7 +38,7 @@ public abstract class CodeSetImporter<TEntity, TFields>(IApplicationDbContext db
             if (errors.Count == 0 && !keys.Add(CodeSetModel<TEntity>.KeyOf(entity)))
                 errors.Add(CodeSetModel<TEntity>.Duplicate(entity));
             if (errors.Count > 0)
-                result.Errors.Add($"Row {row.RowNumber}: {string.Join("; ", errors)}");
+                result.Errors.Add($"Row {row.RowNumber}: {string.Join("; ", errors.Select(e => e.TrimEnd('.')))}.");
             entities.Add(entity);
         }
         if (result.Errors.Count > 0)
@@ -66,8 +66,7 @@ public abstract class CodeSetImporter<TEntity, TFields>(IApplicationDbContext db
         }
         var entity = new TEntity();
         CodeSetModel<TEntity>.Apply(fields, entity);
-        if (errors.Count == 0)
-            errors.AddRange(CodeSetModel<TEntity>.Check(entity).Concat(fields.Rules()).Select(e => e.Message));
+        errors.AddRange(CodeSetModel<TEntity>.Check(entity).Concat(fields.Rules()).Select(e => e.Message));
         return (entity, errors);
     }
 
