@@ -35,7 +35,7 @@ public abstract class CodeSetImporter<TEntity, TFields>(IApplicationDbContext db
         {
             var (entity, errors) = Read(row);
             entity.OrganizationId = organizationId;
-            if (errors.Count == 0 && !keys.Add(CodeSetModel<TEntity>.KeyOf(entity)))
+            if (CodeSetModel<TEntity>.Key.All(p => p.GetValue(entity) is not (null or "")) && !keys.Add(CodeSetModel<TEntity>.KeyOf(entity)))
                 errors.Add(CodeSetModel<TEntity>.Duplicate(entity));
             if (errors.Count > 0)
                 result.Errors.Add($"Row {row.RowNumber}: {string.Join("; ", errors.Select(e => e.TrimEnd('.')))}.");

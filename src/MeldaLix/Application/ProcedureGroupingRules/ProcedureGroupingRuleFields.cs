@@ -3,7 +3,6 @@ using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Settings.Queries.GetBulkImportTemplate;
 using MeldaLix.Application.ProcedureGroupingRules.Commands.CreateProcedureGroupingRule;
 using MeldaLix.Domain.Entities;
-using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.ProcedureGroupingRules;
 

@@ -3,7 +3,6 @@ using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Entities;
-using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.IcdCodes.Queries.GetIcdCodes;
 

@@ -1,5 +1,4 @@
 using MeldaLix.Application.CodeSets;
-using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.ProcedureGroupingRules.Queries.GetProcedureGroupingRules;
 
