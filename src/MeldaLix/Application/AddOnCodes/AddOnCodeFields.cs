@@ -7,7 +7,7 @@ using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.AddOnCodes;
 
-/// <summary>What a client sets on a add-on code (create, update and the import sheet's columns).</summary>
+/// <summary>What a client sets on an add-on code (create, update and the import sheet's columns).</summary>
 public abstract record AddOnCodeFields : CodeSetFields
 {
     public string Code { get; init; } = string.Empty;

@@ -7,7 +7,7 @@ using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.ApplicabilityRules;
 
-/// <summary>What a client sets on a applicability rule (create, update and the import sheet's columns).</summary>
+/// <summary>What a client sets on an applicability rule (create, update and the import sheet's columns).</summary>
 public abstract record ApplicabilityRuleFields : CodeSetFields
 {
     public string DisplayName { get; init; } = string.Empty;

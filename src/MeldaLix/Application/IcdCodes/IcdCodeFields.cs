@@ -6,7 +6,7 @@ using MeldaLix.Domain.Entities;
 
 namespace MeldaLix.Application.IcdCodes;
 
-/// <summary>What a client sets on a ICD code (create, update and the import sheet's columns).</summary>
+/// <summary>What a client sets on an ICD code (create, update and the import sheet's columns).</summary>
 public abstract record IcdCodeFields : CodeSetFields
 {
     public string Code { get; init; } = string.Empty;

@@ -6,7 +6,7 @@ using MeldaLix.Domain.Entities;
 
 namespace MeldaLix.Application.NdcCodes;
 
-/// <summary>What a client sets on a NDC code (create, update and the import sheet's columns).</summary>
+/// <summary>What a client sets on an NDC code (create, update and the import sheet's columns).</summary>
 public abstract record NdcCodeFields : CodeSetFields
 {
     public string NdcCodeValue { get; init; } = string.Empty;

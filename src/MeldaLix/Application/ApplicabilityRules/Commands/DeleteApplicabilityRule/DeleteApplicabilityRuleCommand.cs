@@ -6,7 +6,7 @@ using MeldaLix.Domain.Entities;
 
 namespace MeldaLix.Application.ApplicabilityRules.Commands.DeleteApplicabilityRule;
 
-/// <summary>Deletes a applicability rule: NotFound when unknown, Conflict when other records use it.</summary>
+/// <summary>Deletes an applicability rule: NotFound when unknown, Conflict when other records use it.</summary>
 public record DeleteApplicabilityRuleCommand(Guid Id) : IRequest<Result>, ICodeSetItemRequest;
 
 public class DeleteApplicabilityRuleCommandHandler(IApplicationDbContext db, ICurrentOrganizationIdProvider currentOrg)
