@@ -33,6 +33,7 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
     builder.Services.AddScoped(typeof(ISettingsImporter), importer);
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
+builder.Services.AddScoped<MeldaLix.Application.BillingProjection.Common.IExecutionContextAccessor, MeldaLix.Application.BillingProjection.Common.ExecutionContextAccessor>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<IAuthenticatorService, AuthenticatorService>();
 builder.Services.AddScoped<IProfileService, ProfileService>();
