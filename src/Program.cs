@@ -34,6 +34,8 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
 builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
 builder.Services.AddScoped<MeldaLix.Application.BillingProjection.Common.IExecutionContextAccessor, MeldaLix.Application.BillingProjection.Common.ExecutionContextAccessor>();
+builder.Services.AddScoped<MeldaLix.Application.InsuranceArAnalysis.Common.ArWorkspace>();
+builder.Services.AddScoped<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<IAuthenticatorService, AuthenticatorService>();
 builder.Services.AddScoped<IProfileService, ProfileService>();

@@ -1,0 +1,11 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.Common.Models;
+using MeldaLix.Application.InsuranceArAnalysis.Common;
+using MeldaLix.Domain.Enums;
+
+namespace MeldaLix.Application.InsuranceArAnalysis.Commands.SkipProviderParticipationNotFound;
+
+public record SkipProviderParticipationNotFoundCommand(Guid SessionId) : IRequest<Result>, IArSessionRequest;
+
+public class SkipProviderParticipationNotFoundCommandHandler(ArWorkspace ws) : ArSkipHandler<SkipProviderParticipationNotFoundCommand>(ws, ArAnalysisPipelineStage.ProviderParticipation);

@@ -1,0 +1,119 @@
+using System.Text.Json;
+using Ardalis.Result;
+using MeldaLix.Domain.Entities;
+using MeldaLix.Domain.Enums;
+using S = MeldaLix.Domain.Enums.ArAnalysisPipelineStage;
+
+namespace MeldaLix.Application.InsuranceArAnalysis.Common;
+
+/// <summary>
+/// Runs the stages of an AR analysis in order. A stage that finds rows at fault stops the run there, writes those
+/// rows to its file and waits for an upload, a skip or a resume. After the checks the run waits for the
+/// fee-schedule mode and then for the analysis inputs, which compute the figures.
+/// </summary>
+public static class ArPipeline
+{
+    public static readonly S[] CheckedStages = [S.ClaimIntegrity, S.PayerValidation, S.PlanValidation, S.ProviderParticipation, S.FacilityParticipation];
+
+    public static ArSessionFileKind FileKindOf(S stage) => stage switch
+    {
+        S.ClaimIntegrity => ArSessionFileKind.ClaimIntegrityConflicts,
+        S.PayerValidation => ArSessionFileKind.PayerNotFound,
+        S.PlanValidation => ArSessionFileKind.PlanNotFound,
+        S.ProviderParticipation => ArSessionFileKind.ProviderParticipationNotFound,
+        S.FacilityParticipation => ArSessionFileKind.FacilityParticipationNotFound,
+        _ => ArSessionFileKind.DataValidationErrors
+    };
+
+    public static bool IsWaitingAt(ARAnalysisSession s, params S[] stages) =>
+        s.Status == ArAnalysisSessionStatus.InProgress && s.AwaitingAction && stages.Contains(s.Stage);
+
+    /// <summary>Adds the stage's issues to the rows and returns how many rows are at fault.</summary>
+    public static int Check(S stage, List<ArClaimRow> rows, ArReference refs)
+    {
+        foreach (var row in rows) row.Issues.RemoveAll(i => i.Stage == stage);
+        void Add(ArClaimRow row, string message) => row.Issues.Add(new ArRowIssue(stage, message));
+        switch (stage)
+        {
+            case S.DataValidation:
+                foreach (var row in rows)
+                    ArSheet.Validate(row).ForEach(m => Add(row, m));
+                break;
+            case S.ClaimIntegrity:
+                foreach (var row in rows.Where(r => r.Amount("PaidAmount") + r.Amount("AdjustmentAmount") > r.Amount("BilledAmount")))
+                    Add(row, "Paid and adjusted amounts exceed the billed amount.");
+                foreach (var claim in rows.GroupBy(r => ArReference.Key(r.Get("ClaimId"))))
+                {
+                    var fields = new[] { "PatientName", "PayerName", "DateOfService" }
+                        .Where(c => claim.Select(r => ArReference.Key(r.Get(c))).Distinct().Count() > 1).ToList();
+                    if (fields.Count > 0)
+                        foreach (var row in claim) Add(row, $"Claim {row.Get("ClaimId")} has conflicting {string.Join(", ", fields)} across its lines.");
+                }
+                break;
+            case S.PayerValidation:
+                foreach (var row in rows.Where(r => !refs.Payers.ContainsKey(ArReference.Key(r.Get("PayerName")))))
+                    Add(row, $"Payer '{row.Get("PayerName")}' is not found among the organization's payers.");
+                break;
+            case S.PlanValidation:
+                foreach (var row in rows.Where(r => r.Get("PlanName").Length > 0 && !refs.Plans.ContainsKey(ArReference.Key(r.Get("PlanName")))))
+                    Add(row, $"Plan '{row.Get("PlanName")}' is not found among the organization's plans.");
+                break;
+            // Provider and facility participations are not kept by this build, so those checks find nothing.
+        }
+        return rows.Count(r => r.HasIssue(stage));
+    }
+
+    /// <summary>Runs the checks from a stage on and saves nothing; the caller saves.</summary>
+    public static async Task RunFromAsync(ArWorkspace ws, ARAnalysisSession s, S from, CancellationToken ct)
+    {
+        var rows = ArWorkspace.Rows(s);
+        var refs = await ArReference.LoadAsync(ws.Db, s.OrganizationId, ct);
+        s.Status = ArAnalysisSessionStatus.InProgress;
+        foreach (var stage in CheckedStages.Where(x => x >= from))
+        {
+            var faults = Check(stage, rows, refs);
+            ArWorkspace.SetRows(s, rows);
+            if (faults > 0)
+            {
+                (s.Stage, s.AwaitingAction, s.StatusMessage) = (stage, true, $"{faults} row(s) need attention at the {stage} stage.");
+                await ws.StoreAsync(s, FileKindOf(stage), $"{FileKindOf(stage)}.xlsx", ArSheet.WriteRows(rows.Where(r => r.HasIssue(stage)), stage),
+                    s.StatusMessage, stage, ct);
+                return;
+            }
+            ws.Log(s, $"{stage} passed.", stage);
+        }
+        (s.Stage, s.AwaitingAction, s.StatusMessage) = (S.FeeScheduleSelection, true, "Choose how fee schedules apply.");
+        ws.Log(s, s.StatusMessage, s.Stage);
+    }
+
+    /// <summary>Goes on from a stage the session waits at: runs again from rerunFrom (the next stage when null).</summary>
+    public static async Task<Result> ContinueAsync(ArWorkspace ws, Guid sessionId, S[] waitingAt, S? rerunFrom, string message,
+        bool notFoundWhenNotWaiting, CancellationToken ct)
+    {
+        if (await ws.FindAsync(sessionId, ct) is not { } s) return Result.NotFound();
+        if (!IsWaitingAt(s, waitingAt))
+            return notFoundWhenNotWaiting ? Result.NotFound() : Result.Error($"The session is not waiting at the {string.Join(" or ", waitingAt)} stage.");
+        ws.Log(s, message, s.Stage);
+        await RunFromAsync(ws, s, rerunFrom ?? s.Stage + 1, ct);
+        await ws.Db.SaveChangesAsync(ct);
+        return Result.Success();
+    }
+
+    /// <summary>Each line's expected amount (fee-schedule rate, else the billed amount) and what is recoverable of it.</summary>
+    public static void Compute(ARAnalysisSession s, List<ArClaimRow> rows, ArReference refs)
+    {
+        var rates = s.FsMode == FeeScheduleApplicationMode.CustomFeeSchedule && s.CustomRatesJson is { } json
+            ? JsonSerializer.Deserialize<Dictionary<string, decimal>>(json)! : [];
+        var pct = (s.CommercialMedicareMultiplierPct ?? 100m) / 100m;
+        foreach (var row in rows)
+        {
+            var commercial = refs.IsCommercial(row);
+            var units = ArSheet.TryNumber(row.Get("Units"), out var u) && u > 0 ? u : 1;
+            decimal? rate = rates.TryGetValue(ArReference.Key(row.Get("CptCode")), out var r)
+                && (s.CustomFeeScheduleScope != CustomFeeScheduleScope.CommercialOnly || commercial) ? r : null;
+            var factor = commercial && s.CommercialInStrategy != CommercialInStrategy.OwnRates ? pct : 1m;
+            row.ExpectedAmount = rate is { } x ? Math.Round(x * units * factor, 2) : row.Amount("BilledAmount");
+            row.RecoverableAmount = Math.Max(0, row.ExpectedAmount.Value - row.Amount("PaidAmount"));
+        }
+    }
+}
