@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
 using MeldaLix.Domain.Entities;
 
 namespace MeldaLix.Api.Tests;
@@ -7,6 +9,112 @@ namespace MeldaLix.Api.Tests;
 [Collection(ApiCollection.Name)]
 public class ArAnalysisTests(ApiFactory factory)
 {
+    private const string P = "/api/RcmIntelligence/InsuranceArAnalysis";
+    private const string Header = "ClaimId,PatientName,DateOfService,PayerName,PlanName,CptCode,Units,BilledAmount,PaidAmount\n";
+
+    private static MultipartFormDataContent Csv(string body, string name = "file", string fileName = "intake.csv") =>
+        new() { { new ByteArrayContent(Encoding.UTF8.GetBytes(body)), name, fileName } };
+
+    private static async Task<Guid> CreateSessionAsync(HttpClient client, string csv)
+    {
+        var form = Csv(csv, "IntakeFile");
+        form.Add(new StringContent("Main Street Clinic"), "PracticeName");
+        form.Add(new StringContent("1"), "SourceType");
+        var created = await client.PostAsync(P, form);
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        return (await ApiFactory.DataAsync(created)).GetProperty("sessionId").GetGuid();
+    }
+
+    private static async Task<JsonElement> StatusAsync(HttpClient client, Guid id) => await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/status"));
+
+    private static async Task Ok(Task<HttpResponseMessage> call, HttpStatusCode expected = HttpStatusCode.OK)
+    {
+        var response = await call;
+        Assert.True(response.StatusCode == expected, $"{response.StatusCode}: {await response.Content.ReadAsStringAsync()}");
+    }
+
+    [Fact]
+    public async Task A_session_with_an_unknown_payer_stops_there_is_skipped_and_reaches_the_report_exports_and_estimate()
+    {
+        var (client, _, _) = await factory.CreateSignedInClientAsync();
+        await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Acme Health", aliases = "ACME", entityType = 0 }), HttpStatusCode.Created);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{P}/templates/intake")).StatusCode);
+
+        var id = await CreateSessionAsync(client, Header + "C1,Ann,2025-01-05,Acme Health,,99213,1,200,50\nC1,Ann,2025-01-05,Acme Health,,99214,,300,100\nC2,Bob,not-a-date,Nobody Ins,,99213,1,100,0\n");
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{P}/{id}/data-validation-errors/download")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{P}/{id}/start", null)).StatusCode);
+        var intake = await client.PostAsync($"{P}/{id}/intake", Csv(Header + "C1,Ann,2025-01-05,Acme Health,,99213,1,200,50\nC1,Ann,2025-01-05,Acme Health,,99214,,300,100\nC2,Bob,2025-02-01,Nobody Ins,,99213,1,100,0\n"));
+        Assert.True((await ApiFactory.DataAsync(intake)).GetProperty("isValid").GetBoolean());
+        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/dry-run", null));
+        Assert.Equal(1, dry.GetProperty("payersNotFound").GetInt32());
+        Assert.False(dry.GetProperty("hasBlockingIssues").GetBoolean());
+
+        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        Assert.Equal(4, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        var payerFile = await client.GetAsync($"{P}/{id}/payer-not-found/download");
+        using (var sheet = new ClosedXML.Excel.XLWorkbook(await payerFile.Content.ReadAsStreamAsync()))
+            Assert.Equal("C2", sheet.Worksheet(1).Cell(2, 2).GetString());
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
+        await Ok(client.PostAsync($"{P}/{id}/payer-not-found/skip", null));
+        Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 3 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        Assert.Equal(2, report.GetProperty("totalClaims").GetInt32());
+        Assert.Equal(450m, report.GetProperty("recoverableAmount").GetDecimal());
+        var issue = report.GetProperty("issues")[0];
+        Assert.Equal((4, "C2"), (issue.GetProperty("stage").GetInt32(), issue.GetProperty("claimId").GetString()));
+
+        await Ok(client.PutAsJsonAsync("/api/recovery-service-fee-tiers", new { tiers = new[] { new { minAmount = 0, maxAmount = (decimal?)null, feePercent = 20 } } }), HttpStatusCode.NoContent);
+        var estimate = await ApiFactory.DataAsync(await client.PostAsJsonAsync($"{P}/{id}/estimate-recovery-service-value", new { }));
+        Assert.Equal(90m, estimate.GetProperty("estimatedServiceFee").GetDecimal());
+        Assert.Equal("PK", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{P}/{id}/report/export"))[..2]));
+        Assert.Equal("%PDF", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{P}/{id}/report/export/pdf"))[..4]));
+        Assert.Equal(3, (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/claim-details"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/diagnostics"))).GetProperty("rowsWithIssues").GetInt32());
+        Assert.Contains((await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/log"))).GetProperty("entries").EnumerateArray(),
+            e => e.GetProperty("fileName").GetString() == "PayerNotFound.xlsx");
+        await Ok(client.GetAsync($"{P}/{id}/files/download?fileKind=6&fileName=PayerNotFound.xlsx"));
+        await Ok(client.GetAsync($"{P}/{id}/intake/download"));
+
+        var list = await ApiFactory.DataAsync(await client.GetAsync($"{P}?search=main%20street&sortBy=practiceName"));
+        Assert.Equal(1, list.GetProperty("totalCount").GetInt32());
+        var (other, _, _) = await factory.CreateSignedInClientAsync();
+        Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"{P}/{id}")).StatusCode);
+        await Ok(client.PostAsJsonAsync($"{P}/bulk-delete", new { ids = new[] { id } }));
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{P}/{id}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Corrected_conflict_rows_resume_the_run_and_a_custom_fee_schedule_prices_the_lines()
+    {
+        var (client, _, _) = await factory.CreateSignedInClientAsync();
+        await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Acme Health", aliases = "", entityType = 0 }), HttpStatusCode.Created);
+        var id = await CreateSessionAsync(client, Header + "C1,Ann,2025-01-05,Acme Health,,99213,2,200,50\nC2,Bob,2025-01-06,Acme Health,,99214,1,100,150\n");
+        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        Assert.Equal(3, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        await Ok(client.GetAsync($"{P}/{id}/claim-integrity-conflicts/download"));
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{P}/{id}/payer-not-found/skip", null)).StatusCode);
+        await Ok(client.PostAsync($"{P}/{id}/claim-integrity-conflicts/upload", Csv("RowNumber,PaidAmount\n3,90\n")));
+        Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{P}/{id}/provider-participation-not-found/download")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{P}/{id}/facility-participation-not-found/skip", null)).StatusCode);
+
+        await Ok(client.GetAsync($"{P}/custom-fee-schedule/template"));
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 1 }), HttpStatusCode.NoContent);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
+        await Ok(client.PostAsync($"{P}/{id}/fs-mode/revert", null), HttpStatusCode.NoContent);
+        var fs = Csv("CptCode,Rate\n99213,100\n", fileName: "fs.csv");
+        fs.Add(new StringContent("1"), "scope");
+        Assert.Equal(1, (await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs))).GetProperty("ratesLoaded").GetInt32());
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 1 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        Assert.Equal(300m + 100m, report.GetProperty("expectedAmount").GetDecimal());
+        Assert.Equal(250m + 10m, report.GetProperty("recoverableAmount").GetDecimal());
+    }
     [Fact]
     public async Task Fee_tiers_are_replaced_and_read_and_overlaps_are_refused()
     {
