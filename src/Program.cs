@@ -32,16 +32,16 @@ foreach (var importer in typeof(Program).Assembly.GetTypes()
              .Where(t => t is { IsClass: true, IsAbstract: false } && typeof(ISettingsImporter).IsAssignableFrom(t)))
     builder.Services.AddScoped(typeof(ISettingsImporter), importer);
 builder.Services.AddScoped<IFileStorageService, LocalFileStorageService>();
-builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
-builder.Services.AddScoped<MeldaLix.Application.BillingProjection.Common.IExecutionContextAccessor, MeldaLix.Application.BillingProjection.Common.ExecutionContextAccessor>();
-builder.Services.AddScoped<MeldaLix.Application.InsuranceArAnalysis.Common.ArWorkspace>();
 builder.Services.AddScoped<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
+builder.Services.AddScoped<IEmailSender, SmtpEmailSender>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<IAuthenticatorService, AuthenticatorService>();
 builder.Services.AddScoped<IProfileService, ProfileService>();
 builder.Services.AddScoped<SessionActivityService>();
 builder.Services.AddScoped<ISessionSettingsService>(sp => sp.GetRequiredService<SessionActivityService>());
 builder.Services.AddScoped<IUserLastAccessService>(sp => sp.GetRequiredService<SessionActivityService>());
+builder.Services.AddScoped<MeldaLix.Application.BillingProjection.Common.IExecutionContextAccessor, MeldaLix.Application.BillingProjection.Common.ExecutionContextAccessor>();
+builder.Services.AddScoped<MeldaLix.Application.InsuranceArAnalysis.Common.ArWorkspace>();
 
 var jwtSection = builder.Configuration.GetSection(JwtOptions.SectionName);
 builder.Services.Configure<JwtOptions>(jwtSection);

@@ -102,13 +102,13 @@ public class ArAnalysisTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{P}/{id}/facility-participation-not-found/skip", null)).StatusCode);
 
         await Ok(client.GetAsync($"{P}/custom-fee-schedule/template"));
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 1 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
         await Ok(client.PostAsync($"{P}/{id}/fs-mode/revert", null), HttpStatusCode.NoContent);
-        var fs = Csv("CptCode,Rate\n99213,100\n", fileName: "fs.csv");
+        var fs = Csv("payerName,serviceTypeCodes,amountCharged,amountAllowed\nAcme Health,99213|99215,120,100\n", fileName: "fs.csv");
         fs.Add(new StringContent("1"), "scope");
-        Assert.Equal(1, (await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs))).GetProperty("ratesLoaded").GetInt32());
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 1 }), HttpStatusCode.NoContent);
+        Assert.Equal(2, (await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs))).GetProperty("ratesLoaded").GetInt32());
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
         await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
 
         var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));

@@ -1,8 +1,8 @@
 namespace MeldaLix.Domain.Enums;
 
-/// <summary>How in-network commercial lines are priced: as a percent of Medicare, or by their own rates.</summary>
+/// <summary>How commercial in-network amounts are derived: a percent of Medicare, or custom lines uploaded per payer.</summary>
 public enum CommercialInStrategy
 {
-    PercentOfMedicare = 1,
-    OwnRates = 2
+    MedicarePercent = 0,
+    Custom = 1
 }

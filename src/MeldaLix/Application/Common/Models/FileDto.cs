@@ -1,4 +1,7 @@
 namespace MeldaLix.Application.Common.Models;
 
-/// <summary>A file handed back to the caller: its bytes, content type and download name.</summary>
-public record FileDto(byte[] Content, string ContentType, string FileName);
+/// <summary>A file to download.</summary>
+public record FileDto(byte[] Content, string ContentType, string FileName)
+{
+    public const string Xlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+}

@@ -99,6 +99,8 @@ public static class ArPipeline
         return Result.Success();
     }
 
+    public static string RateKey(string payer, string code) => ArReference.Key(payer) + "|" + ArReference.Key(code);
+
     /// <summary>Each line's expected amount (fee-schedule rate, else the billed amount) and what is recoverable of it.</summary>
     public static void Compute(ARAnalysisSession s, List<ArClaimRow> rows, ArReference refs)
     {
@@ -109,9 +111,9 @@ public static class ArPipeline
         {
             var commercial = refs.IsCommercial(row);
             var units = ArSheet.TryNumber(row.Get("Units"), out var u) && u > 0 ? u : 1;
-            decimal? rate = rates.TryGetValue(ArReference.Key(row.Get("CptCode")), out var r)
+            decimal? rate = rates.TryGetValue(RateKey(row.Get("PayerName"), row.Get("CptCode")), out var r)
                 && (s.CustomFeeScheduleScope != CustomFeeScheduleScope.CommercialOnly || commercial) ? r : null;
-            var factor = commercial && s.CommercialInStrategy != CommercialInStrategy.OwnRates ? pct : 1m;
+            var factor = commercial && s.CommercialInStrategy != CommercialInStrategy.Custom ? pct : 1m;
             row.ExpectedAmount = rate is { } x ? Math.Round(x * units * factor, 2) : row.Amount("BilledAmount");
             row.RecoverableAmount = Math.Max(0, row.ExpectedAmount.Value - row.Amount("PaidAmount"));
         }

@@ -12,7 +12,7 @@ public record UploadCustomFeeScheduleCommand(Guid SessionId, Stream File, string
 
 public record CustomFeeScheduleUploadResult(int RatesLoaded, CustomFeeScheduleScope Scope);
 
-/// <summary>Keeps the session's custom rates (code and rate per row) for the custom fee schedule mode.</summary>
+/// <summary>Keeps the session's custom rates (allowed, else charged amount per payer and service code) for the custom fee schedule mode.</summary>
 public class UploadCustomFeeScheduleCommandHandler(ArWorkspace ws, ICustomFeeScheduleParser parser)
     : IRequestHandler<UploadCustomFeeScheduleCommand, Result<CustomFeeScheduleUploadResult>>
 {
@@ -25,11 +25,15 @@ public class UploadCustomFeeScheduleCommandHandler(ArWorkspace ws, ICustomFeeSch
         var content = await ArWorkspace.BytesAsync(r.File, ct);
         var parsed = await parser.ParseAsync(new MemoryStream(content), r.FileName, ct);
         if (parsed.Errors.Count > 0) return Result.Invalid(parsed.Errors.Select(e => new ValidationError("File", e)).ToList());
-        if (parsed.Rates.Count == 0) return Result.Invalid(new ValidationError("File", "The file has no rates."));
-        (s.CustomRatesJson, s.CustomFeeScheduleScope) = (JsonSerializer.Serialize(parsed.Rates), r.Scope);
-        await ws.StoreAsync(s, ArSessionFileKind.CustomFeeSchedule, r.FileName, content, $"Custom fee schedule with {parsed.Rates.Count} rate(s) uploaded.",
+        var rates = new Dictionary<string, decimal>();
+        foreach (var line in parsed.Lines.Where(l => (l.AmountAllowed ?? l.AmountCharged) is not null))
+            foreach (var code in line.ServiceTypeCodes)
+                rates[ArPipeline.RateKey(line.PayerName, code)] = (line.AmountAllowed ?? line.AmountCharged)!.Value;
+        if (rates.Count == 0) return Result.Invalid(new ValidationError("File", "The file has no rates (a payer, service type codes and an amount)."));
+        (s.CustomRatesJson, s.CustomFeeScheduleScope) = (JsonSerializer.Serialize(rates), r.Scope);
+        await ws.StoreAsync(s, ArSessionFileKind.CustomFeeSchedule, r.FileName, content, $"Custom fee schedule with {rates.Count} rate(s) uploaded.",
             ArAnalysisPipelineStage.FeeScheduleSelection, ct);
         await ws.Db.SaveChangesAsync(ct);
-        return new CustomFeeScheduleUploadResult(parsed.Rates.Count, r.Scope);
+        return new CustomFeeScheduleUploadResult(rates.Count, r.Scope);
     }
 }
