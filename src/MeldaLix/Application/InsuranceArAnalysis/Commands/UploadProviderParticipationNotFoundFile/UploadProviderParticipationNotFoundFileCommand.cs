@@ -1,6 +1,5 @@
 using Ardalis.Result;
 using MediatR;
-using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.InsuranceArAnalysis.Common;
 using MeldaLix.Domain.Enums;
 
