@@ -40,6 +40,8 @@ builder.Services.AddScoped<IProfileService, ProfileService>();
 builder.Services.AddScoped<SessionActivityService>();
 builder.Services.AddScoped<ISessionSettingsService>(sp => sp.GetRequiredService<SessionActivityService>());
 builder.Services.AddScoped<IUserLastAccessService>(sp => sp.GetRequiredService<SessionActivityService>());
+builder.Services.AddScoped<MeldaLix.Application.BillingProjection.Common.IExecutionContextAccessor, MeldaLix.Application.BillingProjection.Common.ExecutionContextAccessor>();
+builder.Services.AddScoped<MeldaLix.Application.InsuranceArAnalysis.Common.ArWorkspace>();
 
 var jwtSection = builder.Configuration.GetSection(JwtOptions.SectionName);
 builder.Services.Configure<JwtOptions>(jwtSection);

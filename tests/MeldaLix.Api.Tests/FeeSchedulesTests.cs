@@ -189,7 +189,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         Assert.Contains("Billable custom file is required", await Text(c.PutAsync(url, Form(1))));
         var template = await (await c.GetAsync($"{L}/custom-template")).Content.ReadAsStringAsync();
         Assert.StartsWith("payerName,placeOfServiceId,", template);
-        Assert.Contains("Row 2: amountCharged must be a number", await Text(c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,x,80,"))));
+        Assert.Contains("Row 2: amounts must be numbers", await Text(c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,x,80,"))));
         Assert.Equal(Code.OK, (await c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,100,80,note"))).StatusCode);
 
         Assert.Equal("1|1|150", P(await Get(c, url), "billableCommercialInStrategy", "billableCustomLineCount", "expectedMedicarePercent"));

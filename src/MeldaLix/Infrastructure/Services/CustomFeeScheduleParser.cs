@@ -1,7 +1,7 @@
 using System.Text;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
-using MeldaLix.Application.FeeSchedules;
+using MeldaLix.Application.InsuranceArAnalysis.Common;
 
 namespace MeldaLix.Infrastructure.Services;
 
@@ -13,27 +13,34 @@ public class CustomFeeScheduleParser : ICustomFeeScheduleParser
     public Task<FileDto> GetTemplateAsync(CancellationToken cancellationToken) =>
         Task.FromResult(new FileDto(Encoding.UTF8.GetBytes(string.Join(",", Columns) + "\r\n"), "text/csv", "custom_fee_schedule_template.csv"));
 
-    public Task<CustomFeeScheduleParseResult> ParseAsync(Stream file, string fileName, CancellationToken cancellationToken)
+    public async Task<CustomFeeScheduleParseResult> ParseAsync(Stream file, string fileName, CancellationToken cancellationToken)
     {
+        List<(int Number, string[] Cells)> table;
+        try
+        {
+            table = ArSheet.ReadTable(await ArWorkspace.BytesAsync(file, cancellationToken), fileName);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            return new CustomFeeScheduleParseResult([], [$"'{fileName}' is not a readable .csv or .xlsx file."]);
+        }
+        var header = table.FirstOrDefault().Cells ?? [];
+        var at = Columns.ToDictionary(c => c, c => Array.FindIndex(header, h => h.Equals(c, StringComparison.OrdinalIgnoreCase)));
+        if (at["payerName"] < 0) return new CustomFeeScheduleParseResult([], ["Missing column: payerName."]);
         var lines = new List<CustomFeeScheduleLine>();
         var errors = new List<string>();
-        var (rows, error) = fileName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase)
-            ? ([], "PDF files cannot be read; use the CSV template or an .xlsx file.")
-            : FeeScheduleFiles.ReadChecked(file, fileName, ["payerName"]);
-        if (error != null)
-            return Task.FromResult(new CustomFeeScheduleParseResult(lines, [error]));
-        foreach (var row in rows)
+        foreach (var (number, cells) in table.Skip(1))
         {
-            var rowErrors = new List<string>();
-            if (row.Get("payerName").Length == 0) rowErrors.Add("payerName is required");
-            var charged = FeeScheduleFiles.Number(row, "amountCharged", rowErrors);
-            var allowed = FeeScheduleFiles.Number(row, "amountAllowed", rowErrors);
-            if (charged < 0 || allowed < 0) rowErrors.Add("Amounts must not be negative");
-            errors.AddRange(rowErrors.Select(e => $"Row {row.RowNumber}: {e}"));
-            lines.Add(new CustomFeeScheduleLine(row.Get("payerName"), row.Get("placeOfServiceId") is { Length: > 0 } pos ? pos : null,
-                row.Get("serviceTypeCodes").Split('|', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList(),
-                charged, allowed, row.Get("notes") is { Length: > 0 } notes ? notes : null));
+            string Get(string c) => at[c] >= 0 ? cells.ElementAtOrDefault(at[c]) ?? "" : "";
+            decimal? Amount(string c) => ArSheet.TryNumber(Get(c), out var d) ? d : null;
+            if (Get("payerName").Length == 0) errors.Add($"Row {number}: payerName is required");
+            if (Get("amountCharged").Length > 0 && Amount("amountCharged") is null || Get("amountAllowed").Length > 0 && Amount("amountAllowed") is null
+                || Amount("amountCharged") < 0 || Amount("amountAllowed") < 0)
+                errors.Add($"Row {number}: amounts must be numbers of 0 or more");
+            lines.Add(new CustomFeeScheduleLine(Get("payerName"), Get("placeOfServiceId") is { Length: > 0 } pos ? pos : null,
+                Get("serviceTypeCodes").Split('|', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList(),
+                Amount("amountCharged"), Amount("amountAllowed"), Get("notes") is { Length: > 0 } notes ? notes : null));
         }
-        return Task.FromResult(new CustomFeeScheduleParseResult(lines, errors));
+        return new CustomFeeScheduleParseResult(lines, errors);
     }
 }
