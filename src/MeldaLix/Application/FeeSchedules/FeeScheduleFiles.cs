@@ -1,9 +1,8 @@
 using System.Globalization;
-using System.Text;
 using ClosedXML.Excel;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Settings;
-using MeldaLix.Application.Settings.Commands.BulkImport;
+using MeldaLix.Application.InsuranceArAnalysis.Common;
 
 namespace MeldaLix.Application.FeeSchedules;
 
@@ -29,7 +28,13 @@ public static class FeeScheduleFiles
     {
         try
         {
-            return fileName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase) ? ReadCsv(file) : BulkImportSettingsCommandHandler.ReadRows(file);
+            using var content = new MemoryStream();
+            file.CopyTo(content);
+            var table = ArSheet.ReadTable(content.ToArray(), fileName);
+            var headers = table.FirstOrDefault().Cells ?? [];
+            return table.Skip(1).Select(r => new ImportRow(r.Number, headers.Select((h, i) => (h, v: r.Cells.ElementAtOrDefault(i) ?? ""))
+                .Where(c => c.h.Length > 0).DistinctBy(c => c.h, StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(c => c.h, c => c.v, StringComparer.OrdinalIgnoreCase))).ToList();
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
@@ -47,41 +52,6 @@ public static class FeeScheduleFiles
             return (rows, "The file has no data rows.");
         var missing = required.Where(c => !rows[0].Cells.ContainsKey(c)).ToList();
         return (rows, missing.Count > 0 ? "Missing column(s): " + string.Join(", ", missing) : null);
-    }
-
-    private static List<ImportRow> ReadCsv(Stream file)
-    {
-        using var reader = new StreamReader(file, Encoding.UTF8);
-        var lines = reader.ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
-        var headers = SplitCsv(lines.FirstOrDefault() ?? string.Empty);
-        var rows = new List<ImportRow>();
-        for (var i = 1; i < lines.Count; i++)
-        {
-            var values = SplitCsv(lines[i]);
-            var cells = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            for (var c = 0; c < headers.Count; c++)
-                if (headers[c].Length > 0) cells[headers[c]] = c < values.Count ? values[c] : string.Empty;
-            if (cells.Values.Any(v => v.Length > 0))
-                rows.Add(new ImportRow(i + 1, cells));
-        }
-        return rows;
-    }
-
-    private static List<string> SplitCsv(string line)
-    {
-        var values = new List<string>();
-        var current = new StringBuilder();
-        var quoted = false;
-        for (var i = 0; i < line.Length; i++)
-        {
-            var ch = line[i];
-            if (quoted && ch == '"' && i + 1 < line.Length && line[i + 1] == '"') { current.Append('"'); i++; }
-            else if (ch == '"') quoted = !quoted;
-            else if (ch == ',' && !quoted) { values.Add(current.ToString().Trim()); current.Clear(); }
-            else current.Append(ch);
-        }
-        values.Add(current.ToString().Trim());
-        return values;
     }
 
     /// <summary>Parses an optional number cell; adds an error naming the column when it is not a number.</summary>

@@ -43,7 +43,7 @@ public class BulkImportSettingsCommandHandler : IRequestHandler<BulkImportSettin
     }
 
     /// <summary>Reads the first sheet: row 1 holds the headers, each later non-empty row is data.</summary>
-    public static List<ImportRow> ReadRows(Stream file)
+    private static List<ImportRow> ReadRows(Stream file)
     {
         using var workbook = new XLWorkbook(file);
         var sheet = workbook.Worksheets.First();
