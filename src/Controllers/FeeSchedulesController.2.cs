@@ -6,7 +6,6 @@
  * no state of its own between calls. The two request records at the end are the body shapes that
  * Clone and CreateLine copy field by field into their commands.
  */
-using MeldaLix.Api.Models;
 using MeldaLix.Application.Commands.FeeSchedules;
 using MeldaLix.Application.Queries.FeeSchedules;
 using MeldaLix.Domain.Enums;
@@ -73,7 +72,7 @@ public partial class FeeSchedulesController : ControllerBase
     [HttpPost("{id:guid}/clone")]
     public async Task<IActionResult> Clone(
         Guid id,
-        [FromBody] CloneFeeScheduleRequest? request,
+        [FromBody] UpdateFeeScheduleRequest? request,
         CancellationToken ct = default)
     {
         // The body may be absent. Each ?. then yields null, so every setting on the command is

@@ -78,7 +78,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Get(c, $"{Api}/{Guid.NewGuid()}", Code.NotFound);
 
         await Create(c, $"{Api}/{tx}/lines", Line("99213", 100));
-        var clone = await Post(c, $"{V1}/{tx}/clone", new { geoName = "Copy" }, Code.Created);
+        var clone = await Post(c, $"{V1}/{tx}/clone", null, Code.Created);
         Assert.Equal("TX-PHYS-COPY|5.0000|1", P(await Get(c, $"{Api}/{clone.GetProperty("id")}"), "scheduleCode", "multiplierPct", "lineCount"));
         Assert.Equal(["99213"], Codes((await Get(c, $"{V1}/{tx}/print-preview")).GetProperty("lines"), "cptHcpcs"));
 
