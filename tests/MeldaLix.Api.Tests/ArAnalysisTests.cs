@@ -151,4 +151,26 @@ public class ArAnalysisTests(ApiFactory factory)
         Assert.Equal("Open", page.GetProperty("items")[0].GetProperty("status").GetString());
         Assert.Equal(1, page.GetProperty("writtenOffLines").GetInt32());
     }
+
+    [Fact]
+    public async Task The_entity_fee_schedule_mode_prices_a_line_at_its_facility_entitys_percent_of_the_medicare_fee()
+    {
+        var (client, _, _) = await factory.CreateSignedInClientAsync();
+        await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Acme Health", aliases = "", entityType = 0 }), HttpStatusCode.Created);
+        var entity = await ApiFactory.DataAsync(await client.PostAsJsonAsync("/api/Entities", new { legalName = "Fee Clinic", taxId = "123456789", type = 2, specialties = new[] { 1 } }));
+        await Ok(client.PostAsJsonAsync("/api/Facilities", new { name = "ASC One", facilityType = "ASC", addressLine1 = "5 Oak", addressLine2 = "", zipCode = "73301", entityId = entity.GetGuid(), posCode = "24" }), HttpStatusCode.Created);
+        var form = new MultipartFormDataContent();
+        foreach (var (k, v) in new[] { ("billableCommercialInStrategy", "0"), ("billableMedicarePercent", "120"), ("expectedCommercialInStrategy", "0"), ("expectedMedicarePercent", "200") })
+            form.Add(new StringContent(v), k);
+        await Ok(client.PutAsync($"/api/entities/{entity.GetGuid()}/fee-schedule", form));
+        var schedule = await ApiFactory.DataAsync(await client.PostAsJsonAsync("/api/FeeSchedules", new { scheduleCode = "MCR", geoCode = "US", geoName = "US", years = Array.Empty<int>(), quarters = Array.Empty<int>(), status = true }));
+        await Ok(client.PostAsJsonAsync($"/api/FeeSchedules/{schedule.GetGuid()}/lines", new { zip = "*", cptHcpcs = "99213", modifier = "*", feeAmount = 100 }), HttpStatusCode.Created);
+
+        var id = await CreateSessionAsync(client, "ClaimId,DateOfService,PayerName,FacilityName,CptCode,BilledAmount,PaidAmount\nC1,2025-01-05,Acme Health,ASC One,99213,300,50\nC2,2025-01-06,Acme Health,,99213,300,50\n");
+        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 1 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        Assert.Equal(200m + 300m, report.GetProperty("expectedAmount").GetDecimal());
+    }
 }

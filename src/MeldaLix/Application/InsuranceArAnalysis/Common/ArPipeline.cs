@@ -1,7 +1,11 @@
+using System.Globalization;
 using System.Text.Json;
 using Ardalis.Result;
+using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.FeeSchedules;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
+using Microsoft.EntityFrameworkCore;
 using S = MeldaLix.Domain.Enums.ArAnalysisPipelineStage;
 
 namespace MeldaLix.Application.InsuranceArAnalysis.Common;
@@ -102,20 +106,67 @@ public static class ArPipeline
     public static string RateKey(string payer, string code) => ArReference.Key(payer) + "|" + ArReference.Key(code);
 
     /// <summary>Each line's expected amount (fee-schedule rate, else the billed amount) and what is recoverable of it.</summary>
-    public static void Compute(ARAnalysisSession s, List<ArClaimRow> rows, ArReference refs)
+    public static void Compute(ARAnalysisSession s, List<ArClaimRow> rows, ArReference refs, Dictionary<int, decimal> entityRates)
     {
         var rates = s.FsMode == FeeScheduleApplicationMode.CustomFeeSchedule && s.CustomRatesJson is { } json
             ? JsonSerializer.Deserialize<Dictionary<string, decimal>>(json)! : [];
         var pct = (s.CommercialMedicareMultiplierPct ?? 100m) / 100m;
+        var byEntity = s.FsMode == FeeScheduleApplicationMode.EntityFeeSchedules;
         foreach (var row in rows)
         {
             var commercial = refs.IsCommercial(row);
             var units = ArSheet.TryNumber(row.Get("Units"), out var u) && u > 0 ? u : 1;
-            decimal? rate = rates.TryGetValue(RateKey(row.Get("PayerName"), row.Get("CptCode")), out var r)
+            decimal? rate = byEntity ? (entityRates.TryGetValue(row.RowNumber, out var e) ? e : null)
+                : rates.TryGetValue(RateKey(row.Get("PayerName"), row.Get("CptCode")), out var r)
                 && (s.CustomFeeScheduleScope != CustomFeeScheduleScope.CommercialOnly || commercial) ? r : null;
-            var factor = commercial && s.CommercialInStrategy != CommercialInStrategy.Custom ? pct : 1m;
+            var factor = commercial && !byEntity && s.CommercialInStrategy != CommercialInStrategy.Custom ? pct : 1m;
             row.ExpectedAmount = rate is { } x ? Math.Round(x * units * factor, 2) : row.Amount("BilledAmount");
             row.RecoverableAmount = Math.Max(0, row.ExpectedAmount.Value - row.Amount("PaidAmount"));
         }
+    }
+
+    /// <summary>
+    /// Unit rates by row number for the entity fee schedule mode. A line's entity is that of its facility (FacilityName),
+    /// else the first of its rendering provider (ProviderNpi). A commercial line of an entity whose expected commercial
+    /// amounts come from custom lines takes the allowed amount of the line for its payer and code; any other line takes
+    /// the Medicare (Physician) fee of its code in the schedule selected for the facility's ZIP and the date of service,
+    /// raised for a commercial line by the entity's expected percent of Medicare (else the session's multiplier).
+    /// </summary>
+    public static async Task<Dictionary<int, decimal>> EntityRatesAsync(IApplicationDbContext db, ARAnalysisSession s, List<ArClaimRow> rows,
+        ArReference refs, CancellationToken ct)
+    {
+        var rates = new Dictionary<int, decimal>();
+        if (s.FsMode != FeeScheduleApplicationMode.EntityFeeSchedules) return rates;
+        var orgId = s.OrganizationId;
+        var facilities = await db.Facilities.AsNoTracking().Where(f => f.OrganizationId == orgId)
+            .Select(f => new { f.Name, f.EntityId, f.ZipCode }).ToListAsync(ct);
+        var providers = await db.EntityProviders.AsNoTracking().Where(p => p.OrganizationId == orgId)
+            .Select(p => new { p.Npi, EntityIds = p.Entities.Select(e => e.Id).ToList() }).ToListAsync(ct);
+        var schedules = await db.EntityFeeSchedules.AsNoTracking().Include(e => e.CustomLines).Where(e => e.OrganizationId == orgId)
+            .ToDictionaryAsync(e => e.EntityId, ct);
+        foreach (var row in rows)
+        {
+            var facility = facilities.FirstOrDefault(f => ArReference.Key(f.Name) == ArReference.Key(row.Get("FacilityName")));
+            var entityId = facility?.EntityId ?? providers.FirstOrDefault(p => p.Npi == row.Get("ProviderNpi").Trim())?.EntityIds.FirstOrDefault();
+            if (entityId is not { } id || !schedules.TryGetValue(id, out var entity)) continue;
+            var commercial = refs.IsCommercial(row);
+            if (commercial && entity.ExpectedCommercialInStrategy == CommercialInStrategy.Custom)
+            {
+                var line = entity.CustomLines.FirstOrDefault(l => l.Kind == EntityFeeScheduleAmountKind.ExpectedCommercialIn
+                    && ArReference.Key(l.PayerName) == ArReference.Key(row.Get("PayerName"))
+                    && l.ServiceTypeCodes.Any(c => ArReference.Key(c) == ArReference.Key(row.Get("CptCode"))));
+                if (line?.AmountAllowed is { } allowed) rates[row.RowNumber] = allowed;
+                continue;
+            }
+            DateTime? date = DateTime.TryParse(row.Get("DateOfService"), CultureInfo.InvariantCulture, out var d) ? d : null;
+            var selected = await FeeScheduleRules.SelectAsync(db, orgId, FeeScheduleCategory.Physician, null, null, facility?.ZipCode,
+                date?.Year, date is { } q ? (q.Month + 2) / 3 : null, null, ct);
+            if (selected == null) continue;
+            var fee = await FeeScheduleRules.PriceAsync(db, orgId, await FeeScheduleRules.GetAsync(db, orgId, selected.FeeScheduleId, ct),
+                row.Get("CptCode"), null, facility?.ZipCode, 1, ct);
+            if (fee.UnitFee is { } medicare)
+                rates[row.RowNumber] = medicare * (commercial ? entity.ExpectedMedicarePercent ?? s.CommercialMedicareMultiplierPct ?? 100m : 100m) / 100m;
+        }
+        return rates;
     }
 }

@@ -21,7 +21,8 @@ public class SubmitArAnalysisInputsCommandHandler(ArWorkspace ws) : IRequestHand
 
         s.CommercialMedicareMultiplierPct = r.CommercialMedicareMultiplierPct;
         var rows = ArWorkspace.Rows(s);
-        ArPipeline.Compute(s, rows, await ArReference.LoadAsync(ws.Db, s.OrganizationId, ct));
+        var refs = await ArReference.LoadAsync(ws.Db, s.OrganizationId, ct);
+        ArPipeline.Compute(s, rows, refs, await ArPipeline.EntityRatesAsync(ws.Db, s, rows, refs, ct));
         ArWorkspace.SetRows(s, rows);
         (s.Status, s.Stage, s.AwaitingAction, s.StatusMessage) = (ArAnalysisSessionStatus.Completed, ArAnalysisPipelineStage.Completed, false, "Analysis complete.");
         (s.ProcessedAt, s.ProcessedBy) = (DateTimeOffset.UtcNow, await ws.UserNameAsync(ct));
