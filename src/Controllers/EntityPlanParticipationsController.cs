@@ -17,7 +17,7 @@ namespace MeldaLix.Api.Controllers;
 [ApiController]
 [Route("api/[controller]")]
 [Authorize]
-public class EntityPlanParticipationsController : ControllerBase
+public partial class EntityPlanParticipationsController : ControllerBase
 {
     private readonly ISender _sender;
     private readonly ICurrentOrganizationIdProvider _currentOrg;

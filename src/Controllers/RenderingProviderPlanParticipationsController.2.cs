@@ -2,9 +2,6 @@
  * Defines the create and update request bodies for a rendering provider's plan participation; both
  * share the same members and differ only in IsActive's default.
  */
-using MeldaLix.Application.Features.RenderingProviderPlanParticipations.Commands.CreateRenderingProviderPlanParticipation;
-using MeldaLix.Application.Features.RenderingProviderPlanParticipations.Commands.DeleteRenderingProviderPlanParticipation;
-using MeldaLix.Application.Features.RenderingProviderPlanParticipations.Commands.UpdateRenderingProviderPlanParticipation;
 using MeldaLix.Domain.Enums;
 using Microsoft.AspNetCore.Mvc;
 

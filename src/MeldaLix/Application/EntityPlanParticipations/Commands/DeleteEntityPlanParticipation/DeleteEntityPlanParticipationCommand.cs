@@ -1,0 +1,6 @@
+using Ardalis.Result;
+using MediatR;
+
+namespace MeldaLix.Application.EntityPlanParticipations.Commands.DeleteEntityPlanParticipation;
+
+public record DeleteEntityPlanParticipationCommand(Guid Id) : IRequest<Result>;

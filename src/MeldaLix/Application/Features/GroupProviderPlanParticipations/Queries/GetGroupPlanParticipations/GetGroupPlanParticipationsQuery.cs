@@ -1,0 +1,8 @@
+using MediatR;
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Queries.GetGroupPlanParticipations;
+
+public record GetGroupPlanParticipationsQuery(Guid GroupProviderId) : IRequest<IReadOnlyList<GroupPlanParticipationDto>>;
+
+public class GroupPlanParticipationDto : ProviderOwnedParticipationDto;

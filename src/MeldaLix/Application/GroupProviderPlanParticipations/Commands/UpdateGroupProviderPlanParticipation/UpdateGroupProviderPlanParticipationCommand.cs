@@ -1,0 +1,13 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.PlanParticipations;
+using MeldaLix.Domain.Enums;
+
+namespace MeldaLix.Application.GroupProviderPlanParticipations.Commands.UpdateGroupProviderPlanParticipation;
+
+public record UpdateGroupProviderPlanParticipationCommand(
+    Guid Id, Guid? EntityProviderId, Guid PayerId, Guid? PlanId, ParticipationStatus ParticipationStatus,
+    DateTime? EffectiveFrom, DateTime? EffectiveTo, ParticipationSource Source, bool IsActive) : IRequest<Result>, IParticipationFields
+{
+    Guid? IParticipationFields.OwnerId => EntityProviderId;
+}

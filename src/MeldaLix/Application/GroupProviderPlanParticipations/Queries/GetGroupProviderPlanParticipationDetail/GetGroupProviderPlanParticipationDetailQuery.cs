@@ -1,0 +1,9 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.GroupProviderPlanParticipations.Queries.GetGroupProviderPlanParticipationDetail;
+
+public record GetGroupProviderPlanParticipationDetailQuery(Guid Id) : IRequest<Result<GroupProviderPlanParticipationDetailDto>>;
+
+public class GroupProviderPlanParticipationDetailDto : ProviderOwnedParticipationDto;

@@ -1,0 +1,13 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.PlanParticipations;
+using MeldaLix.Domain.Enums;
+
+namespace MeldaLix.Application.RenderingProviderPlanParticipations.Commands.CreateRenderingProviderPlanParticipation;
+
+public record CreateRenderingProviderPlanParticipationCommand(
+    Guid EntityProviderId, Guid PayerId, Guid? PlanId, ParticipationStatus ParticipationStatus,
+    DateTime? EffectiveFrom, DateTime? EffectiveTo, ParticipationSource Source, bool IsActive) : IRequest<Result<Guid>>, IParticipationFields
+{
+    Guid? IParticipationFields.OwnerId => EntityProviderId;
+}

@@ -1,0 +1,9 @@
+using Ardalis.Result;
+using MediatR;
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.RenderingProviderPlanParticipations.Queries.GetRenderingProviderPlanParticipationDetail;
+
+public record GetRenderingProviderPlanParticipationDetailQuery(Guid Id) : IRequest<Result<RenderingProviderPlanParticipationDetailDto>>;
+
+public class RenderingProviderPlanParticipationDetailDto : ProviderOwnedParticipationDto;
