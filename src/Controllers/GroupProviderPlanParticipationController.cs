@@ -29,6 +29,7 @@ namespace MeldaLix.Api.Controllers
     [ApiController]
     [Route("api/group-provider-plan-participations")]
     [Produces("application/json")]
+    [Microsoft.AspNetCore.Authorization.Authorize]
     public sealed class GroupProviderPlanParticipationController : ApiControllerBase
     {
         /// <summary>

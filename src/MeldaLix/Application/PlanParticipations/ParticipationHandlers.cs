@@ -59,8 +59,9 @@ public abstract class ParticipationHandlers<T, TList, TDetail>(IApplicationDbCon
             CreatedAt = p.CreatedAt, CreatedBy = p.CreatedBy, UpdatedAt = p.UpdatedAt, UpdatedBy = p.UpdatedBy
         };
         var p = shape.Parameters[0];
-        var body = ReplacingExpressionVisitor.Replace(shape.Parameters[1], ReplacingExpressionVisitor.Replace(OwnerId.Parameters[0], p, OwnerId.Body), shape.Body);
-        body = ReplacingExpressionVisitor.Replace(shape.Parameters[2], ReplacingExpressionVisitor.Replace(OwnerName.Parameters[0], p, OwnerName.Body), body);
+        var (ownerId, ownerName) = (OwnerId, OwnerName); // each read builds a new lambda
+        var body = ReplacingExpressionVisitor.Replace(shape.Parameters[1], ReplacingExpressionVisitor.Replace(ownerId.Parameters[0], p, ownerId.Body), shape.Body);
+        body = ReplacingExpressionVisitor.Replace(shape.Parameters[2], ReplacingExpressionVisitor.Replace(ownerName.Parameters[0], p, ownerName.Body), body);
         return Set.AsNoTracking().Where(x => x.OrganizationId == organizationId).Select(Expression.Lambda<Func<T, TDto>>(body, p));
     }
 

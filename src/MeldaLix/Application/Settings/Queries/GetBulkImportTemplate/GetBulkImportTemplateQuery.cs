@@ -28,7 +28,8 @@ public class GetBulkImportTemplateQueryHandler : IRequestHandler<GetBulkImportTe
             ?? throw new NotFoundException(nameof(SettingsImportType), request.ImportType.ToString());
 
         using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet(request.ImportType.ToString());
+        var name = request.ImportType.ToString();
+        var sheet = workbook.AddWorksheet(name[..Math.Min(name.Length, 31)]); // Excel allows 31 characters
         for (var i = 0; i < importer.Columns.Count; i++)
             sheet.Cell(1, i + 1).Value = importer.Columns[i];
         sheet.Row(1).Style.Font.Bold = true;
