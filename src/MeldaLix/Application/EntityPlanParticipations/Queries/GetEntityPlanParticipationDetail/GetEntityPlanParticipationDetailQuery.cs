@@ -5,5 +5,3 @@ using MeldaLix.Application.PlanParticipations;
 namespace MeldaLix.Application.EntityPlanParticipations.Queries.GetEntityPlanParticipationDetail;
 
 public record GetEntityPlanParticipationDetailQuery(Guid Id) : IRequest<Result<EntityPlanParticipationDetailDto>>;
-
-public class EntityPlanParticipationDetailDto : EntityOwnedParticipationDto;

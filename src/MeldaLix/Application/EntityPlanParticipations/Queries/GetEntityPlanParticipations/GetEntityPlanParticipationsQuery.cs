@@ -15,5 +15,3 @@ public record GetEntityPlanParticipationsQuery(
     Guid? IParticipationListQuery.OwnerId => EntityId;
     string? IParticipationListQuery.FilterOwner => FilterEntity;
 }
-
-public class EntityPlanParticipationListItemDto : EntityOwnedParticipationDto;

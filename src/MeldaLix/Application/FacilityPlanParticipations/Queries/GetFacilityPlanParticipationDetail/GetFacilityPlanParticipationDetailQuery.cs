@@ -5,5 +5,3 @@ using MeldaLix.Application.PlanParticipations;
 namespace MeldaLix.Application.FacilityPlanParticipations.Queries.GetFacilityPlanParticipationDetail;
 
 public record GetFacilityPlanParticipationDetailQuery(Guid Id) : IRequest<Result<FacilityPlanParticipationDetailDto>>;
-
-public class FacilityPlanParticipationDetailDto : FacilityOwnedParticipationDto;

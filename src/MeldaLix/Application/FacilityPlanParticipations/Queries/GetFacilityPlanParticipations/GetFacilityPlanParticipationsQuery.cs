@@ -15,5 +15,3 @@ public record GetFacilityPlanParticipationsQuery(
     Guid? IParticipationListQuery.OwnerId => FacilityId;
     string? IParticipationListQuery.FilterOwner => FilterFacility;
 }
-
-public class FacilityPlanParticipationListItemDto : FacilityOwnedParticipationDto;

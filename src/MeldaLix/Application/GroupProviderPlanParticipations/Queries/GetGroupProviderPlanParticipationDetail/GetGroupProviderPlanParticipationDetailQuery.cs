@@ -5,5 +5,3 @@ using MeldaLix.Application.PlanParticipations;
 namespace MeldaLix.Application.GroupProviderPlanParticipations.Queries.GetGroupProviderPlanParticipationDetail;
 
 public record GetGroupProviderPlanParticipationDetailQuery(Guid Id) : IRequest<Result<GroupProviderPlanParticipationDetailDto>>;
-
-public class GroupProviderPlanParticipationDetailDto : ProviderOwnedParticipationDto;

@@ -15,5 +15,3 @@ public record GetGroupProviderPlanParticipationsQuery(
     Guid? IParticipationListQuery.OwnerId => EntityProviderId;
     string? IParticipationListQuery.FilterOwner => FilterProvider;
 }
-
-public class GroupProviderPlanParticipationListItemDto : ProviderOwnedParticipationDto;

@@ -5,5 +5,3 @@ using MeldaLix.Application.PlanParticipations;
 namespace MeldaLix.Application.RenderingProviderPlanParticipations.Queries.GetRenderingProviderPlanParticipationDetail;
 
 public record GetRenderingProviderPlanParticipationDetailQuery(Guid Id) : IRequest<Result<RenderingProviderPlanParticipationDetailDto>>;
-
-public class RenderingProviderPlanParticipationDetailDto : ProviderOwnedParticipationDto;

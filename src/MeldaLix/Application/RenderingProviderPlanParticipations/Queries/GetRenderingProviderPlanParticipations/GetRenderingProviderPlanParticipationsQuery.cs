@@ -19,5 +19,3 @@ public record GetRenderingProviderPlanParticipationsQuery(
     DateTime? IParticipationListQuery.FilterEffectiveToFrom => FilterEffectiveToStart;
     DateTime? IParticipationListQuery.FilterEffectiveToTo => FilterEffectiveToEnd;
 }
-
-public class RenderingProviderPlanParticipationListItemDto : ProviderOwnedParticipationDto;

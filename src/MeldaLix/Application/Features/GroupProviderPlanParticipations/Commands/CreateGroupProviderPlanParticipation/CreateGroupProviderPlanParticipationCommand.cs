@@ -11,5 +11,3 @@ public record CreateGroupProviderPlanParticipationCommand(
 {
     Guid? IParticipationFields.OwnerId => EntityProviderId;
 }
-
-public record CreateGroupProviderPlanParticipationResult(Guid Id);

@@ -11,5 +11,3 @@ public record UpdateGroupProviderPlanParticipationCommand(
 {
     Guid? IParticipationFields.OwnerId => EntityProviderId;
 }
-
-public record UpdateGroupProviderPlanParticipationResult(Guid Id);

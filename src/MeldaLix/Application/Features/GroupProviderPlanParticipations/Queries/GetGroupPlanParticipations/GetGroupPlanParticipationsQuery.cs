@@ -4,5 +4,3 @@ using MeldaLix.Application.PlanParticipations;
 namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Queries.GetGroupPlanParticipations;
 
 public record GetGroupPlanParticipationsQuery(Guid GroupProviderId) : IRequest<IReadOnlyList<GroupPlanParticipationDto>>;
-
-public class GroupPlanParticipationDto : ProviderOwnedParticipationDto;

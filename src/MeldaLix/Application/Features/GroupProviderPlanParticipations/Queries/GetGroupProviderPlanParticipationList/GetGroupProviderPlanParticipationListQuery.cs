@@ -14,6 +14,3 @@ public record GetGroupProviderPlanParticipationListQuery(
     int IParticipationListQuery.PageNumber => Page ?? 1;
     int IParticipationListQuery.PageSize => PageSize ?? 10;
 }
-
-public class GetGroupProviderPlanParticipationListResult(IReadOnlyCollection<GroupProviderPlanParticipationListItemDto> items, int count, int pageNumber, int pageSize)
-    : PaginatedList<GroupProviderPlanParticipationListItemDto>(items, count, pageNumber, pageSize);

@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.EntityPlanParticipations.Queries.GetEntityPlanParticipationDetail;
+
+public class EntityPlanParticipationDetailDto : EntityOwnedParticipationDto;

@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.FacilityPlanParticipations.Queries.GetFacilityPlanParticipationDetail;
+
+public class FacilityPlanParticipationDetailDto : FacilityOwnedParticipationDto;

@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.FacilityPlanParticipations.Queries.GetFacilityPlanParticipations;
+
+public class FacilityPlanParticipationListItemDto : FacilityOwnedParticipationDto;

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Commands.CreateGroupProviderPlanParticipation;
+
+public record CreateGroupProviderPlanParticipationResult(Guid Id);

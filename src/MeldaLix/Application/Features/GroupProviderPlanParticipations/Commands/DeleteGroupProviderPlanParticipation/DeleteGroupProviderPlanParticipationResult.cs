@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Commands.DeleteGroupProviderPlanParticipation;
+
+public record DeleteGroupProviderPlanParticipationResult(Guid Id, bool Deleted);

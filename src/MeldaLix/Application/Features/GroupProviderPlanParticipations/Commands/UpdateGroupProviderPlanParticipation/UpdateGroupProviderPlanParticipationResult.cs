@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Commands.UpdateGroupProviderPlanParticipation;
+
+public record UpdateGroupProviderPlanParticipationResult(Guid Id);

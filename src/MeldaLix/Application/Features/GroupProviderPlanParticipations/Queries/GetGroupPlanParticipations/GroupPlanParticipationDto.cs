@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Queries.GetGroupPlanParticipations;
+
+public class GroupPlanParticipationDto : ProviderOwnedParticipationDto;

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Features.GroupProviderPlanParticipations.Queries.GetGroupPractices;
+
+public record GroupPracticeDto(Guid Id, string LegalName, string? GroupNpi);

@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.GroupProviderPlanParticipations.Queries.GetGroupProviderPlanParticipationDetail;
+
+public class GroupProviderPlanParticipationDetailDto : ProviderOwnedParticipationDto;

@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.GroupProviderPlanParticipations.Queries.GetGroupProviderPlanParticipations;
+
+public class GroupProviderPlanParticipationListItemDto : ProviderOwnedParticipationDto;

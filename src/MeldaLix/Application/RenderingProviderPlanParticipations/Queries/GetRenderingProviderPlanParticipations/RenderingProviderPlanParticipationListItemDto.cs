@@ -1,0 +1,5 @@
+using MeldaLix.Application.PlanParticipations;
+
+namespace MeldaLix.Application.RenderingProviderPlanParticipations.Queries.GetRenderingProviderPlanParticipations;
+
+public class RenderingProviderPlanParticipationListItemDto : ProviderOwnedParticipationDto;
