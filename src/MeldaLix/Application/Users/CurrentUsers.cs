@@ -16,4 +16,15 @@ public static class CurrentUsers
             ? context.Users.Include(u => u.Role).FirstOrDefaultAsync(u => u.Id == id, ct)
             : Task.FromResult<User?>(null);
     }
+
+    /// <summary>
+    /// The users a caller may act on by id: the caller and the users of the caller's organization (the token's).
+    /// </summary>
+    public static async Task<IQueryable<User>> ReachableAsync(IApplicationDbContext context, IUser currentUser,
+        ICurrentOrganizationIdProvider currentOrg, CancellationToken ct)
+    {
+        var orgId = await currentOrg.GetCurrentOrganizationIdAsync(ct);
+        Guid? callerId = Guid.TryParse(currentUser.Id, out var id) ? id : null;
+        return context.Users.Where(u => u.Id == callerId || (orgId != null && u.OrganizationId == orgId));
+    }
 }

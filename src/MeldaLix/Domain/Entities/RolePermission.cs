@@ -4,6 +4,9 @@ namespace MeldaLix.Domain.Entities;
 
 public class RolePermission : BaseAuditableEntity
 {
+    /// <summary>The values VisibilityLevel takes (the visibility-levels lookup lists them).</summary>
+    public static readonly string[] VisibilityLevels = ["Own", "Team", "Organization"];
+
     public Guid RoleId { get; set; }
     public Guid ModuleId { get; set; }
     public Module? Module { get; set; }

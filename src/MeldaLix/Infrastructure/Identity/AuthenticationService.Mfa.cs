@@ -1,6 +1,7 @@
 using Ardalis.Result;
 using MeldaLix.Admin.Domain.Enums;
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Users;
 using MeldaLix.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,17 +15,16 @@ public partial class AuthenticationService
 {
     public async Task<Result> EnrollMfaViaEmailAsync(string userId, CancellationToken cancellationToken)
     {
-        var user = await FindByIdAsync(userId, cancellationToken);
         // The caller enrolls themself or a user of their own organization.
-        var callerOrg = Guid.TryParse(_currentUser.Id, out var callerId)
-            ? await _db.Users.Where(u => u.Id == callerId).Select(u => u.OrganizationId).FirstOrDefaultAsync(cancellationToken)
+        var user = Guid.TryParse(userId, out var id)
+            ? await (await CurrentUsers.ReachableAsync(_db, _currentUser, _currentOrg, cancellationToken)).FirstOrDefaultAsync(u => u.Id == id, cancellationToken)
             : null;
-        if (user is null || (user.Id != callerId && (callerOrg is null || user.OrganizationId != callerOrg)))
+        if (user is null)
             return Result.NotFound();
         if (user.MfaMethod == MfaMethod.Email)
             return Result.Conflict("E-mail MFA is already enrolled.");
         user.MfaMethod = MfaMethod.Email;
-        _db.MfaAuditLogs.Add(MfaAuditLog.For(user, MfaCodes.EmailEnrolled, callerId));
+        _db.MfaAuditLogs.Add(MfaAuditLog.For(user, MfaCodes.EmailEnrolled, Guid.TryParse(_currentUser.Id, out var callerId) ? callerId : null));
         await _db.SaveChangesAsync(cancellationToken);
         return Result.Success();
     }

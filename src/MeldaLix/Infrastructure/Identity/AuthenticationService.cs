@@ -25,13 +25,15 @@ public partial class AuthenticationService : IAuthenticationService
     private readonly IApplicationDbContext _db;
     private readonly IEmailSender _mail;
     private readonly IUser _currentUser;
+    private readonly ICurrentOrganizationIdProvider _currentOrg;
     private readonly JwtOptions _jwt;
 
-    public AuthenticationService(IApplicationDbContext db, IEmailSender mail, IUser currentUser, IOptions<JwtOptions> jwt)
+    public AuthenticationService(IApplicationDbContext db, IEmailSender mail, IUser currentUser, ICurrentOrganizationIdProvider currentOrg, IOptions<JwtOptions> jwt)
     {
         _db = db;
         _mail = mail;
         _currentUser = currentUser;
+        _currentOrg = currentOrg;
         _jwt = jwt.Value;
     }
 

@@ -1,6 +1,7 @@
 using Ardalis.Result;
 using MeldaLix.Admin.Domain.Enums;
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Users;
 using MeldaLix.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,12 +15,8 @@ public class AuthenticatorService(IApplicationDbContext db, IUser currentUser, I
 {
     private Guid? CallerId => Guid.TryParse(currentUser.Id, out var id) ? id : null;
 
-    private async Task<User?> FindAsync(Guid userId, CancellationToken ct)
-    {
-        var orgId = await currentOrg.GetCurrentOrganizationIdAsync(ct);
-        var callerId = CallerId;
-        return await db.Users.FirstOrDefaultAsync(u => u.Id == userId && (u.Id == callerId || (orgId != null && u.OrganizationId == orgId)), ct);
-    }
+    private async Task<User?> FindAsync(Guid userId, CancellationToken ct) =>
+        await (await CurrentUsers.ReachableAsync(db, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Id == userId, ct);
 
     private async Task<Result> ChangeAsync(Guid userId, Func<User, string?> change, Guid? performedById, string? reason, CancellationToken ct)
     {

@@ -22,18 +22,21 @@ public class GetGeneralAuditLogsQueryHandler(IApplicationDbContext db)
         if (!string.IsNullOrWhiteSpace(request.Action))
             logs = logs.Where(l => l.Action.ToLower() == request.Action.Trim().ToLower());
 
+        // Filter and order on the stored columns; a record built in Select can't be translated to SQL.
         var rows = from l in logs
                    join u in db.Users on l.UserId equals u.Id.ToString() into users
                    from u in users.DefaultIfEmpty()
-                   select new GeneralAuditLogDto(l.Id, l.Timestamp, l.Action, l.EntityName, l.EntityId, l.UserId,
-                       u == null ? null : u.Email, u == null ? null : u.FirstName + " " + u.LastName, l.Changes);
+                   select new { l, u };
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
             var s = "%" + request.Search.Trim() + "%";
-            rows = rows.Where(r => EF.Functions.ILike(r.EntityName, s) || EF.Functions.ILike(r.EntityId, s)
-                || EF.Functions.ILike(r.UserEmail ?? "", s) || EF.Functions.ILike(r.Changes ?? "", s));
+            rows = rows.Where(r => EF.Functions.ILike(r.l.EntityName, s) || EF.Functions.ILike(r.l.EntityId, s)
+                || (r.u != null && EF.Functions.ILike(r.u.Email, s)) || (r.l.Changes != null && EF.Functions.ILike(r.l.Changes, s)));
         }
 
-        return PaginatedList<GeneralAuditLogDto>.CreateAsync(rows.OrderByDescending(r => r.Timestamp), request.PageNumber, request.PageSize, ct);
+        return PaginatedList<GeneralAuditLogDto>.CreateAsync(rows.OrderByDescending(r => r.l.Timestamp)
+            .Select(r => new GeneralAuditLogDto(r.l.Id, r.l.Timestamp, r.l.Action, r.l.EntityName, r.l.EntityId, r.l.UserId,
+                r.u == null ? null : r.u.Email, r.u == null ? null : r.u.FirstName + " " + r.u.LastName, r.l.Changes)),
+            request.PageNumber, request.PageSize, ct);
     }
 }

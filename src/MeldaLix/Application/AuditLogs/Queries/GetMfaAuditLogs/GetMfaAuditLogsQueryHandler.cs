@@ -14,18 +14,21 @@ public class GetMfaAuditLogsQueryHandler(IApplicationDbContext db) : IRequestHan
         if (request.PageNumber < 1 || request.PageSize < 1)
             throw new ValidationException("pageNumber", "Page number and page size must be at least 1.");
 
+        // Filter and order on the stored columns; a record built in Select can't be translated to SQL.
         var rows = from l in db.MfaAuditLogs
                    where l.OrganizationId == request.OrganizationId
                    join u in db.Users on l.UserId equals u.Id into users
                    from u in users.DefaultIfEmpty()
-                   select new MfaAuditLogListItemDto(l.Id, l.CreatedAt, l.UserId, u == null ? null : u.Email,
-                       u == null ? null : u.FirstName + " " + u.LastName, l.Action, !l.Action.EndsWith("Failed"), l.Reason);
+                   select new { l, u };
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
             var s = "%" + request.Search.Trim() + "%";
-            rows = rows.Where(r => EF.Functions.ILike(r.EventType, s) || EF.Functions.ILike(r.Detail ?? "", s)
-                || EF.Functions.ILike(r.UserEmail ?? "", s) || EF.Functions.ILike(r.UserName ?? "", s));
+            rows = rows.Where(r => EF.Functions.ILike(r.l.Action, s) || (r.l.Reason != null && EF.Functions.ILike(r.l.Reason, s))
+                || (r.u != null && (EF.Functions.ILike(r.u.Email, s) || EF.Functions.ILike(r.u.FirstName + " " + r.u.LastName, s))));
         }
-        return PaginatedList<MfaAuditLogListItemDto>.CreateAsync(rows.OrderByDescending(r => r.Timestamp), request.PageNumber, request.PageSize, ct);
+        return PaginatedList<MfaAuditLogListItemDto>.CreateAsync(rows.OrderByDescending(r => r.l.CreatedAt)
+            .Select(r => new MfaAuditLogListItemDto(r.l.Id, r.l.CreatedAt, r.l.UserId, r.u == null ? null : r.u.Email,
+                r.u == null ? null : r.u.FirstName + " " + r.u.LastName, r.l.Action, !r.l.Action.EndsWith("Failed"), r.l.Reason)),
+            request.PageNumber, request.PageSize, ct);
     }
 }

@@ -6,4 +6,4 @@ namespace MeldaLix.Application.Lookups.Queries.GetVisibilityLevelsLookup;
 
 public record GetVisibilityLevelsLookupQuery : IRequest<List<ValueLabelDto>>;
 
-public class GetVisibilityLevelsLookupQueryHandler() : ValueListHandler<GetVisibilityLevelsLookupQuery>(LookupValues.Of("Own", "Team", "Organization"));
+public class GetVisibilityLevelsLookupQueryHandler() : ValueListHandler<GetVisibilityLevelsLookupQuery>(LookupValues.Of(Domain.Entities.RolePermission.VisibilityLevels));

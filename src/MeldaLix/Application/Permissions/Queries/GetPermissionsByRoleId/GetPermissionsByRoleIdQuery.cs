@@ -1,3 +1,4 @@
+using MeldaLix.Application.Roles;
 using Ardalis.Result;
 using MediatR;
 using MeldaLix.Application.Common.Interfaces;
@@ -10,11 +11,11 @@ public record PermissionDto(Guid ModuleId, int ModuleNumber, string ModuleName, 
 /// <summary>Every module with the role's flags on it (all false where the role has no row).</summary>
 public record GetPermissionsByRoleIdQuery(Guid RoleId) : IRequest<Result<List<PermissionDto>>>;
 
-public class GetPermissionsByRoleIdQueryHandler(IApplicationDbContext context) : IRequestHandler<GetPermissionsByRoleIdQuery, Result<List<PermissionDto>>>
+public class GetPermissionsByRoleIdQueryHandler(IApplicationDbContext context, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<GetPermissionsByRoleIdQuery, Result<List<PermissionDto>>>
 {
     public async Task<Result<List<PermissionDto>>> Handle(GetPermissionsByRoleIdQuery request, CancellationToken ct)
     {
-        if (!await context.Roles.AnyAsync(r => r.Id == request.RoleId, ct)) return Result.NotFound();
+        if (!await (await CallerRoles.OfCallerAsync(context, currentOrg, ct)).AnyAsync(r => r.Id == request.RoleId, ct)) return Result.NotFound();
         var rows = await context.RolePermissions.AsNoTracking().Where(p => p.RoleId == request.RoleId).ToListAsync(ct);
         var modules = await context.Modules.AsNoTracking().OrderBy(m => m.Number).ToListAsync(ct);
         return modules.Select(m => rows.FirstOrDefault(p => p.ModuleId == m.Id) is { } p

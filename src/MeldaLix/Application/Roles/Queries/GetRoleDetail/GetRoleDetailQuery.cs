@@ -1,3 +1,4 @@
+using MeldaLix.Application.Roles;
 using Ardalis.Result;
 using MediatR;
 using MeldaLix.Application.Common.Interfaces;
@@ -10,11 +11,11 @@ public record RoleDetailDto(Guid Id, string Name, string? Description, Guid? Org
 
 public record GetRoleDetailQuery(Guid Id) : IRequest<Result<RoleDetailDto>>;
 
-public class GetRoleDetailQueryHandler(IApplicationDbContext context, ISender sender) : IRequestHandler<GetRoleDetailQuery, Result<RoleDetailDto>>
+public class GetRoleDetailQueryHandler(IApplicationDbContext context, ISender sender, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<GetRoleDetailQuery, Result<RoleDetailDto>>
 {
     public async Task<Result<RoleDetailDto>> Handle(GetRoleDetailQuery request, CancellationToken ct)
     {
-        var role = await context.Roles.AsNoTracking().FirstOrDefaultAsync(r => r.Id == request.Id, ct);
+        var role = await (await CallerRoles.OfCallerAsync(context, currentOrg, ct)).AsNoTracking().FirstOrDefaultAsync(r => r.Id == request.Id, ct);
         if (role is null) return Result.NotFound();
         var permissions = await sender.Send(new GetPermissionsByRoleIdQuery(role.Id), ct);
         return new RoleDetailDto(role.Id, role.Name, role.Description, role.OrganizationId, permissions.Value);

@@ -7,11 +7,11 @@ namespace MeldaLix.Application.Users.Commands.DeleteUser;
 
 public record DeleteUserCommand(Guid Id) : IRequest<Result>;
 
-public class DeleteUserCommandHandler(IApplicationDbContext context) : IRequestHandler<DeleteUserCommand, Result>
+public class DeleteUserCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<DeleteUserCommand, Result>
 {
     public async Task<Result> Handle(DeleteUserCommand request, CancellationToken ct)
     {
-        var user = await context.Users.FirstOrDefaultAsync(u => u.Id == request.Id, ct);
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Id == request.Id, ct);
         if (user is null) return Result.NotFound();
         context.Users.Remove(user);
         await context.SaveChangesAsync(ct);

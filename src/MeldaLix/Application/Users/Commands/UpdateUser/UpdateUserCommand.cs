@@ -10,11 +10,11 @@ public record UpdateUserCommand(
     Guid Id, string? UserName, string Email, Guid? OrganizationId, Guid? RoleId, List<Guid> ModuleIds, UserStatus Status,
     string? NewPassword) : IRequest<Result>;
 
-public class UpdateUserCommandHandler(IApplicationDbContext context) : IRequestHandler<UpdateUserCommand, Result>
+public class UpdateUserCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<UpdateUserCommand, Result>
 {
     public async Task<Result> Handle(UpdateUserCommand request, CancellationToken ct)
     {
-        var user = await context.Users.Include(u => u.ModuleAccess).FirstOrDefaultAsync(u => u.Id == request.Id, ct);
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).Include(u => u.ModuleAccess).FirstOrDefaultAsync(u => u.Id == request.Id, ct);
         if (user is null) return Result.NotFound();
         if (string.IsNullOrWhiteSpace(request.Email) || !request.Email.Contains('@'))
             return Result.Invalid(new ValidationError("Email", "A valid email is required."));

@@ -8,11 +8,11 @@ namespace MeldaLix.Application.Users.Queries.GetUserDetail;
 
 public record GetUserDetailQuery(Guid Id) : IRequest<Result<UserDetailDto>>;
 
-public class GetUserDetailQueryHandler(IApplicationDbContext context) : IRequestHandler<GetUserDetailQuery, Result<UserDetailDto>>
+public class GetUserDetailQueryHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<GetUserDetailQuery, Result<UserDetailDto>>
 {
     public async Task<Result<UserDetailDto>> Handle(GetUserDetailQuery request, CancellationToken ct)
     {
-        var dto = await context.Users.Where(u => u.Id == request.Id).Select(ToDto).FirstOrDefaultAsync(ct);
+        var dto = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).Where(u => u.Id == request.Id).Select(ToDto).FirstOrDefaultAsync(ct);
         return dto is null ? Result.NotFound() : dto;
     }
 

@@ -1,3 +1,4 @@
+using MeldaLix.Application.Users;
 using Ardalis.Result;
 using MediatR;
 using MeldaLix.Application.Common.Interfaces;
@@ -12,12 +13,12 @@ public record DeleteUserCommand : IRequest<Result<int>>
     public string TargetUserType { get; init; } = "User";
 }
 
-public class DeleteUserCommandHandler(IApplicationDbContext context) : IRequestHandler<DeleteUserCommand, Result<int>>
+public class DeleteUserCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<DeleteUserCommand, Result<int>>
 {
     public async Task<Result<int>> Handle(DeleteUserCommand request, CancellationToken ct)
     {
         var admin = request.TargetUserType == "AdminUser";
-        var user = await context.Users.FirstOrDefaultAsync(u => u.Number == request.UserId && u.IsAdminUser == admin, ct);
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Number == request.UserId && u.IsAdminUser == admin, ct);
         if (user is null) return Result.NotFound($"{request.TargetUserType} {request.UserId} not found.");
         context.Users.Remove(user);
         await context.SaveChangesAsync(ct);

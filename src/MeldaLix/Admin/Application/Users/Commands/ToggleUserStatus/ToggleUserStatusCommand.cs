@@ -1,3 +1,4 @@
+using MeldaLix.Application.Users;
 using Ardalis.Result;
 using MediatR;
 using MeldaLix.Application.Common.Interfaces;
@@ -13,11 +14,11 @@ public record ToggleUserStatusCommand : IRequest<Result<AdminUserDto>>
     public UserStatus? Status { get; init; }
 }
 
-public class ToggleUserStatusCommandHandler(IApplicationDbContext context) : IRequestHandler<ToggleUserStatusCommand, Result<AdminUserDto>>
+public class ToggleUserStatusCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<ToggleUserStatusCommand, Result<AdminUserDto>>
 {
     public async Task<Result<AdminUserDto>> Handle(ToggleUserStatusCommand request, CancellationToken ct)
     {
-        var user = await context.Users.FirstOrDefaultAsync(u => u.Number == request.AdminUserId && u.IsAdminUser, ct);
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Number == request.AdminUserId && u.IsAdminUser, ct);
         if (user is null) return Result.NotFound($"Admin user {request.AdminUserId} not found.");
         user.Status = user.Status == UserStatus.Active ? UserStatus.Suspended : UserStatus.Active;
         await context.SaveChangesAsync(ct);

@@ -1,3 +1,4 @@
+using MeldaLix.Application.Users;
 using Ardalis.Result;
 using MediatR;
 using MeldaLix.Application.Common.Interfaces;
@@ -17,11 +18,11 @@ public record UpdateAdminUserCommand : IRequest<Result<AdminUserDto>>
     public Guid? OrganizationId { get; init; }
 }
 
-public class UpdateAdminUserCommandHandler(IApplicationDbContext context) : IRequestHandler<UpdateAdminUserCommand, Result<AdminUserDto>>
+public class UpdateAdminUserCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<UpdateAdminUserCommand, Result<AdminUserDto>>
 {
     public async Task<Result<AdminUserDto>> Handle(UpdateAdminUserCommand r, CancellationToken ct)
     {
-        var user = await context.Users.FirstOrDefaultAsync(u => u.Number == r.AdminUserId && u.IsAdminUser, ct);
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Number == r.AdminUserId && u.IsAdminUser, ct);
         if (user is null) return Result.NotFound($"Admin user {r.AdminUserId} not found.");
         if (r.Email != null)
         {
