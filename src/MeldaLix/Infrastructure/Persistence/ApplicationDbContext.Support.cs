@@ -11,6 +11,8 @@ public partial class ApplicationDbContext
     public DbSet<SupportRequest> SupportRequests => Set<SupportRequest>();
     public DbSet<AuditLog> AuditLogs => Set<AuditLog>();
 
+    private static readonly string[] SessionStamps = [nameof(User.LastAccessAt), nameof(User.UpdatedAt), nameof(User.UpdatedBy)];
+
     /// <summary>Adds an AuditLog row for every added, modified or deleted auditable record.</summary>
     private async Task AddAuditLogsAsync(DateTime now, CancellationToken ct)
     {
@@ -22,6 +24,9 @@ public partial class ApplicationDbContext
             var props = e.Properties.Where(p => e.State != EntityState.Modified || p.IsModified)
                 .Where(p => p.Metadata.Name != nameof(User.PasswordHash))
                 .ToDictionary(p => p.Metadata.Name, p => e.State == EntityState.Deleted ? p.OriginalValue : p.CurrentValue);
+            // The inactivity stamp each signed-in request writes is no change worth a row.
+            if (e.State == EntityState.Modified && props.Keys.All(SessionStamps.Contains))
+                continue;
             var org = e.Entity is Organization o ? o.Id
                 : e.Metadata.FindProperty("OrganizationId") is { } op ? e.Property(op.Name).CurrentValue as Guid? ?? claimOrg : claimOrg;
             AuditLogs.Add(new AuditLog
