@@ -11,6 +11,13 @@ public partial class ApplicationDbContext
     public DbSet<SupportRequest> SupportRequests => Set<SupportRequest>();
     public DbSet<AuditLog> AuditLogs => Set<AuditLog>();
 
+    /// <summary>Passwords, tokens, keys and codes: any organization member may read the audit log.</summary>
+    private static readonly HashSet<string> Secrets =
+    [
+        nameof(User.PasswordHash), nameof(User.VerificationToken), nameof(User.PasswordResetToken), nameof(User.PasswordSetupToken),
+        nameof(User.RefreshTokenHash), nameof(User.AuthenticatorKey), nameof(User.MfaEmailCode), nameof(User.ResetPasskeyHash),
+    ];
+
     private static readonly string[] SessionStamps = [nameof(User.LastAccessAt), nameof(User.UpdatedAt), nameof(User.UpdatedBy)];
 
     /// <summary>Adds an AuditLog row for every added, modified or deleted auditable record.</summary>
@@ -22,7 +29,7 @@ public partial class ApplicationDbContext
         foreach (var e in entries)
         {
             var props = e.Properties.Where(p => e.State != EntityState.Modified || p.IsModified)
-                .Where(p => p.Metadata.Name != nameof(User.PasswordHash))
+                .Where(p => !Secrets.Contains(p.Metadata.Name))
                 .ToDictionary(p => p.Metadata.Name, p => e.State == EntityState.Deleted ? p.OriginalValue : p.CurrentValue);
             // The inactivity stamp each signed-in request writes is no change worth a row.
             if (e.State == EntityState.Modified && props.Keys.All(SessionStamps.Contains))
