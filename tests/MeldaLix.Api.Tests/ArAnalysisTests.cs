@@ -168,6 +168,8 @@ public class ArAnalysisTests(ApiFactory factory)
 
         var id = await CreateSessionAsync(client, "ClaimId,DateOfService,PayerName,FacilityName,CptCode,BilledAmount,PaidAmount\nC1,2025-01-05,Acme Health,ASC One,99213,300,50\nC2,2025-01-06,Acme Health,,99213,300,50\n");
         await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        Assert.Equal("1 row(s) need attention at the FacilityParticipation stage.", (await StatusAsync(client, id)).GetProperty("message").GetString());
+        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/skip", null));
         await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 1 }), HttpStatusCode.NoContent);
         await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
         var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));

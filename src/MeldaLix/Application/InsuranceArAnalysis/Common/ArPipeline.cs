@@ -62,7 +62,14 @@ public static class ArPipeline
                 foreach (var row in rows.Where(r => r.Get("PlanName").Length > 0 && !refs.Plans.ContainsKey(ArReference.Key(r.Get("PlanName")))))
                     Add(row, $"Plan '{row.Get("PlanName")}' is not found among the organization's plans.");
                 break;
-            // Provider and facility participations are not kept by this build, so those checks find nothing.
+            case S.ProviderParticipation:
+                foreach (var row in rows.Where(r => r.Get("ProviderNpi").Length > 0 && !refs.ProviderPayers.Contains(ArReference.Pair(r.Get("ProviderNpi"), r.Get("PayerName")))))
+                    Add(row, $"Provider NPI {row.Get("ProviderNpi")} has no active participation with payer '{row.Get("PayerName")}'.");
+                break;
+            case S.FacilityParticipation:
+                foreach (var row in rows.Where(r => r.Get("FacilityName").Length > 0 && !refs.FacilityPayers.Contains(ArReference.Pair(r.Get("FacilityName"), r.Get("PayerName")))))
+                    Add(row, $"Facility '{row.Get("FacilityName")}' has no active participation with payer '{row.Get("PayerName")}'.");
+                break;
         }
         return rows.Count(r => r.HasIssue(stage));
     }
