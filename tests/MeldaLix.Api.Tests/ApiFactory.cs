@@ -70,6 +70,19 @@ public class ApiFactory : WebApplicationFactory<Program>
     }
 
     /// <summary>Reads the "data" member of the response envelope.</summary>
+    /// <summary>An import upload: the rows (header first) in the first sheet of an xlsx file sent as "file".</summary>
+    public static MultipartFormDataContent Sheet(params string[][] rows)
+    {
+        using var workbook = new ClosedXML.Excel.XLWorkbook();
+        var sheet = workbook.AddWorksheet("Sheet1");
+        for (var r = 0; r < rows.Length; r++)
+            for (var c = 0; c < rows[r].Length; c++)
+                sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+        var stream = new MemoryStream();
+        workbook.SaveAs(stream);
+        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
+    }
+
     public static async Task<JsonElement> DataAsync(HttpResponseMessage response)
     {
         var body = await response.Content.ReadFromJsonAsync<JsonElement>();

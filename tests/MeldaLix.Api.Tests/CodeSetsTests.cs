@@ -108,15 +108,5 @@ public class CodeSetsTests(ApiFactory factory)
 
     private static Guid[] Ids(JsonElement list) => list.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("id").GetGuid()).ToArray();
 
-    private static MultipartFormDataContent Sheet(string[] header, params string[][] rows)
-    {
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Sheet1");
-        foreach (var (row, r) in rows.Prepend(header).Select((row, r) => (row, r)))
-            for (var c = 0; c < row.Length; c++)
-                sheet.Cell(r + 1, c + 1).Value = row[c];
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
-    }
+    private static MultipartFormDataContent Sheet(string[] header, params string[][] rows) => ApiFactory.Sheet([header, .. rows]);
 }

@@ -28,18 +28,6 @@ public class EntitiesTests(ApiFactory factory)
     private static string[] Names(JsonElement page, string field) =>
         page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty(field).GetString()!).ToArray();
 
-    private static MultipartFormDataContent Sheet(params string[][] rows)
-    {
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Import");
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                sheet.Cell(r + 1, c + 1).Value = rows[r][c];
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
-    }
-
     [Fact]
     public async Task Entities_are_created_listed_with_search_sort_paging_read_and_updated()
     {
@@ -126,7 +114,7 @@ public class EntitiesTests(ApiFactory factory)
 
         async Task Import(string url, params string[][] rows)
         {
-            var response = await client.PostAsync(url, Sheet(rows));
+            var response = await client.PostAsync(url, ApiFactory.Sheet(rows));
             Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
             Assert.Equal(rows.Length - 1, (await ApiFactory.DataAsync(response)).GetProperty("rowsImported").GetInt32());
         }
@@ -152,7 +140,7 @@ public class EntitiesTests(ApiFactory factory)
     public async Task Import_with_a_bad_row_saves_nothing_and_names_each_row()
     {
         var (client, _, _) = await factory.CreateSignedInClientAsync();
-        var response = await client.PostAsync("api/EntityProviders/import", Sheet(
+        var response = await client.PostAsync("api/EntityProviders/import", ApiFactory.Sheet(
             ["Provider Name", "NPI", "SSN", "Credential", "Primary Specialty", "Entities", "Active"],
             ["Good", "1234567890", "", "MD", "", "", ""],
             ["", "12", "", "Wizard", "", "Nobody", ""],

@@ -36,18 +36,6 @@ public class FeeSchedulesTests(ApiFactory factory)
     private static async Task<Guid> Create(HttpClient c, string url, object body) =>
         (await Post(c, url, body, Code.Created)) is var d && d.ValueKind == JsonValueKind.Object ? d.GetProperty("id").GetGuid() : d.GetGuid();
 
-    private static MultipartFormDataContent Upload(params string[][] rows)
-    {
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Sheet1");
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                sheet.Cell(r + 1, c + 1).Value = rows[r][c];
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "f.xlsx" } };
-    }
-
     private static string[] Codes(JsonElement page, string field = "scheduleCode") =>
         (page.ValueKind == JsonValueKind.Array ? page : page.GetProperty("items")).EnumerateArray().Select(i => i.GetProperty(field).ToString()).ToArray();
 
@@ -103,8 +91,8 @@ public class FeeSchedulesTests(ApiFactory factory)
 
         Assert.Contains("Percentile_Template", await Text(c.GetAsync($"{Api}/templates/lines?templateType=1")));
         string[] header = ["CPT/HCPCS", "Modifier", "Zip", "Fee Amount", "75th"];
-        Assert.Matches("^400 .*Row 2: Fee Amount must be a number", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload(header, ["99215", "", "", "abc", ""]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/{id}/lines/import", Upload(header, ["99215", "", "", "200", "250"], ["99213", "", "750", "120", ""]))));
+        Assert.Matches("^400 .*Row 2: Fee Amount must be a number", await Text(c.PostAsync($"{Api}/{id}/lines/import", ApiFactory.Sheet(header, ["99215", "", "", "abc", ""]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/{id}/lines/import", ApiFactory.Sheet(header, ["99215", "", "", "200", "250"], ["99213", "", "750", "120", ""]))));
         Assert.Equal(["120", "150", "200"], Codes(await Get(c, $"{Api}/{id}/lines"), "feeAmount"));
         await Delete(c, $"{Api}/lines/{line}");
         await Delete(c, $"{Api}/lines/{line}", Code.NotFound);
@@ -113,8 +101,8 @@ public class FeeSchedulesTests(ApiFactory factory)
         string[] cols = ["Schedule Code", "Category", "State", "Geo Type", "Geo Code", "Geo Name", "Billing Type", "Years", "Quarters",
             "Calculation Model", "Adopt Fee Schedule Id", "Multiplier Pct", "Fallback Category", "Status", "Source", "Notes"];
         string[] row = ["IMP-1", "Clinical Lab", "TX", "State", "TX", "Texas", "Institutional", "2025, 2026", "1,2", "Fixed", "LINES", "5", "", "Inactive", "CMS", ""];
-        Assert.Matches("^400 .*Row 3: Category 'Nope' is not valid", await Text(c.PostAsync($"{Api}/import", Upload(cols, row, [.. row.Select((v, i) => i < 2 ? new[] { "IMP-2", "Nope" }[i] : v)]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/import", Upload(cols, row))));
+        Assert.Matches("^400 .*Row 3: Category 'Nope' is not valid", await Text(c.PostAsync($"{Api}/import", ApiFactory.Sheet(cols, row, [.. row.Select((v, i) => i < 2 ? new[] { "IMP-2", "Nope" }[i] : v)]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{Api}/import", ApiFactory.Sheet(cols, row))));
         Assert.Equal(["2"], Codes(await Get(c, $"{Api}?filterScheduleCode=IMP"), "category"));
     }
 
@@ -155,8 +143,8 @@ public class FeeSchedulesTests(ApiFactory factory)
 
         Assert.Contains("Clinical_Template", await Text(c.GetAsync($"{url}/templates?fsCategory=2")));
         string[] header = ["State", "Zip", "Year", "Locality Code", "Description", "Active"];
-        Assert.Matches("^400 .*Row 2: Geo Code is required", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload(header, ["TX", "7500", "2026", "", "", "maybe"]))));
-        Assert.StartsWith("200", await Text(c.PostAsync($"{url}/import?fsCategory=2", Upload(header, ["TX", "75001", "2026", "0099", "Dallas", "Yes"], ["ma", "2108", "2026", "01", "", "No"]))));
+        Assert.Matches("^400 .*Row 2: Geo Code is required", await Text(c.PostAsync($"{url}/import?fsCategory=2", ApiFactory.Sheet(header, ["TX", "7500", "2026", "", "", "maybe"]))));
+        Assert.StartsWith("200", await Text(c.PostAsync($"{url}/import?fsCategory=2", ApiFactory.Sheet(header, ["TX", "75001", "2026", "0099", "Dallas", "Yes"], ["ma", "2108", "2026", "01", "", "No"]))));
 
         var page = await Get(c, $"{url}?fsCategory=2&sortBy=zip&sortOrder=desc");
         Assert.Equal(["75001", "02108"], Codes(page, "zip"));

@@ -15,18 +15,6 @@ public class PayersTests(ApiFactory factory)
         return (await ApiFactory.DataAsync(response)).GetGuid();
     }
 
-    private static MultipartFormDataContent Sheet(params string[][] rows)
-    {
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Sheet1");
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                sheet.Cell(r + 1, c + 1).Value = rows[r][c];
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
-    }
-
     [Fact]
     public async Task Payers_are_created_listed_detailed_updated_and_bulk_deleted()
     {
@@ -124,20 +112,20 @@ public class PayersTests(ApiFactory factory)
         }
 
         string[] payerHeader = ["Payer Name", "Aliases", "Entity Type", "Insurance Sub Category", "Status"];
-        var bad = await client.PostAsync("/api/Payers/import", Sheet(payerHeader, ["Alpha", "", "Commercial", "", ""], ["", "", "Spaceship", "", ""], ["Alpha", "", "Government", "", ""]));
+        var bad = await client.PostAsync("/api/Payers/import", ApiFactory.Sheet(payerHeader, ["Alpha", "", "Commercial", "", ""], ["", "", "Spaceship", "", ""], ["Alpha", "", "Government", "", ""]));
         Assert.Equal(HttpStatusCode.BadRequest, bad.StatusCode);
         var detail = (await bad.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("detail").GetString()!;
         Assert.Contains("Row 3: Payer Name is required; Entity Type must be one of", detail);
         Assert.Contains("Row 4: Payer 'Alpha' already exists.", detail);
         Assert.False(factory.WithDb(db => db.Payers.Any(p => p.OrganizationId == orgId)));
 
-        var ok = await client.PostAsync("/api/Payers/import", Sheet(payerHeader, ["Alpha", "A", "Commercial", "Medicare", "Active"], ["Beta", "", "Government", "", "Inactive"]));
+        var ok = await client.PostAsync("/api/Payers/import", ApiFactory.Sheet(payerHeader, ["Alpha", "A", "Commercial", "Medicare", "Active"], ["Beta", "", "Government", "", "Inactive"]));
         Assert.Equal(2, (await ApiFactory.DataAsync(ok)).GetProperty("rowsImported").GetInt32());
 
         string[] planHeader = ["Plan Name", "Payer Name", "State", "Aliases", "Plan ID Prefix", "Plan Category", "Plan Type", "Plan Product", "Plan Funding", "Typical Copay", "Typical Deductible", "Status"];
-        var badPlan = await client.PostAsync("/api/Plans/import", Sheet(planHeader, ["P1", "Nobody", "", "", "", "", "", "", "", "ten", "", ""]));
+        var badPlan = await client.PostAsync("/api/Plans/import", ApiFactory.Sheet(planHeader, ["P1", "Nobody", "", "", "", "", "", "", "", "ten", "", ""]));
         Assert.Contains("Row 2: Payer 'Nobody' not found; Typical Copay must be a number.", (await badPlan.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("detail").GetString());
-        var okPlan = await client.PostAsync("/api/Plans/import", Sheet(planHeader, ["P1", "alpha", "TX", "", "", "Medicaid", "", "", "", "10", "", ""], ["P2", "", "", "", "", "", "", "", "", "", "500", ""]));
+        var okPlan = await client.PostAsync("/api/Plans/import", ApiFactory.Sheet(planHeader, ["P1", "alpha", "TX", "", "", "Medicaid", "", "", "", "10", "", ""], ["P2", "", "", "", "", "", "", "", "", "", "500", ""]));
         Assert.Equal(2, (await ApiFactory.DataAsync(okPlan)).GetProperty("rowsImported").GetInt32());
         Assert.Equal("Alpha", factory.WithDb(db => db.Plans.Where(p => p.PlanName == "P1" && p.OrganizationId == orgId).Select(p => p.Payer!.PayerName).Single()));
     }

@@ -93,18 +93,6 @@ public class PlanParticipationsTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"api/FacilityPlanParticipations/{id}")).StatusCode);
     }
 
-    private static MultipartFormDataContent Sheet(params string[][] rows)
-    {
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Sheet1");
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                sheet.Cell(r + 1, c + 1).Value = rows[r][c];
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
-    }
-
     [Theory]
     [InlineData("api/GroupProviderPlanParticipations")]
     [InlineData("api/RenderingProviderPlanParticipations")]
@@ -120,13 +108,13 @@ public class PlanParticipationsTests(ApiFactory factory)
 
         Assert.True((await client.GetAsync($"{url}/templates/import")).IsSuccessStatusCode);
         string[] header = ["Provider NPI", "Payer Name", "Plan Name", "Participation Status", "Effective From", "Effective To", "Source", "Is Active"];
-        var bad = await client.PostAsync($"{url}/import", Sheet(header,
+        var bad = await client.PostAsync($"{url}/import", ApiFactory.Sheet(header,
             ["1234567890", "Acme", "Gold", "InNetwork", "2025-01-01", "", "", "Yes"],
             ["1234567890", "Acme", "Nope", "InNetwork", "2025-03-01", "2025-01-01", "", "Yes"]));
         Assert.Equal(HttpStatusCode.BadRequest, bad.StatusCode);
         Assert.Contains("Row 3", await bad.Content.ReadAsStringAsync());
         Assert.Equal(1, (await GetAsync(client, url)).GetProperty("totalCount").GetInt32());
-        var good = await client.PostAsync($"{url}/import", Sheet(header, ["1234567890", "acme", "gold", "Pending", "2025-01-01", "", "", "No"]));
+        var good = await client.PostAsync($"{url}/import", ApiFactory.Sheet(header, ["1234567890", "acme", "gold", "Pending", "2025-01-01", "", "", "No"]));
         Assert.True(good.IsSuccessStatusCode);
 
         var ids = (await GetAsync(client, url)).GetProperty("items").EnumerateArray().Select(i => i.GetProperty("id").GetGuid()).ToArray();
