@@ -116,6 +116,37 @@ public class ArAnalysisTests(ApiFactory factory)
         Assert.Equal(250m + 10m, report.GetProperty("recoverableAmount").GetDecimal());
     }
     [Fact]
+    public async Task Participation_corrections_are_taken_by_row_number_and_a_payer_alias_is_priced_and_summed_as_its_payer()
+    {
+        var (client, _, _) = await factory.CreateSignedInClientAsync();
+        await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Aetna", aliases = "Aetna Inc", entityType = 0 }), HttpStatusCode.Created);
+        var id = await CreateSessionAsync(client, "ClaimId,DateOfService,PayerName,ProviderNpi,FacilityName,CptCode,BilledAmount,PaidAmount\n"
+            + "C1,2025-01-05,Aetna Inc,1234567890,,99213,100,50\nC2,2025-01-06,Aetna,,Nowhere,99213,100,50\n");
+        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/dry-run", null));
+        Assert.Equal((1, 1), (dry.GetProperty("providerParticipationsNotFound").GetInt32(), dry.GetProperty("facilityParticipationsNotFound").GetInt32()));
+
+        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        Assert.Equal(6, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        await Ok(client.PostAsync($"{P}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n9,\n")), HttpStatusCode.BadRequest);
+        var preview = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n2,\n")));
+        Assert.Equal(1, preview.GetProperty("totalRows").GetInt32());
+        await Ok(client.PostAsync($"{P}/{id}/provider-participation-not-found/resume", null));
+        Assert.Equal(7, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/upload", Csv("RowNumber,FacilityName\n3,\n")));
+        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/resume", null));
+        Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
+
+        var fs = Csv("payerName,serviceTypeCodes,amountCharged,amountAllowed\nAetna,99213,120,110\n", fileName: "fs.csv");
+        fs.Add(new StringContent("1"), "scope");
+        await Ok(client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs));
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 100 }), HttpStatusCode.NoContent);
+        var alias = (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/claim-details"))).GetProperty("items").EnumerateArray().Single(r => r.GetProperty("rowNumber").GetInt32() == 2);
+        Assert.Equal((110m, 60m), (alias.GetProperty("expectedAmount").GetDecimal(), alias.GetProperty("recoverableAmount").GetDecimal()));
+        Assert.Equal("Aetna", Assert.Single((await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"))).GetProperty("byPayer").EnumerateArray()).GetProperty("payerName").GetString());
+    }
+
+    [Fact]
     public async Task Fee_tiers_are_replaced_and_read_and_overlaps_are_refused()
     {
         var (client, _, _) = await factory.CreateSignedInClientAsync();

@@ -68,11 +68,13 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Create(c, $"{Api}/{tx}/lines", Line("99213", 100));
         var clone = await Post(c, $"{V1}/{tx}/clone", null, Code.Created);
         Assert.Equal("TX-PHYS-COPY|5.0000|1", P(await Get(c, $"{Api}/{clone.GetProperty("id")}"), "scheduleCode", "multiplierPct", "lineCount"));
+        var bodyClone = await Post(c, $"{Api}/{tx}/clone", new { scheduleCode = "TX-BODY", geoCode = "TX", geoName = "Texas", years = new[] { 2027 }, quarters = Array.Empty<int>() }, Code.Created);
+        Assert.Equal("0|False|0.0000|[2027]|TX", P(await Get(c, $"{Api}/{bodyClone.GetProperty("id")}"), "category", "status", "multiplierPct", "years", "state"));
         Assert.Equal(["99213"], Codes((await Get(c, $"{V1}/{tx}/print-preview")).GetProperty("lines"), "cptHcpcs"));
 
         await Delete(c, $"{Api}/{tx}", Code.Conflict);
         await Delete(c, $"{V1}/{nat}");
-        await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx, clone.GetProperty("id").GetGuid() } });
+        await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx, clone.GetProperty("id").GetGuid(), bodyClone.GetProperty("id").GetGuid() } });
         Assert.Equal("0", P(await Get(c, Api), "totalCount"));
     }
 

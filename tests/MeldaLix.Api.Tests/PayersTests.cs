@@ -33,6 +33,8 @@ public class PayersTests(ApiFactory factory)
         Assert.True(listResponse.IsSuccessStatusCode, await listResponse.Content.ReadAsStringAsync());
         var list = await ApiFactory.DataAsync(listResponse);
         Assert.Equal(new[] { "Acme Health", "Zen Care" }, list.GetProperty("items").EnumerateArray().Select(p => p.GetProperty("payerName").GetString()));
+        var day = list.GetProperty("items")[0].GetProperty("createdOn").GetDateTime().ToString("yyyy-MM-dd");
+        Assert.Equal(2, (await ApiFactory.DataAsync(await client.GetAsync($"/api/Payers?filterCreatedFrom={day}&filterCreatedTo={day}"))).GetProperty("totalCount").GetInt32());
         var foundResponse = await client.GetAsync("/api/Payers?search=gold&searchField=currentPlanNames");
         Assert.True(foundResponse.IsSuccessStatusCode, await foundResponse.Content.ReadAsStringAsync());
         var found = await ApiFactory.DataAsync(foundResponse);

@@ -39,14 +39,19 @@ public class SecurityTests(ApiFactory factory)
     public async Task Security_settings_are_saved_and_the_inactivity_timeout_ends_idle_sessions()
     {
         var (client, _, callerId) = await factory.CreateSignedInClientAsync();
-        var settings = new { mfaRequiredForAllUsers = false, mfaFrequency = "EveryLogin", inactivityTimeoutMinutes = 5, dailySessionResetEnabled = true };
+        var settings = new { mfaRequiredForAllUsers = false, mfaFrequency = "EveryLogin", inactivityTimeoutMinutes = 1440, dailySessionResetEnabled = true };
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("api/SecurityAccess/settings", settings)).StatusCode);
         var saved = await Data(client.GetAsync("api/SecurityAccess/settings"));
         Assert.Equal("EveryLogin", saved.GetProperty("mfaFrequency").GetString());
-        Assert.Equal(5, saved.GetProperty("inactivityTimeoutMinutes").GetInt32());
+        Assert.Equal(1440, saved.GetProperty("inactivityTimeoutMinutes").GetInt32());
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync("api/SecurityAccess/settings", settings with { mfaFrequency = "Never", inactivityTimeoutMinutes = 0 })).StatusCode);
 
-        factory.WithDb(db => { db.Users.Single(u => u.Id == callerId).LastAccessAt = DateTime.UtcNow.AddMinutes(-6); return db.SaveChanges(); });
+        void LastAccess(DateTime at) => factory.WithDb(db => { db.Users.Single(u => u.Id == callerId).LastAccessAt = at; return db.SaveChanges(); });
+        LastAccess(DateTime.UtcNow.Date.AddSeconds(-1)); // yesterday, within the timeout: the daily reset ends the session
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/SecurityAccess/settings")).StatusCode);
+        LastAccess(DateTime.UtcNow);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("api/SecurityAccess/settings", settings with { inactivityTimeoutMinutes = 5, dailySessionResetEnabled = false })).StatusCode);
+        LastAccess(DateTime.UtcNow.AddMinutes(-6));
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/SecurityAccess/settings")).StatusCode);
     }
 
@@ -64,6 +69,8 @@ public class SecurityTests(ApiFactory factory)
         Assert.True(row.GetProperty("mfaRequired").GetBoolean());
         Assert.True(row.GetProperty("hasResetPasskey").GetBoolean());
         Assert.Equal(3, (await Data(client.GetAsync("api/SecurityAccess/users"))).GetArrayLength());
+        Assert.Equal(1, (await Data(client.GetAsync("api/Users?filterMfaStatus=true"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(2, (await Data(client.GetAsync("api/Users?filterMfaStatus=false"))).GetProperty("totalCount").GetInt32());
 
         Assert.Equal(HttpStatusCode.OK, (await Post(client, $"api/SecurityAccess/users/{userId}/disable-mfa")).StatusCode);
         var log = await Data(client.GetAsync($"api/SecurityAccess/users/{userId}/mfa-logs"));
@@ -167,10 +174,14 @@ public class SecurityTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/Support/contact-support", new { subject = "", description = "x" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/Support/feature-request", new { title = "x", description = " " })).StatusCode);
 
-        using var contact = new MultipartFormDataContent { { new StringContent("Form ticket"), "Subject" }, { new StringContent("Sent as form"), "Description" } };
-        Assert.NotEqual(JsonValueKind.Null, (await Data(client.PostAsync("api/ContactSupport", contact))).GetProperty("id").ValueKind);
-        using var idea = new MultipartFormDataContent { { new StringContent("Form idea"), "Title" }, { new StringContent("Sent as form"), "Description" } };
-        Assert.NotEqual(JsonValueKind.Null, (await Data(client.PostAsync("api/feature-requests", idea))).GetProperty("id").ValueKind);
+        using var contact = new MultipartFormDataContent { { new StringContent("Form ticket"), "Subject" }, { new StringContent("Sent as form"), "Description" },
+            { new ByteArrayContent("note"u8.ToArray()), "Attachments[0].File", "note.txt" } };
+        var ticket = (await Data(client.PostAsync("api/ContactSupport", contact))).GetProperty("id").GetGuid();
+        using var idea = new MultipartFormDataContent { { new StringContent("Form idea"), "Title" }, { new StringContent("Sent as form"), "Description" },
+            { new ByteArrayContent("a"u8.ToArray()), "Attachments", "a.txt" }, { new ByteArrayContent("b"u8.ToArray()), "Attachments", "b.txt" } };
+        var ideaId = (await Data(client.PostAsync("api/feature-requests", idea))).GetProperty("id").GetGuid();
+        Assert.EndsWith("_note.txt", Assert.Single(factory.WithDb(db => db.SupportRequests.Single(r => r.Id == ticket)).AttachmentKeys));
+        Assert.Equal(2, factory.WithDb(db => db.SupportRequests.Single(r => r.Id == ideaId)).AttachmentKeys.Count);
 
         var stored = factory.WithDb(db => db.SupportRequests.Single(r => r.Subject == subject));
         Assert.Equal(callerId, stored.UserId);

@@ -18,9 +18,12 @@ public static class CodeSetQueryExtensions
     public static IQueryable<T> Created<T>(this IQueryable<T> query, string? by, DateTime? from, DateTime? to) where T : BaseAuditableEntity
     {
         var start = from.HasValue ? Utc(from.Value) : (DateTime?)null;
-        var end = to.HasValue ? Utc(to.Value.TimeOfDay == TimeSpan.Zero ? to.Value.AddDays(1) : to.Value.AddTicks(1)) : (DateTime?)null;
+        var end = to.HasValue ? CreatedEnd(to.Value) : (DateTime?)null;
         return query.Like(by, e => e.CreatedBy).When(start.HasValue, e => e.CreatedAt >= start).When(end.HasValue, e => e.CreatedAt < end);
     }
+
+    /// <summary>The (exclusive) end of a created-to filter: a date without time includes its whole (UTC) day.</summary>
+    public static DateTime CreatedEnd(DateTime to) => Utc(to.TimeOfDay == TimeSpan.Zero ? to.AddDays(1) : to.AddTicks(1));
 
     /// <summary>The day of a date filter (DateTime in the query string, DateOnly in the table).</summary>
     public static DateOnly Day(DateTime? value) => DateOnly.FromDateTime(value!.Value);

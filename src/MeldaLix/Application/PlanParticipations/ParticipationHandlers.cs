@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Linq.Expressions;
 using Ardalis.Result;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -87,7 +88,7 @@ public abstract class ParticipationHandlers<T, TList, TDetail>(IApplicationDbCon
         if (r.FilterEffectiveToTo is { } e) q = q.Where(d => d.EffectiveTo <= e.Date);
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) q = q.Where(d => d.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom is { } from) q = q.Where(d => d.CreatedAt >= from.ToUniversalTime());
-        if (r.FilterCreatedTo is { } to) q = q.Where(d => d.CreatedAt <= to.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) q = q.Where(d => d.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
         return q.Search(r.Search, r.SearchField, r.SearchFields, SearchKeys).Sort(r.SortBy, r.SortOrder, SortKeys, d => d.CreatedAt);
     }
 

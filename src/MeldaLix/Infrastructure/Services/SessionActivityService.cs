@@ -5,7 +5,8 @@ namespace MeldaLix.Infrastructure.Services;
 
 /// <summary>
 /// Serves InactivityMiddleware: the timeout is the organization's security setting, and the last
-/// access is stamped on the user row.
+/// access is stamped on the user row. With the organization's daily session reset on, a last access
+/// on an earlier (UTC) day also ends the session.
 /// </summary>
 public class SessionActivityService : ISessionSettingsService, IUserLastAccessService
 {
@@ -26,12 +27,13 @@ public class SessionActivityService : ISessionSettingsService, IUserLastAccessSe
 
     public async Task<InactivityCheckResult> CheckAndUpdateLastAccessAsync(Guid userId, int timeoutMinutes, CancellationToken cancellationToken = default)
     {
-        var user = await _context.Users.FirstOrDefaultAsync(u => u.Id == userId, cancellationToken);
+        var user = await _context.Users.Include(u => u.Organization).FirstOrDefaultAsync(u => u.Id == userId, cancellationToken);
         if (user is null)
             return InactivityCheckResult.SessionInvalid;
 
         var now = DateTime.UtcNow;
-        if (user.LastAccessAt.HasValue && now - user.LastAccessAt.Value > TimeSpan.FromMinutes(timeoutMinutes))
+        if (user.LastAccessAt.HasValue && (now - user.LastAccessAt.Value > TimeSpan.FromMinutes(timeoutMinutes)
+            || user.Organization?.DailySessionResetEnabled == true && user.LastAccessAt.Value.Date < now.Date))
             return InactivityCheckResult.SessionInvalid;
 
         user.LastAccessAt = now;

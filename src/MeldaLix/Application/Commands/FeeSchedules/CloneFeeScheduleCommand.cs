@@ -10,8 +10,10 @@ using Microsoft.EntityFrameworkCore;
 namespace MeldaLix.Application.Commands.FeeSchedules;
 
 /// <summary>
-/// Copies a schedule with its lines; each given value replaces the copied one. The copy's MultiplierPct is 5 (a 5% fee
-/// change) unless given, and its code is the source code with "-COPY" (numbered when taken) unless given.
+/// Copies a schedule with its lines. With a body (UpdateFeeScheduleRequest) the copy takes the body's values: a value
+/// field left out of it gives its default (Physician, inactive, MultiplierPct 0), and only its null fields come from the
+/// source. Without a body the copy takes the source's values and a MultiplierPct of 5 (a 5% fee change), and its code is
+/// the source code with "-COPY" (numbered when taken).
 /// </summary>
 public record CloneFeeScheduleCommand : IRequest<Result<CloneFeeScheduleResult>>
 {

@@ -40,9 +40,16 @@ public abstract class ArSkipHandler<T>(ArWorkspace ws, ArAnalysisPipelineStage s
 public abstract class ArCorrectionsHandler<T>(ArWorkspace ws, ArAnalysisPipelineStage stage, ArSessionFileKind kind, bool resume)
     : IRequestHandler<T, Result> where T : IArFileRequest, IRequest<Result>
 {
-    public async Task<Result> Handle(T request, CancellationToken ct)
+    public async Task<Result> Handle(T request, CancellationToken ct) => (await ArCorrections.TakeAsync(ws, stage, kind, resume, request, ct)).Result;
+}
+
+public static class ArCorrections
+{
+    /// <summary>What ArCorrectionsHandler does, with the number of corrected rows.</summary>
+    public static async Task<(Result Result, int Rows)> TakeAsync(ArWorkspace ws, ArAnalysisPipelineStage stage, ArSessionFileKind kind,
+        bool resume, IArFileRequest request, CancellationToken ct)
     {
-        if (await ws.FindAsync(request.SessionId, ct) is not { } s || !ArPipeline.IsWaitingAt(s, stage)) return Result.NotFound();
+        if (await ws.FindAsync(request.SessionId, ct) is not { } s || !ArPipeline.IsWaitingAt(s, stage)) return (Result.NotFound(), 0);
         var content = await ArWorkspace.BytesAsync(request.File, ct);
         List<ArClaimRow> fixes;
         try
@@ -51,9 +58,9 @@ public abstract class ArCorrectionsHandler<T>(ArWorkspace ws, ArAnalysisPipeline
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            return Result.Invalid(new ValidationError("File", $"'{request.FileName}' is not a readable .xlsx or .csv file."));
+            return (Result.Invalid(new ValidationError("File", $"'{request.FileName}' is not a readable .xlsx or .csv file.")), 0);
         }
-        if (fixes.Count == 0) return Result.Invalid(new ValidationError("File", "The file has no rows."));
+        if (fixes.Count == 0) return (Result.Invalid(new ValidationError("File", "The file has no rows.")), 0);
 
         var rows = ArWorkspace.Rows(s);
         var errors = new List<ValidationError>();
@@ -67,35 +74,23 @@ public abstract class ArCorrectionsHandler<T>(ArWorkspace ws, ArAnalysisPipeline
             foreach (var (column, value) in fix.Values) row.Values[column] = value;
             errors.AddRange(ArSheet.Validate(row).Select(m => new ValidationError("File", $"Row {fix.RowNumber}: {m}")));
         }
-        if (errors.Count > 0) return Result.Invalid(errors);
+        if (errors.Count > 0) return (Result.Invalid(errors), 0);
 
         ArWorkspace.SetRows(s, rows);
         await ws.StoreAsync(s, kind, request.FileName, content, $"{fixes.Count} corrected row(s) uploaded.", stage, ct);
         if (resume) await ArPipeline.RunFromAsync(ws, s, stage, ct);
         await ws.Db.SaveChangesAsync(ct);
-        return Result.Success();
+        return (Result.Success(), fixes.Count);
     }
 }
 
-/// <summary>Stores a participation file for the stage the session waits at and returns its row count for review.</summary>
+/// <summary>Takes the corrected rows of a participation file for the stage the session waits at and returns their count for review.</summary>
 public abstract class ArParticipationUploadHandler<T, TPreview>(ArWorkspace ws, ArAnalysisPipelineStage stage, ArSessionFileKind kind,
     Func<int, string, TPreview> preview) : IRequestHandler<T, Result<TPreview>> where T : IArFileRequest, IRequest<Result<TPreview>>
 {
     public async Task<Result<TPreview>> Handle(T request, CancellationToken ct)
     {
-        if (await ws.FindAsync(request.SessionId, ct) is not { } s || !ArPipeline.IsWaitingAt(s, stage)) return Result.NotFound();
-        var content = await ArWorkspace.BytesAsync(request.File, ct);
-        int rows;
-        try
-        {
-            rows = Math.Max(0, ArSheet.ReadTable(content, request.FileName).Count - 1);
-        }
-        catch (Exception ex) when (ex is not OperationCanceledException)
-        {
-            return Result.Invalid(new ValidationError("File", $"'{request.FileName}' is not a readable .xlsx or .csv file."));
-        }
-        await ws.StoreAsync(s, kind, request.FileName, content, $"Participation file with {rows} row(s) uploaded.", stage, ct);
-        await ws.Db.SaveChangesAsync(ct);
-        return preview(rows, Path.GetFileName(request.FileName));
+        var (result, rows) = await ArCorrections.TakeAsync(ws, stage, kind, false, request, ct);
+        return result.IsSuccess ? preview(rows, Path.GetFileName(request.FileName)) : result;
     }
 }

@@ -121,10 +121,11 @@ public static class ArPipeline
         var byEntity = s.FsMode == FeeScheduleApplicationMode.EntityFeeSchedules;
         foreach (var row in rows)
         {
+            row.Payer = refs.PayerOf(row);
             var commercial = refs.IsCommercial(row);
             var units = ArSheet.TryNumber(row.Get("Units"), out var u) && u > 0 ? u : 1;
             decimal? rate = byEntity ? (entityRates.TryGetValue(row.RowNumber, out var e) ? e : null)
-                : rates.TryGetValue(RateKey(row.Get("PayerName"), row.Get("CptCode")), out var r)
+                : rates.TryGetValue(RateKey(row.Payer, row.Get("CptCode")), out var r)
                 && (s.CustomFeeScheduleScope != CustomFeeScheduleScope.CommercialOnly || commercial) ? r : null;
             var factor = commercial && !byEntity && s.CommercialInStrategy != CommercialInStrategy.Custom ? pct : 1m;
             row.ExpectedAmount = rate is { } x ? Math.Round(x * units * factor, 2) : row.Amount("BilledAmount");
@@ -160,7 +161,7 @@ public static class ArPipeline
             if (commercial && entity.ExpectedCommercialInStrategy == CommercialInStrategy.Custom)
             {
                 var line = entity.CustomLines.FirstOrDefault(l => l.Kind == EntityFeeScheduleAmountKind.ExpectedCommercialIn
-                    && ArReference.Key(l.PayerName) == ArReference.Key(row.Get("PayerName"))
+                    && ArReference.Key(l.PayerName) == ArReference.Key(refs.PayerOf(row))
                     && l.ServiceTypeCodes.Any(c => ArReference.Key(c) == ArReference.Key(row.Get("CptCode"))));
                 if (line?.AmountAllowed is { } allowed) rates[row.RowNumber] = allowed;
                 continue;

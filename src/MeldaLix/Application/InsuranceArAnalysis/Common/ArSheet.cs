@@ -13,6 +13,8 @@ public class ArClaimRow
     public List<ArRowIssue> Issues { get; set; } = new();
     public decimal? ExpectedAmount { get; set; }
     public decimal? RecoverableAmount { get; set; }
+    /// <summary>The organization's payer that PayerName (or its alias) names, set with the figures.</summary>
+    public string? Payer { get; set; }
 
     public string Get(string column) => Values.TryGetValue(column, out var v) ? v : string.Empty;
 

@@ -1,6 +1,7 @@
 using Ardalis.Result;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
 namespace MeldaLix.Application.Support.Common;
@@ -19,9 +20,12 @@ public class SupportSubmissionResult : Result
     }
 }
 
-/// <summary>Base of the two handlers: stores a submission (with attachments) and mails it to Support:Email.</summary>
+/// <summary>
+/// Base of the two handlers: stores a submission (with attachments) and mails it to Support:Email. A file part of a form
+/// post that bound to no attachment (sent without a FileName field) is kept as well, under its own file name.
+/// </summary>
 public abstract class SupportRequestRecorder(IApplicationDbContext db, IFileStorageService files, IEmailSender email,
-    ICurrentOrganizationIdProvider org, IConfiguration configuration)
+    ICurrentOrganizationIdProvider org, IConfiguration configuration, IHttpContextAccessor http)
 {
     public static List<ValidationError> Required(params (string Field, string? Value)[] fields) =>
         fields.Where(f => string.IsNullOrWhiteSpace(f.Value))
@@ -30,7 +34,10 @@ public abstract class SupportRequestRecorder(IApplicationDbContext db, IFileStor
     public async Task<Guid> RecordAsync(SupportRequest request, IReadOnlyList<SupportAttachmentDto>? attachments, CancellationToken ct)
     {
         request.OrganizationId = await org.GetCurrentOrganizationIdAsync(ct);
-        foreach (var a in attachments ?? [])
+        var given = attachments ?? [];
+        var unbound = http.HttpContext?.Request is { HasFormContentType: true } form
+            ? form.Form.Files.Where(f => given.All(a => a.File != f)).Select(f => new SupportAttachmentDto { File = f }) : [];
+        foreach (var a in given.Concat(unbound))
         {
             Stream? content = a.File?.OpenReadStream()
                 ?? (a.ContentBase64 is { Length: > 0 } b64 ? new MemoryStream(Convert.FromBase64String(b64)) : null);

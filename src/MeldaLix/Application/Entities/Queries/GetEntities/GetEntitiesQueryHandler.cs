@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Entities;
@@ -45,7 +46,7 @@ public class GetEntitiesQueryHandler : IRequestHandler<GetEntitiesQuery, Paginat
         if (r.FilterType.HasValue) query = query.Where(e => e.Type == r.FilterType);
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) query = query.Where(e => e.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom.HasValue) query = query.Where(e => e.CreatedAt >= r.FilterCreatedFrom.Value.ToUniversalTime());
-        if (r.FilterCreatedTo.HasValue) query = query.Where(e => e.CreatedAt <= r.FilterCreatedTo.Value.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) query = query.Where(e => e.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
         if (r.EntityProviderId.HasValue) query = query.Where(e => e.Providers.Any(p => p.Id == r.EntityProviderId));
         if (r.EntityLocationId.HasValue) query = query.Where(e => e.Locations.Any(l => l.Id == r.EntityLocationId));
 

@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -67,7 +68,7 @@ public class GetEntityFeeSchedulesQueryHandler(IApplicationDbContext db, ICurren
         if (r.FilterBillableStrategy is { } billable) q = q.Where(s => s.BillableCommercialInStrategy == billable);
         if (r.FilterExpectedStrategy is { } expected) q = q.Where(s => s.ExpectedCommercialInStrategy == expected);
         if (r.FilterCreatedFrom is { } from) q = q.Where(s => s.CreatedAt >= from.ToUniversalTime());
-        if (r.FilterCreatedTo is { } to) q = q.Where(s => s.CreatedAt <= to.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) q = q.Where(s => s.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
         q = GetFeeSchedulesQueryHandler.Contains(q, s => s.Entity!.LegalName, r.FilterEntityName);
         q = GetFeeSchedulesQueryHandler.Contains(q, s => s.Entity!.Dba, r.FilterDba);
         q = GetFeeSchedulesQueryHandler.Contains(q, s => s.CreatedBy, r.FilterCreatedBy);

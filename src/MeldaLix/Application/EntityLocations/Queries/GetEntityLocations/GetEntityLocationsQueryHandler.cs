@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -51,7 +52,7 @@ public class GetEntityLocationsQueryHandler : IRequestHandler<GetEntityLocations
         if (!string.IsNullOrWhiteSpace(r.FilterPhysicalAddress)) query = query.Where(l => l.PhysicalAddress!.ToLower() == r.FilterPhysicalAddress.ToLower());
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) query = query.Where(l => l.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom.HasValue) query = query.Where(l => l.CreatedAt >= r.FilterCreatedFrom.Value.ToUniversalTime());
-        if (r.FilterCreatedTo.HasValue) query = query.Where(l => l.CreatedAt <= r.FilterCreatedTo.Value.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) query = query.Where(l => l.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
 
         var items = query.Search(r.Search, r.SearchField, r.SearchFields, SearchFields)
             .Sort(r.SortBy, r.SortOrder, SortKeys, l => l.CreatedAt)

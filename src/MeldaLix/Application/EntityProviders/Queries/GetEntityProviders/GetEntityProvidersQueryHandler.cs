@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -54,7 +55,7 @@ public class GetEntityProvidersQueryHandler : IRequestHandler<GetEntityProviders
         if (r.FilterPrimarySpecialty.HasValue) query = query.Where(p => p.PrimarySpecialty == r.FilterPrimarySpecialty);
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) query = query.Where(p => p.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom.HasValue) query = query.Where(p => p.CreatedAt >= r.FilterCreatedFrom.Value.ToUniversalTime());
-        if (r.FilterCreatedTo.HasValue) query = query.Where(p => p.CreatedAt <= r.FilterCreatedTo.Value.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) query = query.Where(p => p.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
 
         var items = query.Search(r.Search, r.SearchField, r.SearchFields, SearchFields)
             .Sort(r.SortBy, r.SortOrder, SortKeys, p => p.CreatedAt)

@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -48,7 +49,7 @@ public class GetFacilitiesQueryHandler : IRequestHandler<GetFacilitiesQuery, Pag
         if (!string.IsNullOrWhiteSpace(r.FilterPosCode)) query = query.Where(f => f.PosCode == r.FilterPosCode);
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) query = query.Where(f => f.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom.HasValue) query = query.Where(f => f.CreatedAt >= r.FilterCreatedFrom.Value.ToUniversalTime());
-        if (r.FilterCreatedTo.HasValue) query = query.Where(f => f.CreatedAt <= r.FilterCreatedTo.Value.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) query = query.Where(f => f.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
 
         var items = query.Search(r.Search, r.SearchField, r.SearchFields, SearchFields)
             .Sort(r.SortBy, r.SortOrder, SortKeys, f => f.CreatedAt)

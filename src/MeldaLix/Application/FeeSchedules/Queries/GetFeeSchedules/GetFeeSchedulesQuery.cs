@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Entities;
@@ -84,7 +85,7 @@ public class GetFeeSchedulesQueryHandler(IApplicationDbContext db, ICurrentOrgan
         q = Contains(q, s => s.GeoName, r.FilterGeoName);
         q = Contains(q, s => s.CreatedBy, r.FilterCreatedBy);
         if (r.FilterCreatedFrom is { } from) q = q.Where(s => s.CreatedAt >= from.ToUniversalTime());
-        if (r.FilterCreatedTo is { } to) q = q.Where(s => s.CreatedAt <= to.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) q = q.Where(s => s.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
         q = q.Search(r.Search, r.SearchField, r.SearchFields, SearchFields).Sort(r.SortBy, r.SortOrder, SortKeys, s => s.CreatedAt);
         return await PaginatedList<FeeScheduleDto>.CreateAsync(q.Select(FeeScheduleDto.Projection), r.PageNumber, r.PageSize, ct);
     }

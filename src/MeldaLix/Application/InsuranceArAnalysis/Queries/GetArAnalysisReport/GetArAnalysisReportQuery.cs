@@ -24,7 +24,7 @@ public record ArAnalysisReportDto(Guid SessionId, string PracticeName, DateTimeO
         var rows = ArWorkspace.Rows(s);
         decimal Sum(IEnumerable<ArClaimRow> x, Func<ArClaimRow, decimal> f) => x.Sum(f);
         decimal Balance(ArClaimRow x) => Math.Max(0, x.Amount("BilledAmount") - x.Amount("PaidAmount") - x.Amount("AdjustmentAmount"));
-        var byPayer = rows.GroupBy(x => x.Get("PayerName")).OrderBy(g => g.Key).Select(g => new ArPayerSummaryDto(g.Key,
+        var byPayer = rows.GroupBy(x => x.Payer ?? x.Get("PayerName")).OrderBy(g => g.Key).Select(g => new ArPayerSummaryDto(g.Key,
             g.Select(x => x.Get("ClaimId")).Distinct().Count(), g.Count(), Sum(g, x => x.Amount("BilledAmount")), Sum(g, x => x.Amount("PaidAmount")),
             Sum(g, Balance), Sum(g, x => x.RecoverableAmount ?? 0))).ToList();
         var issues = rows.SelectMany(x => x.Issues.Select(i => new ArStageIssueDto(i.Stage, x.RowNumber, x.Get("ClaimId"), i.Message)))

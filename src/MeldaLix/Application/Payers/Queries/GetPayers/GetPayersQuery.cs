@@ -1,4 +1,5 @@
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Payers.Models;
@@ -38,7 +39,7 @@ public class GetPayersQueryHandler(IApplicationDbContext db) : IRequestHandler<G
         if (!string.IsNullOrWhiteSpace(r.FilterPayerAliases)) q = q.Where(p => EF.Functions.ILike(p.Aliases, QueryHelpers.Like(r.FilterPayerAliases)));
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) q = q.Where(p => p.CreatedBy != null && EF.Functions.ILike(p.CreatedBy, QueryHelpers.Like(r.FilterCreatedBy)));
         if (r.FilterCreatedFrom is { } from) q = q.Where(p => p.CreatedAt >= from.ToUniversalTime());
-        if (r.FilterCreatedTo is { } to) q = q.Where(p => p.CreatedAt <= to.ToUniversalTime());
+        if (r.FilterCreatedTo is { } to) q = q.Where(p => p.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
 
         if (!string.IsNullOrWhiteSpace(r.SearchText))
         {

@@ -2,13 +2,14 @@ using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Support.Common;
 using MeldaLix.Domain.Entities;
 using MediatR;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
 namespace MeldaLix.Application.Support.Commands.SubmitContactSupport;
 
 public class SubmitContactSupportCommandHandler(IApplicationDbContext db, IFileStorageService files, IEmailSender email,
-    ICurrentOrganizationIdProvider org, IConfiguration configuration)
-    : SupportRequestRecorder(db, files, email, org, configuration), IRequestHandler<SubmitContactSupportCommand, SubmitContactSupportResult>
+    ICurrentOrganizationIdProvider org, IConfiguration configuration, IHttpContextAccessor http)
+    : SupportRequestRecorder(db, files, email, org, configuration, http), IRequestHandler<SubmitContactSupportCommand, SubmitContactSupportResult>
 {
     public async Task<SubmitContactSupportResult> Handle(SubmitContactSupportCommand request, CancellationToken ct)
     {

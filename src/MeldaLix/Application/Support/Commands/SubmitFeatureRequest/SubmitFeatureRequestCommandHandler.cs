@@ -2,13 +2,14 @@ using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Support.Common;
 using MeldaLix.Domain.Entities;
 using MediatR;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
 namespace MeldaLix.Application.Support.Commands.SubmitFeatureRequest;
 
 public class SubmitFeatureRequestCommandHandler(IApplicationDbContext db, IFileStorageService files, IEmailSender email,
-    ICurrentOrganizationIdProvider org, IConfiguration configuration)
-    : SupportRequestRecorder(db, files, email, org, configuration), IRequestHandler<SubmitFeatureRequestCommand, SubmitFeatureRequestResult>
+    ICurrentOrganizationIdProvider org, IConfiguration configuration, IHttpContextAccessor http)
+    : SupportRequestRecorder(db, files, email, org, configuration, http), IRequestHandler<SubmitFeatureRequestCommand, SubmitFeatureRequestResult>
 {
     public async Task<SubmitFeatureRequestResult> Handle(SubmitFeatureRequestCommand request, CancellationToken ct)
     {

@@ -1,4 +1,6 @@
 using MediatR;
+using MeldaLix.Admin.Domain.Enums;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.Users.Queries.GetUserDetail;
@@ -36,7 +38,9 @@ public class GetUsersQueryHandler(IApplicationDbContext context) : IRequestHandl
         if (!string.IsNullOrWhiteSpace(q.FilterRoleName)) users = users.Where(u => u.Role != null && EF.Functions.ILike(u.Role.Name, $"%{q.FilterRoleName}%"));
         if (!string.IsNullOrWhiteSpace(q.FilterCreatedBy)) users = users.Where(u => u.CreatedBy != null && EF.Functions.ILike(u.CreatedBy, $"%{q.FilterCreatedBy}%"));
         if (q.FilterCreatedFrom.HasValue) users = users.Where(u => u.CreatedAt >= q.FilterCreatedFrom.Value.ToUniversalTime());
-        if (q.FilterCreatedTo.HasValue) users = users.Where(u => u.CreatedAt <= q.FilterCreatedTo.Value.ToUniversalTime());
+        if (q.FilterCreatedTo is { } to) users = users.Where(u => u.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
+        if (q.FilterMfaStatus is { } mfa)
+            users = users.Where(u => (u.MfaRequired || u.Organization!.MfaRequiredForAllUsers || u.MfaMethod != MfaMethod.None) == mfa);
         if (!string.IsNullOrWhiteSpace(q.FilterModuleIds))
         {
             var ids = q.FilterModuleIds.Split(',').Select(s => Guid.TryParse(s.Trim(), out var g) ? g : Guid.Empty).ToList();
