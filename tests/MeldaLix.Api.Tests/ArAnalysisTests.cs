@@ -80,6 +80,9 @@ public class ArAnalysisTests(ApiFactory factory)
 
         var list = await ApiFactory.DataAsync(await client.GetAsync($"{P}?search=main%20street&sortBy=practiceName"));
         Assert.Equal(1, list.GetProperty("totalCount").GetInt32());
+        var (today, yesterday) = (DateTime.UtcNow.ToString("yyyy-MM-dd"), DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{P}?from={today}&to={today}&filterProcessedTo={today}"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(0, (await ApiFactory.DataAsync(await client.GetAsync($"{P}?to={yesterday}"))).GetProperty("totalCount").GetInt32());
         var (other, _, _) = await factory.CreateSignedInClientAsync();
         Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"{P}/{id}")).StatusCode);
         await Ok(client.PostAsJsonAsync($"{P}/bulk-delete", new { ids = new[] { id } }));

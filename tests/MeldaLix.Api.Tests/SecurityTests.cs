@@ -53,6 +53,10 @@ public class SecurityTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("api/SecurityAccess/settings", settings with { inactivityTimeoutMinutes = 5, dailySessionResetEnabled = false })).StatusCode);
         LastAccess(DateTime.UtcNow.AddMinutes(-6));
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/SecurityAccess/settings")).StatusCode);
+        LastAccess(DateTime.UtcNow);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("api/SecurityAccess/settings", settings with { inactivityTimeoutMinutes = 0 })).StatusCode);
+        LastAccess(DateTime.UtcNow.Date.AddMinutes(-1)); // no timeout: the daily reset alone ends yesterday's session
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/SecurityAccess/settings")).StatusCode);
     }
 
     [Fact]

@@ -6,7 +6,7 @@ namespace MeldaLix.Infrastructure.Services;
 /// <summary>
 /// Serves InactivityMiddleware: the timeout is the organization's security setting, and the last
 /// access is stamped on the user row. With the organization's daily session reset on, a last access
-/// on an earlier (UTC) day also ends the session.
+/// on an earlier (UTC) day also ends the session, with or without a timeout (none is then the longest one).
 /// </summary>
 public class SessionActivityService : ISessionSettingsService, IUserLastAccessService
 {
@@ -21,7 +21,8 @@ public class SessionActivityService : ISessionSettingsService, IUserLastAccessSe
     {
         return await _context.Users
             .Where(u => u.Id == userId && u.Organization != null)
-            .Select(u => u.Organization!.InactivityTimeoutMinutes)
+            .Select(u => u.Organization!.InactivityTimeoutMinutes > 0 || !u.Organization.DailySessionResetEnabled
+                ? u.Organization.InactivityTimeoutMinutes : int.MaxValue)
             .FirstOrDefaultAsync(cancellationToken);
     }
 

@@ -1,5 +1,6 @@
 using Ardalis.Result;
 using MediatR;
+using MeldaLix.Application.CodeSets;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Application.InsuranceArAnalysis.Common;
 using MeldaLix.Application.Payers.Models;
@@ -27,9 +28,9 @@ public class GetArAnalysisSessionsQueryHandler(ArWorkspace ws)
         var q = ws.Db.ARAnalysisSessions.AsNoTracking().Where(s => s.OrganizationId == own);
         if (r.Status is { } status) q = q.Where(s => s.Status == status);
         if (r.From is { } from) q = q.Where(s => s.CreatedAt >= from.ToUniversalTime());
-        if (r.To is { } to) q = q.Where(s => s.CreatedAt <= to.ToUniversalTime());
+        if (r.To is { } to) q = q.Where(s => s.CreatedAt < new DateTimeOffset(CodeSetQueryExtensions.CreatedEnd(to.UtcDateTime)));
         if (r.FilterProcessedFrom is { } pf) q = q.Where(s => s.ProcessedAt >= pf.ToUniversalTime());
-        if (r.FilterProcessedTo is { } pt) q = q.Where(s => s.ProcessedAt <= pt.ToUniversalTime());
+        if (r.FilterProcessedTo is { } pt) q = q.Where(s => s.ProcessedAt < new DateTimeOffset(CodeSetQueryExtensions.CreatedEnd(pt.UtcDateTime)));
         if (!string.IsNullOrWhiteSpace(r.FilterPracticeName)) q = q.Where(s => EF.Functions.ILike(s.PracticeName, QueryHelpers.Like(r.FilterPracticeName)));
         if (!string.IsNullOrWhiteSpace(r.FilterProcessedBy)) q = q.Where(s => s.ProcessedBy != null && EF.Functions.ILike(s.ProcessedBy, QueryHelpers.Like(r.FilterProcessedBy)));
         if (!string.IsNullOrWhiteSpace(r.Search))

@@ -19,8 +19,8 @@ public class UpdateSecuritySettingsCommandHandler(IApplicationDbContext db) : IR
         var frequency = Frequencies.FirstOrDefault(f => string.Equals(f, request.MfaFrequency?.Trim(), StringComparison.OrdinalIgnoreCase));
         if (frequency is null)
             errors.Add(new ValidationError("MfaFrequency", "MfaFrequency must be EveryLogin or OnceEvery24Hours."));
-        if (request.InactivityTimeoutMinutes is < 1 or > 1440)
-            errors.Add(new ValidationError("InactivityTimeoutMinutes", "The inactivity timeout must be between 1 and 1440 minutes."));
+        if (request.InactivityTimeoutMinutes is < 0 or > 1440)
+            errors.Add(new ValidationError("InactivityTimeoutMinutes", "The inactivity timeout must be between 0 (none) and 1440 minutes."));
         if (errors.Count > 0)
             return Result.Invalid(errors);
 
