@@ -56,6 +56,8 @@ public partial class AuthController : BaseApiController
     {
         if (request == null || string.IsNullOrWhiteSpace(request.UserId))
             return BadRequest(new { detail = "UserId is required." });
+        if (!Guid.TryParse(request.UserId, out var userId) || userId.ToString() != _currentUser.Id)
+            return Forbid();
 
         var result = await _authService.EnrollMfaViaEmailAsync(request.UserId, cancellationToken);
         if (result.IsSuccess)
@@ -122,7 +124,7 @@ public partial class AuthController : BaseApiController
     /// Refreshes access token using refresh token.
     /// </summary>
     [HttpPost("refresh-token")]
-    [Authorize]
+    [AllowAnonymous]
     [ProducesResponseType(typeof(TokenResponse), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(401)]

@@ -185,8 +185,12 @@ public partial class FeeSchedulesController : ControllerBase
     [HttpPost("bulk-delete")]
     public async Task<IActionResult> BulkDelete([FromBody] BulkDeleteRequest request, CancellationToken cancellationToken)
     {
+        var errors = new List<string>();
         foreach (var id in request.Ids)
-            await _sender.Send(new DeleteFeeScheduleCommand(id), cancellationToken);
+            if (!(await _sender.Send(new DeleteFeeScheduleCommand(id), cancellationToken)).IsSuccess)
+                errors.Add($"Failed to delete {id}.");
+        if (errors.Count > 0)
+            return ControllerResponseHelpers.BadRequestWithDetail(string.Join(" ", errors));
 
         HttpContext.Items["ApiResponse.Message"] = $"{request.Ids.Count} record(s) deleted successfully.";
         return Ok();

@@ -34,7 +34,7 @@ public class CustomExceptionHandler : IExceptionHandler
     {
         var exceptionType = exception.GetType();
 
-        if (exception is OperationCanceledException)
+        if (exception is OperationCanceledException && httpContext.RequestAborted.IsCancellationRequested)
         {
             await HandleOperationCanceledException(httpContext, exception);
             return true;

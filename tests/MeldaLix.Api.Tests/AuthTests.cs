@@ -43,7 +43,7 @@ public class AuthTests(ApiFactory factory)
         var client = await RegisterAndSignInAsync(email);
         var signIn = await ApiFactory.DataAsync(await client.PostAsJsonAsync("api/Auth/authenticate", new { email, password = Password }));
 
-        var refreshed = await client.PostAsJsonAsync("api/Auth/refresh-token", new { refreshToken = signIn.GetProperty("refreshToken").GetString() });
+        var refreshed = await factory.CreateClient().PostAsJsonAsync("api/Auth/refresh-token", new { refreshToken = signIn.GetProperty("refreshToken").GetString() });
         Assert.Equal(HttpStatusCode.OK, refreshed.StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("api/Auth/logout", null)).StatusCode);

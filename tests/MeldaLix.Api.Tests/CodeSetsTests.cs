@@ -55,6 +55,7 @@ public class CodeSetsTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{url}/{a}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"{url}/{a}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync($"{url}/bulk-delete", new { ids = new[] { b } })).StatusCode);
+        Assert.False((await client.PostAsJsonAsync($"{url}/bulk-delete", new { ids = new[] { b } })).IsSuccessStatusCode);
         Assert.Equal(0, (await ListAsync(client, url)).GetProperty("totalCount").GetInt32());
 
         var template = await client.GetAsync($"{url}/templates/import");

@@ -75,6 +75,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Delete(c, $"{Api}/{tx}", Code.Conflict);
         await Delete(c, $"{V1}/{nat}");
         await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx, clone.GetProperty("id").GetGuid(), bodyClone.GetProperty("id").GetGuid() } });
+        await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx } }, Code.BadRequest);
         Assert.Equal("0", P(await Get(c, Api), "totalCount"));
     }
 

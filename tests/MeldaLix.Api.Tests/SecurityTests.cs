@@ -88,9 +88,11 @@ public class SecurityTests(ApiFactory factory)
     {
         var (admin, _, _) = await factory.CreateSignedInClientAsync();
         var (userId, email) = await CreateUserAsync(admin);
-        Assert.Equal(HttpStatusCode.OK, (await Post(admin, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, (await Post(admin, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await Post(admin, "api/Auth/mfa/enroll-email", new { userId = Guid.NewGuid().ToString() })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Post(admin, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
+        var user = factory.CreateClient();
+        user.DefaultRequestHeaders.Authorization = new("Bearer", (await Data(Post(user, "api/Auth/authenticate", new { email, password = Password }))).GetProperty("accessToken").GetString());
+        Assert.Equal(HttpStatusCode.OK, (await Post(user, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
+        Assert.Equal(HttpStatusCode.Conflict, (await Post(user, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
         await admin.PutAsJsonAsync("api/SecurityAccess/settings", new { mfaRequiredForAllUsers = false, mfaFrequency = "EveryLogin", inactivityTimeoutMinutes = 30 });
 
         var anonymous = factory.CreateClient();
@@ -138,7 +140,7 @@ public class SecurityTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"api/Users/{userId}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await other.DeleteAsync($"api/Users/{userId}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await other.PutAsJsonAsync($"api/Roles/{roleId}", new { name = "Theirs" })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await Post(other, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Post(other, "api/Auth/mfa/enroll-email", new { userId = userId.ToString() })).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Post(other, $"api/SecurityAccess/users/{userId}/enable-mfa")).StatusCode);
         Assert.Equal("Mine", (await Data(owner.GetAsync($"api/Roles/{roleId}"))).GetProperty("name").GetString());
     }

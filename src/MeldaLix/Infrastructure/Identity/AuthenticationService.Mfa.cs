@@ -15,7 +15,7 @@ public partial class AuthenticationService
 {
     public async Task<Result> EnrollMfaViaEmailAsync(string userId, CancellationToken cancellationToken)
     {
-        // The caller enrolls themself or a user of their own organization.
+        // The caller enrolls themself (AuthController holds the id to the caller's own).
         var user = Guid.TryParse(userId, out var id)
             ? await (await CurrentUsers.ReachableAsync(_db, _currentUser, _currentOrg, cancellationToken)).FirstOrDefaultAsync(u => u.Id == id, cancellationToken)
             : null;
