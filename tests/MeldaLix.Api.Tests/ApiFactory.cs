@@ -69,7 +69,6 @@ public class ApiFactory : WebApplicationFactory<Program>
         return (client, organization.Id, user.Id);
     }
 
-    /// <summary>Reads the "data" member of the response envelope.</summary>
     /// <summary>An import upload: the rows (header first) in the first sheet of an xlsx file sent as "file".</summary>
     public static MultipartFormDataContent Sheet(params string[][] rows)
     {
@@ -83,6 +82,7 @@ public class ApiFactory : WebApplicationFactory<Program>
         return new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "file", "import.xlsx" } };
     }
 
+    /// <summary>Reads the "data" member of the response envelope.</summary>
     public static async Task<JsonElement> DataAsync(HttpResponseMessage response)
     {
         var body = await response.Content.ReadFromJsonAsync<JsonElement>();
