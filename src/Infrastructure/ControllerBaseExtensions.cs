@@ -11,11 +11,8 @@ public static class ControllerBaseExtensions
         controller.HttpContext.Items[ApiResponseEnvelopeFilter.MessageKey] = message;
     }
 
-    public static async Task<Guid?> ResolveOrganizationIdAsync(this ControllerBase controller, ICurrentOrganizationIdProvider provider, Guid? OrganizationId, CancellationToken cancellationToken)
+    public static async Task<Guid?> ResolveOrganizationIdAsync(this ControllerBase controller, ICurrentOrganizationIdProvider provider, Guid? organizationId, CancellationToken cancellationToken)
     {
-        var orgIdFromQuery = OrganizationId;
-        var orgIdFromClaims = orgIdFromQuery ?? await provider.GetCurrentOrganizationIdAsync(cancellationToken);
-
-        return orgIdFromClaims;
+        return organizationId ?? await provider.GetCurrentOrganizationIdAsync(cancellationToken);
     }
 }
