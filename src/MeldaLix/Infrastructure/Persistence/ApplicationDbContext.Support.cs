@@ -23,7 +23,7 @@ public partial class ApplicationDbContext
     /// <summary>Adds an AuditLog row for every added, modified or deleted auditable record.</summary>
     private async Task AddAuditLogsAsync(DateTime now, CancellationToken ct)
     {
-        var claimOrg = _user is ICurrentOrganizationIdProvider p ? await p.GetCurrentOrganizationIdAsync(ct) : null;
+        var claimOrg = _user is ICurrentOrganizationIdProvider provider ? await provider.GetCurrentOrganizationIdAsync(ct) : null;
         var entries = ChangeTracker.Entries<BaseAuditableEntity>()
             .Where(e => e.State is EntityState.Added or EntityState.Modified or EntityState.Deleted).ToList();
         foreach (var e in entries)
