@@ -36,16 +36,16 @@ namespace MeldaLix.Api.Controllers;
 /// deleteUser) target the legacy `Users` table and are kept for backwards-
 /// compatibility during the migration.
 ///
-/// The endpoints inside the marker region target V3 `UserProfile`, which is the
+/// The endpoints inside the marker region target `UserProfile`, which is the
 /// user container in the target architecture. ModuleAccess and Profile rows all
-/// FK to UserProfile.Id. New code paths (E02 / E05 / E07) read/write here.
+/// FK to UserProfile.Id. New code paths read/write here.
 ///
 /// As the rest of the system migrates, the legacy endpoints can be retired.
 /// </summary>
 public partial class UsersController
 {
     // ════════════════════════════════════════════════════════════════════════
-    //  V3 ADMIN_USER CREATE (E01 Slice 3)
+    //  ADMIN_USER CREATE
     // ════════════════════════════════════════════════════════════════════════
 
     /// <summary>
@@ -59,13 +59,12 @@ public partial class UsersController
     /// cross-org creation path: even a SuperAdmin in one org cannot create
     /// an AdminUser in a different org via this endpoint.
     ///
-    /// AdminUsers do NOT receive a Profile row at creation — that's a future
-    /// slice. AdminUserModuleAccess and AdminUserPermission rows are created
+    /// AdminUsers do NOT receive a Profile row at creation.
+    /// AdminUserModuleAccess and AdminUserPermission rows are created
     /// per the request.
     ///
     /// Audit trail: WasTemporary, OriginalAdminUserTypeId, AssignmentReason,
-    /// and AssignedByUserId are always stamped by the handler. Future slices
-    /// will rely on those fields for revert flow and SA revert prevention.
+    /// and AssignedByUserId are always stamped by the handler.
     /// </summary>
     [HttpPost("new-admin-users")]
     [Authorize]
@@ -82,7 +81,7 @@ public partial class UsersController
     }
 
     // ════════════════════════════════════════════════════════════════════════
-    //  V3 ADMIN_USER UPDATE (E01 Slice 4)
+    //  ADMIN_USER UPDATE
     // ════════════════════════════════════════════════════════════════════════
 
     /// <summary>
@@ -118,7 +117,7 @@ public partial class UsersController
     }
 
     // ════════════════════════════════════════════════════════════════════════
-    //  V3 ADMIN_USER TOGGLE STATUS (E01 Slice 5)
+    //  ADMIN_USER TOGGLE STATUS
     // ════════════════════════════════════════════════════════════════════════
 
     /// <summary>
@@ -157,7 +156,7 @@ public partial class UsersController
     }
 
     // ════════════════════════════════════════════════════════════════════════
-    //  V3 DELETE ADMIN_USER (E01 Slice 6)
+    //  DELETE ADMIN_USER
     // ════════════════════════════════════════════════════════════════════════
 
     [HttpDelete("admin-users/{id:int}")]
