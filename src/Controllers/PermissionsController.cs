@@ -45,17 +45,17 @@ public class PermissionsController : ControllerBase
             if (string.IsNullOrEmpty(_currentUser.Id) || !Guid.TryParse(_currentUser.Id, out var userId))
                 return ControllerResponseHelpers.UnauthorizedWithDetail("User not authenticated.");
 
-            var user = await _context.Users
+            var roleId = await _context.Users
                 .AsNoTracking()
                 .IgnoreQueryFilters()
                 .Where(u => u.Id == userId)
                 .Select(u => u.RoleId)
                 .FirstOrDefaultAsync(cancellationToken);
 
-            if (user == null)
+            if (roleId == null)
                 return Ok(new List<PermissionDto>());
 
-            var result = await _sender.Send(new GetPermissionsByRoleIdQuery(user.Value), cancellationToken);
+            var result = await _sender.Send(new GetPermissionsByRoleIdQuery(roleId.Value), cancellationToken);
             if (result.IsSuccess)
                 return Ok(result.Value);
             return Ok(new List<PermissionDto>());
