@@ -17,7 +17,7 @@ namespace MeldaLix.Api.Controllers;
 
 /// <summary>
 /// API endpoints for Medicare Fee Schedules
-/// Sprint H.1: Clone changes for fee reduction (+5% multiplier)
+/// Clone changes for fee reduction (+5% multiplier)
 /// </summary>
 [Authorize]
 [Route("api/v1/fee-schedules")]
@@ -66,7 +66,7 @@ public partial class FeeSchedulesController : ControllerBase
     }
 
     /// <summary>
-    /// Clone fee schedule for modification - Sprint H.1: Fee Reduction Clone
+    /// Clone fee schedule for modification - Fee Reduction Clone
     /// Creates new schedule with specific update values (+5% multiplier default)
     /// </summary>
     [HttpPost("{id:guid}/clone")]
@@ -122,7 +122,7 @@ public partial class FeeSchedulesController : ControllerBase
     }
 
     /// <summary>
-    /// Get unique states across all tenants (for State + Category dropdown per KRD)
+    /// Get unique states across all tenants (for State + Category dropdown)
     /// </summary>
     [HttpGet("states")]
     public async Task<IActionResult> GetStates(CancellationToken ct = default)
