@@ -23,8 +23,6 @@ namespace MeldaLix.Api.Controllers;
 [Route("api/v1/fee-schedules")]
 public partial class FeeSchedulesController : ControllerBase
 {
-    private ISender _mediator => _sender;
-
     /// <summary>
     /// Search fee schedules with lines
     /// </summary>
@@ -35,7 +33,7 @@ public partial class FeeSchedulesController : ControllerBase
     {
         // The bound body is sent to its handler unchanged, so paging and filters come entirely
         // from the client.
-        var result = await _mediator.Send(query, ct);
+        var result = await _sender.Send(query, ct);
         // Only Value is returned. The Result's status and errors are not read, so the response is
         // 200 whatever the handler reports.
         return Ok(result.Value);
@@ -49,7 +47,7 @@ public partial class FeeSchedulesController : ControllerBase
         [FromBody] SearchFeeScheduleLinesQuery query,
         CancellationToken ct = default)
     {
-        var result = await _mediator.Send(query, ct);
+        var result = await _sender.Send(query, ct);
         return Ok(result.Value);
     }
 
@@ -59,7 +57,7 @@ public partial class FeeSchedulesController : ControllerBase
     [HttpGet("{id:guid}/print-preview")]
     public async Task<IActionResult> GetPrintPreview(Guid id, CancellationToken ct = default)
     {
-        var result = await _mediator.Send(new GetFeeSchedulePrintPreviewQuery { FeeScheduleId = id }, ct);
+        var result = await _sender.Send(new GetFeeSchedulePrintPreviewQuery { FeeScheduleId = id }, ct);
         // A null Value is the only signal for a missing schedule and maps to 404. Any other
         // outcome returns the preview data.
         return result.Value != null ? Ok(result.Value) : NotFound();
@@ -98,7 +96,7 @@ public partial class FeeSchedulesController : ControllerBase
             Source = request?.Source,
             Notes = request?.Notes
         };
-        var result = await _mediator.Send(command, ct);
+        var result = await _sender.Send(command, ct);
 
         // Any null Value becomes 404, whatever the handler's reason was, and its errors are
         // discarded.
@@ -117,7 +115,7 @@ public partial class FeeSchedulesController : ControllerBase
     public async Task<IActionResult> GetTenants(CancellationToken ct = default)
     {
         // The query carries no parameters and the response is not filtered by the caller.
-        var result = await _mediator.Send(new GetTenantListQuery(), ct);
+        var result = await _sender.Send(new GetTenantListQuery(), ct);
         return Ok(result.Value);
     }
 
@@ -127,7 +125,7 @@ public partial class FeeSchedulesController : ControllerBase
     [HttpGet("states")]
     public async Task<IActionResult> GetStates(CancellationToken ct = default)
     {
-        var result = await _mediator.Send(new GetStateListQuery(), ct);
+        var result = await _sender.Send(new GetStateListQuery(), ct);
         return Ok(result.Value);
     }
 
