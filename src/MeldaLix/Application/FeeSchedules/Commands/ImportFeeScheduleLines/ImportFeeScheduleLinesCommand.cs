@@ -30,12 +30,12 @@ public class ImportFeeScheduleLinesCommandHandler(IApplicationDbContext db, ICur
 
         var existing = await db.FeeScheduleLines.Where(l => l.FeeScheduleId == schedule.Id).ToListAsync(ct);
         var seen = new HashSet<string>();
-        var pct = GetFeeScheduleLinesTemplateQueryHandler.Percentiles;
+        var percentiles = GetFeeScheduleLinesTemplateQueryHandler.Percentiles;
         var parsed = new List<FeeScheduleLineFields>();
         foreach (var row in rows)
         {
             var errors = new List<string>();
-            var n = pct.Select(c => FeeScheduleFiles.Number(row, c, errors)).ToArray();
+            var percentileFees = percentiles.Select(c => FeeScheduleFiles.Number(row, c, errors)).ToArray();
             var fee = FeeScheduleFiles.Number(row, "Fee Amount", errors);
             if (fee == null && errors.Count == 0) errors.Add("Fee Amount is required");
             PctcIndicator? pctc = null;
@@ -43,7 +43,7 @@ public class ImportFeeScheduleLinesCommandHandler(IApplicationDbContext db, ICur
                 if (int.TryParse(p, out var i) && Enum.IsDefined((PctcIndicator)i)) pctc = (PctcIndicator)i;
                 else errors.Add("PCTC Indicator must be 0-9");
             var f = new FeeScheduleLineFields(row.Get("Zip"), row.Get("CPT/HCPCS"), row.Get("Modifier"), fee ?? 0, FeeScheduleFiles.Number(row, "RV", errors),
-                pctc, n[0], n[1], n[2], n[3], n[4], n[5], n[6], n[7]);
+                pctc, percentileFees[0], percentileFees[1], percentileFees[2], percentileFees[3], percentileFees[4], percentileFees[5], percentileFees[6], percentileFees[7]);
             errors.AddRange(FeeScheduleLineRules.Check(f));
             var key = $"{FeeScheduleRules.Norm(f.CptHcpcs)}|{FeeScheduleRules.Norm(f.Modifier)}|{FeeScheduleRules.Norm(f.Zip)}";
             if (!seen.Add(key)) errors.Add("The same CPT/HCPCS, modifier and ZIP appear in an earlier row");
