@@ -21,15 +21,15 @@ public class FeeSchedulesTests(ApiFactory factory)
     private static object Line(string cpt, decimal fee, string modifier = "*", string zip = "*", decimal? fee75th = null) =>
         new { zip, cptHcpcs = cpt, modifier, feeAmount = fee, fee75th };
 
-    private static Task<JsonElement> Get(HttpClient c, string url, Code e = Code.OK) => Send(c, HttpMethod.Get, url, null, e);
-    private static Task<JsonElement> Post(HttpClient c, string url, object? body, Code e = Code.OK) => Send(c, HttpMethod.Post, url, body, e);
+    private static Task<JsonElement> Get(HttpClient c, string url, Code expected = Code.OK) => Send(c, HttpMethod.Get, url, null, expected);
+    private static Task<JsonElement> Post(HttpClient c, string url, object? body, Code expected = Code.OK) => Send(c, HttpMethod.Post, url, body, expected);
     private static Task<JsonElement> Put(HttpClient c, string url, object body) => Send(c, HttpMethod.Put, url, body, Code.NoContent);
-    private static Task<JsonElement> Delete(HttpClient c, string url, Code e = Code.NoContent) => Send(c, HttpMethod.Delete, url, null, e);
+    private static Task<JsonElement> Delete(HttpClient c, string url, Code expected = Code.NoContent) => Send(c, HttpMethod.Delete, url, null, expected);
 
-    private static async Task<JsonElement> Send(HttpClient c, HttpMethod method, string url, object? body, Code e)
+    private static async Task<JsonElement> Send(HttpClient c, HttpMethod method, string url, object? body, Code expected)
     {
         var r = await c.SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
-        Assert.True(e == r.StatusCode, $"{method} {url}: {await Text(Task.FromResult(r))}");
+        Assert.True(expected == r.StatusCode, $"{method} {url}: {await Text(Task.FromResult(r))}");
         return r.Content.Headers.ContentLength == 0 ? default : await ApiFactory.DataAsync(r);
     }
 
@@ -42,7 +42,7 @@ public class FeeSchedulesTests(ApiFactory factory)
     private static async Task<string> Text(Task<HttpResponseMessage> task) =>
         await task is var r ? $"{(int)r.StatusCode} {r.Content.Headers.ContentDisposition} {await r.Content.ReadAsStringAsync()}" : "";
 
-    private static string P(JsonElement e, params string[] names) => string.Join("|", names.Select(n => e.GetProperty(n).ToString()));
+    private static string Values(JsonElement e, params string[] names) => string.Join("|", names.Select(n => e.GetProperty(n).ToString()));
 
     [Fact]
     public async Task Schedules_are_maintained_listed_cloned_and_previewed_on_both_routes()
@@ -53,30 +53,30 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Post(c, Api, Schedule("tx-phys"), Code.BadRequest);
 
         Assert.Equal(8, (await Get(c, $"{Api}/lookups")).GetProperty("categories").GetArrayLength());
-        Assert.Equal("2", P(await Get(c, $"{Api}/counts-by-category"), "total"));
+        Assert.Equal("2", Values(await Get(c, $"{Api}/counts-by-category"), "total"));
         Assert.Equal(["TX-PHYS"], Codes(await Get(c, $"{Api}?status=active&state=TX&year=2026")));
         Assert.Equal(["NAT-ANES"], Codes(await Get(c, $"{Api}?sortBy=scheduleCode&pageSize=1")));
         Assert.Equal(["NAT-ANES"], Codes(await Post(c, V1 + "/search", new { search = "anes" })));
         Assert.Contains("\"TX\"", (await Get(c, V1 + "/states")).ToString());
         await Get(c, V1 + "/tenants");
 
-        Assert.Equal("False", P(await Get(c, $"{V1}/{nat}"), "status"));
+        Assert.Equal("False", Values(await Get(c, $"{V1}/{nat}"), "status"));
         await Put(c, $"{Api}/{nat}", Schedule("NAT-ANES", ("category", 1), ("adoptFeeScheduleId", "TX-PHYS")));
-        Assert.Equal("[\"NAT-ANES\"]", P(await Get(c, $"{Api}/{tx}"), "adoptedBy"));
+        Assert.Equal("[\"NAT-ANES\"]", Values(await Get(c, $"{Api}/{tx}"), "adoptedBy"));
         await Get(c, $"{Api}/{Guid.NewGuid()}", Code.NotFound);
 
         await Create(c, $"{Api}/{tx}/lines", Line("99213", 100));
         var clone = await Post(c, $"{V1}/{tx}/clone", null, Code.Created);
-        Assert.Equal("TX-PHYS-COPY|5.0000|1", P(await Get(c, $"{Api}/{clone.GetProperty("id")}"), "scheduleCode", "multiplierPct", "lineCount"));
+        Assert.Equal("TX-PHYS-COPY|5.0000|1", Values(await Get(c, $"{Api}/{clone.GetProperty("id")}"), "scheduleCode", "multiplierPct", "lineCount"));
         var bodyClone = await Post(c, $"{Api}/{tx}/clone", new { scheduleCode = "TX-BODY", geoCode = "TX", geoName = "Texas", years = new[] { 2027 }, quarters = Array.Empty<int>() }, Code.Created);
-        Assert.Equal("0|False|0.0000|[2027]|TX", P(await Get(c, $"{Api}/{bodyClone.GetProperty("id")}"), "category", "status", "multiplierPct", "years", "state"));
+        Assert.Equal("0|False|0.0000|[2027]|TX", Values(await Get(c, $"{Api}/{bodyClone.GetProperty("id")}"), "category", "status", "multiplierPct", "years", "state"));
         Assert.Equal(["99213"], Codes((await Get(c, $"{V1}/{tx}/print-preview")).GetProperty("lines"), "cptHcpcs"));
 
         await Delete(c, $"{Api}/{tx}", Code.Conflict);
         await Delete(c, $"{V1}/{nat}");
         await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx, clone.GetProperty("id").GetGuid(), bodyClone.GetProperty("id").GetGuid() } });
         await Post(c, $"{Api}/bulk-delete", new { ids = new[] { tx } }, Code.BadRequest);
-        Assert.Equal("0", P(await Get(c, Api), "totalCount"));
+        Assert.Equal("0", Values(await Get(c, Api), "totalCount"));
     }
 
     [Fact]
@@ -122,13 +122,13 @@ public class FeeSchedulesTests(ApiFactory factory)
         var fallback = await Create(c, Api, Schedule("ASC", ("category", 4), ("fallbackCategory", 0)));
 
         var selected = await Post(c, $"{Api}/selection", new { category = 0, zip = "75001", dateOfService = "2026-03-01", cptHcpcs = "99213", units = 2 });
-        Assert.Equal("PHYS-LOC|Locality|0099|300.00", P(selected, "scheduleCode", "matchedOn", "mappedGeoCode") + "|" + P(selected.GetProperty("fee"), "totalFee"));
-        Assert.Equal("PHYS-NAT", P(await Post(c, $"{Api}/selection", new { category = 0, zip = "10001", year = 2026 }), "scheduleCode"));
+        Assert.Equal("PHYS-LOC|Locality|0099|300.00", Values(selected, "scheduleCode", "matchedOn", "mappedGeoCode") + "|" + Values(selected.GetProperty("fee"), "totalFee"));
+        Assert.Equal("PHYS-NAT", Values(await Post(c, $"{Api}/selection", new { category = 0, zip = "10001", year = 2026 }), "scheduleCode"));
         await Post(c, $"{Api}/selection", new { category = 6, zip = "75001" }, Code.NotFound);
 
-        Assert.Equal("Adopted|90.00|270.00", P(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={adopt}&cptHcpcs=99213&units=3"), "source", "unitFee", "totalFee"));
-        Assert.Equal("Fallback|PHYS-LOC|150.00", P(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={fallback}&cptHcpcs=99213&zip=75001"), "source", "sourceScheduleCode", "unitFee"));
-        Assert.Equal("False", P(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={nat}&cptHcpcs=00001"), "found"));
+        Assert.Equal("Adopted|90.00|270.00", Values(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={adopt}&cptHcpcs=99213&units=3"), "source", "unitFee", "totalFee"));
+        Assert.Equal("Fallback|PHYS-LOC|150.00", Values(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={fallback}&cptHcpcs=99213&zip=75001"), "source", "sourceScheduleCode", "unitFee"));
+        Assert.Equal("False", Values(await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={nat}&cptHcpcs=00001"), "found"));
         await Get(c, $"{Api}/selection/cpt-fee?feeScheduleId={Guid.NewGuid()}&cptHcpcs=99213", Code.NotFound);
     }
 
@@ -142,7 +142,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         var id = await Create(c, url, body);
         await Post(c, url, body, Code.BadRequest);
         await Put(c, $"{url}/{id}", body with { description = "Manhattan" });
-        Assert.Equal("NY|Manhattan", P(await Get(c, $"{url}/{id}"), "state", "description"));
+        Assert.Equal("NY|Manhattan", Values(await Get(c, $"{url}/{id}"), "state", "description"));
 
         Assert.Contains("Clinical_Template", await Text(c.GetAsync($"{url}/templates?fsCategory=2")));
         string[] header = ["State", "Zip", "Year", "Locality Code", "Description", "Active"];
@@ -155,7 +155,7 @@ public class FeeSchedulesTests(ApiFactory factory)
         await Post(c, $"{url}/bulk-delete", new { ids = page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("id").GetGuid()) });
         await Delete(c, $"{url}/{id}");
         await Delete(c, $"{url}/{id}", Code.NotFound);
-        Assert.Equal("0", P(await Get(c, url), "totalCount"));
+        Assert.Equal("0", Values(await Get(c, url), "totalCount"));
     }
 
     [Fact]
@@ -163,8 +163,8 @@ public class FeeSchedulesTests(ApiFactory factory)
     {
         var (c, _, _) = await factory.CreateSignedInClientAsync();
         var entity = await Create(c, "/api/Entities", new { legalName = "Fee Clinic", taxId = "123456789", type = 2, specialties = new[] { 1 } });
-        var (url, L) = ($"/api/entities/{entity}/fee-schedule", "/api/entities/fee-schedules");
-        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{L}/available-entities"), "name"));
+        var (url, list) = ($"/api/entities/{entity}/fee-schedule", "/api/entities/fee-schedules");
+        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{list}/available-entities"), "name"));
         await Get(c, url, Code.NotFound);
 
         MultipartFormDataContent Form(int billable, bool fail = false, string? csv = null)
@@ -178,15 +178,15 @@ public class FeeSchedulesTests(ApiFactory factory)
         Assert.Equal(Code.OK, (await c.PutAsync(url, Form(0, true))).StatusCode);
         Assert.Contains("already exists", await Text(c.PutAsync(url, Form(0, true))));
         Assert.Contains("Billable custom file is required", await Text(c.PutAsync(url, Form(1))));
-        var template = await (await c.GetAsync($"{L}/custom-template")).Content.ReadAsStringAsync();
+        var template = await (await c.GetAsync($"{list}/custom-template")).Content.ReadAsStringAsync();
         Assert.StartsWith("payerName,placeOfServiceId,", template);
         Assert.Contains("Row 2: amounts must be numbers", await Text(c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,x,80,"))));
         Assert.Equal(Code.OK, (await c.PutAsync(url, Form(1, false, template + "Aetna,11,1|2,100,80,note"))).StatusCode);
 
-        Assert.Equal("1|1|150", P(await Get(c, url), "billableCommercialInStrategy", "billableCustomLineCount", "expectedMedicarePercent"));
+        Assert.Equal("1|1|150", Values(await Get(c, url), "billableCommercialInStrategy", "billableCustomLineCount", "expectedMedicarePercent"));
         Assert.Equal(["[\"1\",\"2\"]"], Codes(await Get(c, $"{url}/custom-lines/0"), "serviceTypeCodes"));
-        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{L}?search=fee&sortBy=EntityName&filterBillableStrategy=1"), "entityName"));
-        Assert.Empty(Codes(await Get(c, $"{L}/available-entities"), "name"));
+        Assert.Equal(["Fee Clinic"], Codes(await Get(c, $"{list}?search=fee&sortBy=EntityName&filterBillableStrategy=1"), "entityName"));
+        Assert.Empty(Codes(await Get(c, $"{list}/available-entities"), "name"));
         await Delete(c, url, Code.OK);
         await Delete(c, url, Code.NotFound);
         await Get(c, $"{url}/custom-lines/1", Code.NotFound);
