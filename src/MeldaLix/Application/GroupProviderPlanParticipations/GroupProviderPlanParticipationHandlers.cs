@@ -14,7 +14,7 @@ using MeldaLix.Application.Settings;
 using MeldaLix.Application.Settings.Queries.GetBulkImportTemplate;
 using MeldaLix.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
-using F = MeldaLix.Application.Features.GroupProviderPlanParticipations;
+using Plain = MeldaLix.Application.Features.GroupProviderPlanParticipations;
 
 namespace MeldaLix.Application.GroupProviderPlanParticipations;
 
@@ -30,12 +30,12 @@ public class GroupProviderPlanParticipationHandlers(IApplicationDbContext db, IC
       IRequestHandler<CreateGroupProviderPlanParticipationCommand, Result<Guid>>,
       IRequestHandler<UpdateGroupProviderPlanParticipationCommand, Result>,
       IRequestHandler<DeleteGroupProviderPlanParticipationCommand, Result>,
-      IRequestHandler<F.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationCommand, F.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationResult>,
-      IRequestHandler<F.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationCommand, F.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationResult>,
-      IRequestHandler<F.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationCommand, F.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationResult>,
-      IRequestHandler<F.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListQuery, F.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListResult>,
-      IRequestHandler<F.Queries.GetGroupPlanParticipations.GetGroupPlanParticipationsQuery, IReadOnlyList<F.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>>,
-      IRequestHandler<F.Queries.GetGroupPractices.GetGroupPracticesQuery, IReadOnlyList<F.Queries.GetGroupPractices.GroupPracticeDto>>
+      IRequestHandler<Plain.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationCommand, Plain.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationResult>,
+      IRequestHandler<Plain.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationCommand, Plain.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationResult>,
+      IRequestHandler<Plain.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationCommand, Plain.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationResult>,
+      IRequestHandler<Plain.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListQuery, Plain.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListResult>,
+      IRequestHandler<Plain.Queries.GetGroupPlanParticipations.GetGroupPlanParticipationsQuery, IReadOnlyList<Plain.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>>,
+      IRequestHandler<Plain.Queries.GetGroupPractices.GetGroupPracticesQuery, IReadOnlyList<Plain.Queries.GetGroupPractices.GroupPracticeDto>>
 {
     public SettingsImportType Type => SettingsImportType.GroupProviderPlanParticipation;
 
@@ -51,44 +51,44 @@ public class GroupProviderPlanParticipationHandlers(IApplicationDbContext db, IC
     public Task<Result> Handle(UpdateGroupProviderPlanParticipationCommand r, CancellationToken ct) => UpdateAsync(r.Id, r, ct);
     public Task<Result> Handle(DeleteGroupProviderPlanParticipationCommand r, CancellationToken ct) => DeleteAsync(r.Id, ct);
 
-    public async Task<F.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationResult> Handle(
-        F.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationCommand r, CancellationToken ct) =>
+    public async Task<Plain.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationResult> Handle(
+        Plain.Commands.CreateGroupProviderPlanParticipation.CreateGroupProviderPlanParticipationCommand r, CancellationToken ct) =>
         new(OrThrow(await CreateAsync(null, r, ct)).Value);
 
-    public async Task<F.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationResult> Handle(
-        F.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationCommand r, CancellationToken ct)
+    public async Task<Plain.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationResult> Handle(
+        Plain.Commands.UpdateGroupProviderPlanParticipation.UpdateGroupProviderPlanParticipationCommand r, CancellationToken ct)
     {
         OrThrow(await UpdateAsync(r.Id, r, ct));
         return new(r.Id);
     }
 
-    public async Task<F.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationResult> Handle(
-        F.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationCommand r, CancellationToken ct)
+    public async Task<Plain.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationResult> Handle(
+        Plain.Commands.DeleteGroupProviderPlanParticipation.DeleteGroupProviderPlanParticipationCommand r, CancellationToken ct)
     {
         OrThrow(await DeleteAsync(r.Id, ct));
         return new(r.Id, true);
     }
 
-    public async Task<F.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListResult> Handle(
-        F.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListQuery r, CancellationToken ct)
+    public async Task<Plain.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListResult> Handle(
+        Plain.Queries.GetGroupProviderPlanParticipationList.GetGroupProviderPlanParticipationListQuery r, CancellationToken ct)
     {
         var list = await ListAsync(r, ct);
         return new(list.Items, list.TotalCount, list.PageNumber, ((IParticipationListQuery)r).PageSize);
     }
 
-    public async Task<IReadOnlyList<F.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>> Handle(
-        F.Queries.GetGroupPlanParticipations.GetGroupPlanParticipationsQuery r, CancellationToken ct) =>
-        await OwnerRowsAsync<F.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>(r.GroupProviderId, ct);
+    public async Task<IReadOnlyList<Plain.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>> Handle(
+        Plain.Queries.GetGroupPlanParticipations.GetGroupPlanParticipationsQuery r, CancellationToken ct) =>
+        await OwnerRowsAsync<Plain.Queries.GetGroupPlanParticipations.GroupPlanParticipationDto>(r.GroupProviderId, ct);
 
     /// <summary>The entities (practices) the group provider belongs to.</summary>
-    public async Task<IReadOnlyList<F.Queries.GetGroupPractices.GroupPracticeDto>> Handle(F.Queries.GetGroupPractices.GetGroupPracticesQuery r, CancellationToken ct)
+    public async Task<IReadOnlyList<Plain.Queries.GetGroupPractices.GroupPracticeDto>> Handle(Plain.Queries.GetGroupPractices.GetGroupPracticesQuery r, CancellationToken ct)
     {
         var orgId = await currentOrg.GetCurrentOrganizationIdAsync(ct);
         var provider = Db.EntityProviders.Where(p => p.Id == r.GroupProviderId && p.OrganizationId == orgId);
         if (!await provider.AnyAsync(ct))
             throw new NotFoundException("Group provider", r.GroupProviderId);
         return await provider.SelectMany(p => p.Entities).OrderBy(e => e.LegalName)
-            .Select(e => new F.Queries.GetGroupPractices.GroupPracticeDto(e.Id, e.LegalName, e.GroupNpi)).ToListAsync(ct);
+            .Select(e => new Plain.Queries.GetGroupPractices.GroupPracticeDto(e.Id, e.LegalName, e.GroupNpi)).ToListAsync(ct);
     }
 
     /// <summary>The plain-value family reports failures as the exceptions the API maps to 400/403/404.</summary>
