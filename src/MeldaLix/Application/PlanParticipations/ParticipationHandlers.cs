@@ -82,10 +82,10 @@ public abstract class ParticipationHandlers<T, TList, TDetail>(IApplicationDbCon
         if (!string.IsNullOrWhiteSpace(r.FilterPlan)) q = q.Where(d => d.PlanName != null && EF.Functions.ILike(d.PlanName, QueryHelpers.Like(r.FilterPlan)));
         if (r.FilterParticipationStatus is { } status) q = q.Where(d => d.ParticipationStatus == status);
         if (r.FilterSource is { } source) q = q.Where(d => d.Source == source);
-        if (r.FilterEffectiveFromFrom is { } a) q = q.Where(d => d.EffectiveFrom >= a.Date);
-        if (r.FilterEffectiveFromTo is { } b) q = q.Where(d => d.EffectiveFrom <= b.Date);
-        if (r.FilterEffectiveToFrom is { } c) q = q.Where(d => d.EffectiveTo >= c.Date);
-        if (r.FilterEffectiveToTo is { } e) q = q.Where(d => d.EffectiveTo <= e.Date);
+        if (r.FilterEffectiveFromFrom is { } fromFrom) q = q.Where(d => d.EffectiveFrom >= fromFrom.Date);
+        if (r.FilterEffectiveFromTo is { } fromTo) q = q.Where(d => d.EffectiveFrom <= fromTo.Date);
+        if (r.FilterEffectiveToFrom is { } toFrom) q = q.Where(d => d.EffectiveTo >= toFrom.Date);
+        if (r.FilterEffectiveToTo is { } toTo) q = q.Where(d => d.EffectiveTo <= toTo.Date);
         if (!string.IsNullOrWhiteSpace(r.FilterCreatedBy)) q = q.Where(d => d.CreatedBy == r.FilterCreatedBy);
         if (r.FilterCreatedFrom is { } from) q = q.Where(d => d.CreatedAt >= from.ToUniversalTime());
         if (r.FilterCreatedTo is { } to) q = q.Where(d => d.CreatedAt < CodeSetQueryExtensions.CreatedEnd(to));
