@@ -6,7 +6,7 @@ using MeldaLix.Application.FeeSchedules;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
-using S = MeldaLix.Domain.Enums.ArAnalysisPipelineStage;
+using Stage = MeldaLix.Domain.Enums.ArAnalysisPipelineStage;
 
 namespace MeldaLix.Application.InsuranceArAnalysis.Common;
 
@@ -17,33 +17,33 @@ namespace MeldaLix.Application.InsuranceArAnalysis.Common;
 /// </summary>
 public static class ArPipeline
 {
-    public static readonly S[] CheckedStages = [S.ClaimIntegrity, S.PayerValidation, S.PlanValidation, S.ProviderParticipation, S.FacilityParticipation];
+    public static readonly Stage[] CheckedStages = [Stage.ClaimIntegrity, Stage.PayerValidation, Stage.PlanValidation, Stage.ProviderParticipation, Stage.FacilityParticipation];
 
-    public static ArSessionFileKind FileKindOf(S stage) => stage switch
+    public static ArSessionFileKind FileKindOf(Stage stage) => stage switch
     {
-        S.ClaimIntegrity => ArSessionFileKind.ClaimIntegrityConflicts,
-        S.PayerValidation => ArSessionFileKind.PayerNotFound,
-        S.PlanValidation => ArSessionFileKind.PlanNotFound,
-        S.ProviderParticipation => ArSessionFileKind.ProviderParticipationNotFound,
-        S.FacilityParticipation => ArSessionFileKind.FacilityParticipationNotFound,
+        Stage.ClaimIntegrity => ArSessionFileKind.ClaimIntegrityConflicts,
+        Stage.PayerValidation => ArSessionFileKind.PayerNotFound,
+        Stage.PlanValidation => ArSessionFileKind.PlanNotFound,
+        Stage.ProviderParticipation => ArSessionFileKind.ProviderParticipationNotFound,
+        Stage.FacilityParticipation => ArSessionFileKind.FacilityParticipationNotFound,
         _ => ArSessionFileKind.DataValidationErrors
     };
 
-    public static bool IsWaitingAt(ARAnalysisSession s, params S[] stages) =>
+    public static bool IsWaitingAt(ARAnalysisSession s, params Stage[] stages) =>
         s.Status == ArAnalysisSessionStatus.InProgress && s.AwaitingAction && stages.Contains(s.Stage);
 
     /// <summary>Adds the stage's issues to the rows and returns how many rows are at fault.</summary>
-    public static int Check(S stage, List<ArClaimRow> rows, ArReference refs)
+    public static int Check(Stage stage, List<ArClaimRow> rows, ArReference refs)
     {
         foreach (var row in rows) row.Issues.RemoveAll(i => i.Stage == stage);
         void Add(ArClaimRow row, string message) => row.Issues.Add(new ArRowIssue(stage, message));
         switch (stage)
         {
-            case S.DataValidation:
+            case Stage.DataValidation:
                 foreach (var row in rows)
                     ArSheet.Validate(row).ForEach(m => Add(row, m));
                 break;
-            case S.ClaimIntegrity:
+            case Stage.ClaimIntegrity:
                 foreach (var row in rows.Where(r => r.Amount("PaidAmount") + r.Amount("AdjustmentAmount") > r.Amount("BilledAmount")))
                     Add(row, "Paid and adjusted amounts exceed the billed amount.");
                 foreach (var claim in rows.GroupBy(r => ArReference.Key(r.Get("ClaimId"))))
@@ -54,19 +54,19 @@ public static class ArPipeline
                         foreach (var row in claim) Add(row, $"Claim {row.Get("ClaimId")} has conflicting {string.Join(", ", fields)} across its lines.");
                 }
                 break;
-            case S.PayerValidation:
+            case Stage.PayerValidation:
                 foreach (var row in rows.Where(r => !refs.Payers.ContainsKey(ArReference.Key(r.Get("PayerName")))))
                     Add(row, $"Payer '{row.Get("PayerName")}' is not found among the organization's payers.");
                 break;
-            case S.PlanValidation:
+            case Stage.PlanValidation:
                 foreach (var row in rows.Where(r => r.Get("PlanName").Length > 0 && !refs.Plans.ContainsKey(ArReference.Key(r.Get("PlanName")))))
                     Add(row, $"Plan '{row.Get("PlanName")}' is not found among the organization's plans.");
                 break;
-            case S.ProviderParticipation:
+            case Stage.ProviderParticipation:
                 foreach (var row in rows.Where(r => r.Get("ProviderNpi").Length > 0 && !refs.ProviderPayers.Contains(ArReference.Pair(r.Get("ProviderNpi"), r.Get("PayerName")))))
                     Add(row, $"Provider NPI {row.Get("ProviderNpi")} has no active participation with payer '{row.Get("PayerName")}'.");
                 break;
-            case S.FacilityParticipation:
+            case Stage.FacilityParticipation:
                 foreach (var row in rows.Where(r => r.Get("FacilityName").Length > 0 && !refs.FacilityPayers.Contains(ArReference.Pair(r.Get("FacilityName"), r.Get("PayerName")))))
                     Add(row, $"Facility '{row.Get("FacilityName")}' has no active participation with payer '{row.Get("PayerName")}'.");
                 break;
@@ -75,7 +75,7 @@ public static class ArPipeline
     }
 
     /// <summary>Runs the checks from a stage on and saves nothing; the caller saves.</summary>
-    public static async Task RunFromAsync(ArWorkspace ws, ARAnalysisSession s, S from, CancellationToken ct)
+    public static async Task RunFromAsync(ArWorkspace ws, ARAnalysisSession s, Stage from, CancellationToken ct)
     {
         var rows = ArWorkspace.Rows(s);
         var refs = await ArReference.LoadAsync(ws.Db, s.OrganizationId, ct);
@@ -93,12 +93,12 @@ public static class ArPipeline
             }
             ws.Log(s, $"{stage} passed.", stage);
         }
-        (s.Stage, s.AwaitingAction, s.StatusMessage) = (S.FeeScheduleSelection, true, "Choose how fee schedules apply.");
+        (s.Stage, s.AwaitingAction, s.StatusMessage) = (Stage.FeeScheduleSelection, true, "Choose how fee schedules apply.");
         ws.Log(s, s.StatusMessage, s.Stage);
     }
 
     /// <summary>Goes on from a stage the session waits at: runs again from rerunFrom (the next stage when null).</summary>
-    public static async Task<Result> ContinueAsync(ArWorkspace ws, Guid sessionId, S[] waitingAt, S? rerunFrom, string message,
+    public static async Task<Result> ContinueAsync(ArWorkspace ws, Guid sessionId, Stage[] waitingAt, Stage? rerunFrom, string message,
         bool notFoundWhenNotWaiting, CancellationToken ct)
     {
         if (await ws.FindAsync(sessionId, ct) is not { } s) return Result.NotFound();
