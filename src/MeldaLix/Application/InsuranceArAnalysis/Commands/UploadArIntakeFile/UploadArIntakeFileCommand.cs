@@ -63,10 +63,10 @@ public static class ArIntake
         s.StatusMessage = errors.Count == 0 ? $"{all.Count} row(s) ready." : $"{errors.Count} data validation error(s) found.";
         if (errors.Count > 0)
         {
-            var file2 = missing.Count > 0
+            var errorsFile = missing.Count > 0
                 ? ArSheet.Write("Errors", ["RowNumber", "Issue"], errors.Select(e => new object?[] { e.RowNumber, e.Message }))
                 : ArSheet.WriteRows(all.Where(x => x.Issues.Count > 0), ArAnalysisPipelineStage.DataValidation);
-            await ws.StoreAsync(s, ArSessionFileKind.DataValidationErrors, "DataValidationErrors.xlsx", file2, s.StatusMessage, ArAnalysisPipelineStage.DataValidation, ct);
+            await ws.StoreAsync(s, ArSessionFileKind.DataValidationErrors, "DataValidationErrors.xlsx", errorsFile, s.StatusMessage, ArAnalysisPipelineStage.DataValidation, ct);
         }
         return new ArIntakeValidationResult(errors.Count == 0 && all.Count > 0, all.Count, all.Count - errorRows, errorRows, missing, errors);
     }
