@@ -1065,7 +1065,7 @@ public class InsuranceArAnalysisController : ControllerBase
 
         var ev = await db.ARAnalysisSessionEvents
             .AsNoTracking()
-            .Where(e => e.ARAnalysisSessionId == sessionId && (int)e.FileKind == (int)fileKind && e.FileName == fileName
+            .Where(e => e.ARAnalysisSessionId == sessionId && e.FileKind == fileKind && e.FileName == fileName
                         && e.FileStoragePath != null)
             .OrderByDescending(e => e.OccurredAt)
             .FirstOrDefaultAsync(cancellationToken);
