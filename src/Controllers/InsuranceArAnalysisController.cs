@@ -929,8 +929,8 @@ public class InsuranceArAnalysisController : ControllerBase
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> ExportReport(Guid sessionId, CancellationToken cancellationToken)
     {
-        var query = new ExportArAnalysisFullReportCommand(sessionId);
-        var result = await _sender.Send(query, cancellationToken);
+        var command = new ExportArAnalysisFullReportCommand(sessionId);
+        var result = await _sender.Send(command, cancellationToken);
 
         if (!result.IsSuccess || result.Value == null)
         {
@@ -945,8 +945,8 @@ public class InsuranceArAnalysisController : ControllerBase
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> ExportReportPdf(Guid sessionId, CancellationToken cancellationToken)
     {
-        var query = new ExportArAnalysisFullReportPdfCommand(sessionId);
-        var result = await _sender.Send(query, cancellationToken);
+        var command = new ExportArAnalysisFullReportPdfCommand(sessionId);
+        var result = await _sender.Send(command, cancellationToken);
 
         if (!result.IsSuccess || result.Value == null)
         {
