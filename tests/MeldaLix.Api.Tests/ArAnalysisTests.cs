@@ -9,7 +9,7 @@ namespace MeldaLix.Api.Tests;
 [Collection(ApiCollection.Name)]
 public class ArAnalysisTests(ApiFactory factory)
 {
-    private const string P = "/api/RcmIntelligence/InsuranceArAnalysis";
+    private const string Api = "/api/RcmIntelligence/InsuranceArAnalysis";
     private const string Header = "ClaimId,PatientName,DateOfService,PayerName,PlanName,CptCode,Units,BilledAmount,PaidAmount\n";
 
     private static MultipartFormDataContent Csv(string body, string name = "file", string fileName = "intake.csv") =>
@@ -20,12 +20,12 @@ public class ArAnalysisTests(ApiFactory factory)
         var form = Csv(csv, "IntakeFile");
         form.Add(new StringContent("Main Street Clinic"), "PracticeName");
         form.Add(new StringContent("1"), "SourceType");
-        var created = await client.PostAsync(P, form);
+        var created = await client.PostAsync(Api, form);
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         return (await ApiFactory.DataAsync(created)).GetProperty("sessionId").GetGuid();
     }
 
-    private static async Task<JsonElement> StatusAsync(HttpClient client, Guid id) => await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/status"));
+    private static async Task<JsonElement> StatusAsync(HttpClient client, Guid id) => await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/status"));
 
     private static async Task Ok(Task<HttpResponseMessage> call, HttpStatusCode expected = HttpStatusCode.OK)
     {
@@ -38,55 +38,55 @@ public class ArAnalysisTests(ApiFactory factory)
     {
         var (client, _, _) = await factory.CreateSignedInClientAsync();
         await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Acme Health", aliases = "ACME", entityType = 0 }), HttpStatusCode.Created);
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{P}/templates/intake")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{Api}/templates/intake")).StatusCode);
 
         var id = await CreateSessionAsync(client, Header + "C1,Ann,2025-01-05,Acme Health,,99213,1,200,50\nC1,Ann,2025-01-05,Acme Health,,99214,,300,100\nC2,Bob,not-a-date,Nobody Ins,,99213,1,100,0\n");
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{P}/{id}/data-validation-errors/download")).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{P}/{id}/start", null)).StatusCode);
-        var intake = await client.PostAsync($"{P}/{id}/intake", Csv(Header + "C1,Ann,2025-01-05,Acme Health,,99213,1,200,50\nC1,Ann,2025-01-05,Acme Health,,99214,,300,100\nC2,Bob,2025-02-01,Nobody Ins,,99213,1,100,0\n"));
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{Api}/{id}/data-validation-errors/download")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"{Api}/{id}/start", null)).StatusCode);
+        var intake = await client.PostAsync($"{Api}/{id}/intake", Csv(Header + "C1,Ann,2025-01-05,Acme Health,,99213,1,200,50\nC1,Ann,2025-01-05,Acme Health,,99214,,300,100\nC2,Bob,2025-02-01,Nobody Ins,,99213,1,100,0\n"));
         Assert.True((await ApiFactory.DataAsync(intake)).GetProperty("isValid").GetBoolean());
-        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/dry-run", null));
+        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{Api}/{id}/dry-run", null));
         Assert.Equal(1, dry.GetProperty("payersNotFound").GetInt32());
         Assert.False(dry.GetProperty("hasBlockingIssues").GetBoolean());
 
-        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        await Ok(client.PostAsync($"{Api}/{id}/start", null), HttpStatusCode.Accepted);
         Assert.Equal(4, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        var payerFile = await client.GetAsync($"{P}/{id}/payer-not-found/download");
+        var payerFile = await client.GetAsync($"{Api}/{id}/payer-not-found/download");
         using (var sheet = new ClosedXML.Excel.XLWorkbook(await payerFile.Content.ReadAsStreamAsync()))
             Assert.Equal("C2", sheet.Worksheet(1).Cell(2, 2).GetString());
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
-        await Ok(client.PostAsync($"{P}/{id}/payer-not-found/skip", null));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
+        await Ok(client.PostAsync($"{Api}/{id}/payer-not-found/skip", null));
         Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 3 }), HttpStatusCode.NoContent);
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/fs-mode", new { mode = 3 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
 
-        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/report"));
         Assert.Equal(2, report.GetProperty("totalClaims").GetInt32());
         Assert.Equal(450m, report.GetProperty("recoverableAmount").GetDecimal());
         var issue = report.GetProperty("issues")[0];
         Assert.Equal((4, "C2"), (issue.GetProperty("stage").GetInt32(), issue.GetProperty("claimId").GetString()));
 
         await Ok(client.PutAsJsonAsync("/api/recovery-service-fee-tiers", new { tiers = new[] { new { minAmount = 0, maxAmount = (decimal?)null, feePercent = 20 } } }), HttpStatusCode.NoContent);
-        var estimate = await ApiFactory.DataAsync(await client.PostAsJsonAsync($"{P}/{id}/estimate-recovery-service-value", new { }));
+        var estimate = await ApiFactory.DataAsync(await client.PostAsJsonAsync($"{Api}/{id}/estimate-recovery-service-value", new { }));
         Assert.Equal(90m, estimate.GetProperty("estimatedServiceFee").GetDecimal());
-        Assert.Equal("PK", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{P}/{id}/report/export"))[..2]));
-        Assert.Equal("%PDF", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{P}/{id}/report/export/pdf"))[..4]));
-        Assert.Equal(3, (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/claim-details"))).GetProperty("totalCount").GetInt32());
-        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/diagnostics"))).GetProperty("rowsWithIssues").GetInt32());
-        Assert.Contains((await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/log"))).GetProperty("entries").EnumerateArray(),
+        Assert.Equal("PK", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{Api}/{id}/report/export"))[..2]));
+        Assert.Equal("%PDF", Encoding.ASCII.GetString((await client.GetByteArrayAsync($"{Api}/{id}/report/export/pdf"))[..4]));
+        Assert.Equal(3, (await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/claim-details"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/diagnostics"))).GetProperty("rowsWithIssues").GetInt32());
+        Assert.Contains((await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/log"))).GetProperty("entries").EnumerateArray(),
             e => e.GetProperty("fileName").GetString() == "PayerNotFound.xlsx");
-        await Ok(client.GetAsync($"{P}/{id}/files/download?fileKind=6&fileName=PayerNotFound.xlsx"));
-        await Ok(client.GetAsync($"{P}/{id}/intake/download"));
+        await Ok(client.GetAsync($"{Api}/{id}/files/download?fileKind=6&fileName=PayerNotFound.xlsx"));
+        await Ok(client.GetAsync($"{Api}/{id}/intake/download"));
 
-        var list = await ApiFactory.DataAsync(await client.GetAsync($"{P}?search=main%20street&sortBy=practiceName"));
+        var list = await ApiFactory.DataAsync(await client.GetAsync($"{Api}?search=main%20street&sortBy=practiceName"));
         Assert.Equal(1, list.GetProperty("totalCount").GetInt32());
         var (today, yesterday) = (DateTime.UtcNow.ToString("yyyy-MM-dd"), DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
-        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{P}?from={today}&to={today}&filterProcessedTo={today}"))).GetProperty("totalCount").GetInt32());
-        Assert.Equal(0, (await ApiFactory.DataAsync(await client.GetAsync($"{P}?to={yesterday}"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(1, (await ApiFactory.DataAsync(await client.GetAsync($"{Api}?from={today}&to={today}&filterProcessedTo={today}"))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(0, (await ApiFactory.DataAsync(await client.GetAsync($"{Api}?to={yesterday}"))).GetProperty("totalCount").GetInt32());
         var (other, _, _) = await factory.CreateSignedInClientAsync();
-        Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"{P}/{id}")).StatusCode);
-        await Ok(client.PostAsJsonAsync($"{P}/bulk-delete", new { ids = new[] { id } }));
-        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{P}/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"{Api}/{id}")).StatusCode);
+        await Ok(client.PostAsJsonAsync($"{Api}/bulk-delete", new { ids = new[] { id } }));
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{Api}/{id}")).StatusCode);
     }
 
     [Fact]
@@ -95,26 +95,26 @@ public class ArAnalysisTests(ApiFactory factory)
         var (client, _, _) = await factory.CreateSignedInClientAsync();
         await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Acme Health", aliases = "", entityType = 0 }), HttpStatusCode.Created);
         var id = await CreateSessionAsync(client, Header + "C1,Ann,2025-01-05,Acme Health,,99213,2,200,50\nC2,Bob,2025-01-06,Acme Health,,99214,1,100,150\n");
-        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        await Ok(client.PostAsync($"{Api}/{id}/start", null), HttpStatusCode.Accepted);
         Assert.Equal(3, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        await Ok(client.GetAsync($"{P}/{id}/claim-integrity-conflicts/download"));
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{P}/{id}/payer-not-found/skip", null)).StatusCode);
-        await Ok(client.PostAsync($"{P}/{id}/claim-integrity-conflicts/upload", Csv("RowNumber,PaidAmount\n3,90\n")));
+        await Ok(client.GetAsync($"{Api}/{id}/claim-integrity-conflicts/download"));
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{Api}/{id}/payer-not-found/skip", null)).StatusCode);
+        await Ok(client.PostAsync($"{Api}/{id}/claim-integrity-conflicts/upload", Csv("RowNumber,PaidAmount\n3,90\n")));
         Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{P}/{id}/provider-participation-not-found/download")).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{P}/{id}/facility-participation-not-found/skip", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{Api}/{id}/provider-participation-not-found/download")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"{Api}/{id}/facility-participation-not-found/skip", null)).StatusCode);
 
-        await Ok(client.GetAsync($"{P}/custom-fee-schedule/template"));
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
-        await Ok(client.PostAsync($"{P}/{id}/fs-mode/revert", null), HttpStatusCode.NoContent);
+        await Ok(client.GetAsync($"{Api}/custom-fee-schedule/template"));
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 })).StatusCode);
+        await Ok(client.PostAsync($"{Api}/{id}/fs-mode/revert", null), HttpStatusCode.NoContent);
         var fs = Csv("payerName,serviceTypeCodes,amountCharged,amountAllowed\nAcme Health,99213|99215,120,100\n", fileName: "fs.csv");
         fs.Add(new StringContent("1"), "scope");
-        Assert.Equal(2, (await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs))).GetProperty("ratesLoaded").GetInt32());
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+        Assert.Equal(2, (await ApiFactory.DataAsync(await client.PostAsync($"{Api}/{id}/custom-fee-schedule/upload", fs))).GetProperty("ratesLoaded").GetInt32());
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
 
-        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/report"));
         Assert.Equal(300m + 100m, report.GetProperty("expectedAmount").GetDecimal());
         Assert.Equal(250m + 10m, report.GetProperty("recoverableAmount").GetDecimal());
     }
@@ -125,28 +125,28 @@ public class ArAnalysisTests(ApiFactory factory)
         await Ok(client.PostAsJsonAsync("/api/Payers", new { payerName = "Aetna", aliases = "Aetna Inc", entityType = 0 }), HttpStatusCode.Created);
         var id = await CreateSessionAsync(client, "ClaimId,DateOfService,PayerName,ProviderNpi,FacilityName,CptCode,BilledAmount,PaidAmount\n"
             + "C1,2025-01-05,Aetna Inc,1234567890,,99213,100,50\nC2,2025-01-06,Aetna,,Nowhere,99213,100,50\n");
-        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/dry-run", null));
+        var dry = await ApiFactory.DataAsync(await client.PostAsync($"{Api}/{id}/dry-run", null));
         Assert.Equal((1, 1), (dry.GetProperty("providerParticipationsNotFound").GetInt32(), dry.GetProperty("facilityParticipationsNotFound").GetInt32()));
 
-        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        await Ok(client.PostAsync($"{Api}/{id}/start", null), HttpStatusCode.Accepted);
         Assert.Equal(6, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        await Ok(client.PostAsync($"{P}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n9,\n")), HttpStatusCode.BadRequest);
-        var preview = await ApiFactory.DataAsync(await client.PostAsync($"{P}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n2,\n")));
+        await Ok(client.PostAsync($"{Api}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n9,\n")), HttpStatusCode.BadRequest);
+        var preview = await ApiFactory.DataAsync(await client.PostAsync($"{Api}/{id}/provider-participation-not-found/upload", Csv("RowNumber,ProviderNpi\n2,\n")));
         Assert.Equal(1, preview.GetProperty("totalRows").GetInt32());
-        await Ok(client.PostAsync($"{P}/{id}/provider-participation-not-found/resume", null));
+        await Ok(client.PostAsync($"{Api}/{id}/provider-participation-not-found/resume", null));
         Assert.Equal(7, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
-        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/upload", Csv("RowNumber,FacilityName\n3,\n")));
-        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/resume", null));
+        await Ok(client.PostAsync($"{Api}/{id}/facility-participation-not-found/upload", Csv("RowNumber,FacilityName\n3,\n")));
+        await Ok(client.PostAsync($"{Api}/{id}/facility-participation-not-found/resume", null));
         Assert.Equal(8, (await StatusAsync(client, id)).GetProperty("currentStage").GetInt32());
 
         var fs = Csv("payerName,serviceTypeCodes,amountCharged,amountAllowed\nAetna,99213,120,110\n", fileName: "fs.csv");
         fs.Add(new StringContent("1"), "scope");
-        await Ok(client.PostAsync($"{P}/{id}/custom-fee-schedule/upload", fs));
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 100 }), HttpStatusCode.NoContent);
-        var alias = (await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/claim-details"))).GetProperty("items").EnumerateArray().Single(r => r.GetProperty("rowNumber").GetInt32() == 2);
+        await Ok(client.PostAsync($"{Api}/{id}/custom-fee-schedule/upload", fs));
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/fs-mode", new { mode = 2, commercialInStrategy = 0 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 100 }), HttpStatusCode.NoContent);
+        var alias = (await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/claim-details"))).GetProperty("items").EnumerateArray().Single(r => r.GetProperty("rowNumber").GetInt32() == 2);
         Assert.Equal((110m, 60m), (alias.GetProperty("expectedAmount").GetDecimal(), alias.GetProperty("recoverableAmount").GetDecimal()));
-        Assert.Equal("Aetna", Assert.Single((await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"))).GetProperty("byPayer").EnumerateArray()).GetProperty("payerName").GetString());
+        Assert.Equal("Aetna", Assert.Single((await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/report"))).GetProperty("byPayer").EnumerateArray()).GetProperty("payerName").GetString());
     }
 
     [Fact]
@@ -201,12 +201,12 @@ public class ArAnalysisTests(ApiFactory factory)
         await Ok(client.PostAsJsonAsync($"/api/FeeSchedules/{schedule.GetGuid()}/lines", new { zip = "*", cptHcpcs = "99213", modifier = "*", feeAmount = 100 }), HttpStatusCode.Created);
 
         var id = await CreateSessionAsync(client, "ClaimId,DateOfService,PayerName,FacilityName,CptCode,BilledAmount,PaidAmount\nC1,2025-01-05,Acme Health,ASC One,99213,300,50\nC2,2025-01-06,Acme Health,,99213,300,50\n");
-        await Ok(client.PostAsync($"{P}/{id}/start", null), HttpStatusCode.Accepted);
+        await Ok(client.PostAsync($"{Api}/{id}/start", null), HttpStatusCode.Accepted);
         Assert.Equal("1 row(s) need attention at the FacilityParticipation stage.", (await StatusAsync(client, id)).GetProperty("message").GetString());
-        await Ok(client.PostAsync($"{P}/{id}/facility-participation-not-found/skip", null));
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/fs-mode", new { mode = 1 }), HttpStatusCode.NoContent);
-        await Ok(client.PostAsJsonAsync($"{P}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
-        var report = await ApiFactory.DataAsync(await client.GetAsync($"{P}/{id}/report"));
+        await Ok(client.PostAsync($"{Api}/{id}/facility-participation-not-found/skip", null));
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/fs-mode", new { mode = 1 }), HttpStatusCode.NoContent);
+        await Ok(client.PostAsJsonAsync($"{Api}/{id}/submit-inputs", new { commercialMedicareMultiplierPct = 150 }), HttpStatusCode.NoContent);
+        var report = await ApiFactory.DataAsync(await client.GetAsync($"{Api}/{id}/report"));
         Assert.Equal(200m + 300m, report.GetProperty("expectedAmount").GetDecimal());
     }
 }
