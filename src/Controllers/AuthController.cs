@@ -229,7 +229,7 @@ public partial class AuthController : BaseApiController
             ResultStatus.NotFound => ControllerResponseHelpers.NotFoundWithDetail("The requested resource was not found."),
             ResultStatus.Unauthorized => ControllerResponseHelpers.UnauthorizedWithDetail("Authentication failed."),
             ResultStatus.Forbidden => ControllerResponseHelpers.ForbidWithDetail("Access denied."),
-            ResultStatus.Conflict => new ObjectResult(errors.Any() ? (object)errors : validationErrors) { StatusCode = 409 },
+            ResultStatus.Conflict => new ObjectResult(errors.Any() ? (object)errors : validationErrors) { StatusCode = StatusCodes.Status409Conflict },
             _ => new BadRequestObjectResult(errors.Any() ? (object)errors : "An error occurred.")
         };
     }
