@@ -16,8 +16,8 @@ public class GetSecurityUsersQueryHandler(IApplicationDbContext db) : IRequestHa
         var users = db.Users.Where(u => u.OrganizationId == request.OrganizationId);
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
-            var s = "%" + request.Search.Trim() + "%";
-            users = users.Where(u => EF.Functions.ILike(u.Email, s) || EF.Functions.ILike(u.FirstName + " " + u.LastName, s));
+            var pattern = "%" + request.Search.Trim() + "%";
+            users = users.Where(u => EF.Functions.ILike(u.Email, pattern) || EF.Functions.ILike(u.FirstName + " " + u.LastName, pattern));
         }
         var rows = await users.OrderBy(u => u.Email)
             .Select(u => new { u.Id, u.Email, u.FirstName, u.LastName, u.Status, u.MfaMethod, u.MfaRequired, u.ResetPasskeyExpiresAt,
