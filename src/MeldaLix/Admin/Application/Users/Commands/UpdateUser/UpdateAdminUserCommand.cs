@@ -20,26 +20,26 @@ public record UpdateAdminUserCommand : IRequest<Result<AdminUserDto>>
 
 public class UpdateAdminUserCommandHandler(IApplicationDbContext context, IUser currentUser, ICurrentOrganizationIdProvider currentOrg) : IRequestHandler<UpdateAdminUserCommand, Result<AdminUserDto>>
 {
-    public async Task<Result<AdminUserDto>> Handle(UpdateAdminUserCommand r, CancellationToken ct)
+    public async Task<Result<AdminUserDto>> Handle(UpdateAdminUserCommand request, CancellationToken ct)
     {
-        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Number == r.AdminUserId && u.IsAdminUser, ct);
-        if (user is null) return Result.NotFound($"Admin user {r.AdminUserId} not found.");
-        if (r.Email != null)
+        var user = await (await CurrentUsers.ReachableAsync(context, currentUser, currentOrg, ct)).FirstOrDefaultAsync(u => u.Number == request.AdminUserId && u.IsAdminUser, ct);
+        if (user is null) return Result.NotFound($"Admin user {request.AdminUserId} not found.");
+        if (request.Email != null)
         {
-            var email = r.Email.Trim();
+            var email = request.Email.Trim();
             if (!email.Contains('@')) return Result.Error("A valid email is required.");
             if (await context.Users.AnyAsync(u => u.Id != user.Id && u.Email.ToLower() == email.ToLower(), ct))
                 return Result.Conflict($"A user with email '{email}' already exists.");
             user.Email = email;
         }
-        if (r.RoleId.HasValue && !await context.Roles.AnyAsync(x => x.Id == r.RoleId, ct)) return Result.NotFound("Role not found.");
-        if (r.OrganizationId.HasValue && !await context.Organizations.AnyAsync(o => o.Id == r.OrganizationId, ct))
+        if (request.RoleId.HasValue && !await context.Roles.AnyAsync(x => x.Id == request.RoleId, ct)) return Result.NotFound("Role not found.");
+        if (request.OrganizationId.HasValue && !await context.Organizations.AnyAsync(o => o.Id == request.OrganizationId, ct))
             return Result.NotFound("Organization not found.");
-        if (!string.IsNullOrWhiteSpace(r.UserName)) user.UserName = r.UserName.Trim();
-        user.FirstName = r.FirstName ?? user.FirstName;
-        user.LastName = r.LastName ?? user.LastName;
-        user.RoleId = r.RoleId ?? user.RoleId;
-        user.OrganizationId = r.OrganizationId ?? user.OrganizationId;
+        if (!string.IsNullOrWhiteSpace(request.UserName)) user.UserName = request.UserName.Trim();
+        user.FirstName = request.FirstName ?? user.FirstName;
+        user.LastName = request.LastName ?? user.LastName;
+        user.RoleId = request.RoleId ?? user.RoleId;
+        user.OrganizationId = request.OrganizationId ?? user.OrganizationId;
         await context.SaveChangesAsync(ct);
         return AdminUserDto.From(user, "updated");
     }
