@@ -19,7 +19,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace MeldaLix.Api.Controllers;
 
 /// <summary>
-/// Payers CRUD (USM-03-04). Organization from current org when omitted.
+/// Payers CRUD. Organization from current org when omitted.
 /// Returns are structured for easier alteration for other modules:
 /// - Create → id (201 Created)
 /// - Update → no body (200 OK)
@@ -240,7 +240,7 @@ public class PayersController : ControllerBase
         return Ok();
     }
 
-    /// <summary>Download Excel import template for payers (USM-03 BR 44–48).</summary>
+    /// <summary>Download Excel import template for payers.</summary>
     [HttpGet("templates/import")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<IActionResult> DownloadImportTemplate(CancellationToken cancellationToken)
