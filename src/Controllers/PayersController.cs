@@ -25,7 +25,7 @@ namespace MeldaLix.Api.Controllers;
 /// - Update → no body (200 OK)
 /// - Delete → no body (200 OK)
 /// - Get detail → single entity shape
-/// - List → OnePager (data, total, page, pageSize, totalPages)
+/// - List → PaginatedList (data, total, page, pageSize, totalPages)
 /// </summary>
 [ApiController]
 [Route("api/[controller]")]
@@ -41,7 +41,7 @@ public class PayersController : ControllerBase
         _currentOrg = currentOrg;
     }
 
-    /// <summary>List payers (OnePager). Filters: status, search, searchField, sortBy (payerId|payerName|payerEntityType|insuranceSubCategory|aliases|status|currentPlanNames|createdOn|createdBy); Optional filters: filterPayerName, filterPayerAliases, filterPayerEntityType, filterInsuranceSubCategory, filterCreatedBy; filterCreatedFrom, filterCreatedTo, sortOrder, OrganizationId (query optional; when omitted use org from JWT).</summary>
+    /// <summary>List payers (PaginatedList). Filters: status, search, searchField, sortBy (payerId|payerName|payerEntityType|insuranceSubCategory|aliases|status|currentPlanNames|createdOn|createdBy); Optional filters: filterPayerName, filterPayerAliases, filterPayerEntityType, filterInsuranceSubCategory, filterCreatedBy; filterCreatedFrom, filterCreatedTo, sortOrder, OrganizationId (query optional; when omitted use org from JWT).</summary>
     [HttpGet]
     [ProducesResponseType(typeof(PaginatedList<PayerListItemDto>), StatusCodes.Status200OK)]
     public async Task<ActionResult<PaginatedList<PayerListItemDto>>> GetPayers(
