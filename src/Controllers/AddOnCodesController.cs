@@ -95,8 +95,7 @@ public class AddOnCodesController : ControllerBase
         [FromBody] UpdateAddOnCodeCommand command,
         CancellationToken cancellationToken)
     {
-        var commandWithId = command with { Id = id };
-        await _sender.Send(commandWithId, cancellationToken);
+        await _sender.Send(command with { Id = id }, cancellationToken);
         return NoContent();
     }
 

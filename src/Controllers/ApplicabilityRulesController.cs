@@ -92,8 +92,7 @@ public class ApplicabilityRulesController : ControllerBase
         [FromBody] UpdateApplicabilityRuleCommand command,
         CancellationToken cancellationToken)
     {
-        var commandWithId = command with { Id = id };
-        await _sender.Send(commandWithId, cancellationToken);
+        await _sender.Send(command with { Id = id }, cancellationToken);
         HttpContext.Items["ApiResponse.Message"] = "Applicability rule updated successfully.";
         return NoContent();
     }

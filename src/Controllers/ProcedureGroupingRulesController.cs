@@ -87,8 +87,7 @@ public class ProcedureGroupingRulesController : ControllerBase
         [FromBody] UpdateProcedureGroupingRuleCommand command,
         CancellationToken cancellationToken)
     {
-        var cmd = command with { Id = id };
-        await _sender.Send(cmd, cancellationToken);
+        await _sender.Send(command with { Id = id }, cancellationToken);
         return NoContent();
     }
 
