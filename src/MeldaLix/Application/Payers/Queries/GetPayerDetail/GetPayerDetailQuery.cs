@@ -44,8 +44,8 @@ public class GetPayerDetailQueryHandler(IApplicationDbContext db, ICurrentOrgani
             PayerId = p.Id, OrganizationId = p.OrganizationId, PayerName = p.PayerName, Aliases = p.Aliases, EntityType = p.EntityType,
             InsuranceSubCategory = p.InsuranceSubCategory, Status = p.Status,
             Addresses = p.Addresses.Select(a => new PayerAddressItem(a.AddressLine1, a.AddressLine2, a.City, a.State, a.Zip, a.Label)).ToList(),
-            PhoneNumbers = p.PhoneNumbers.Select(a => new PayerPhoneItem(a.PhoneNumber, a.Label)).ToList(),
-            Emails = p.Emails.Select(a => new PayerEmailItem(a.EmailAddress, a.Label)).ToList(),
+            PhoneNumbers = p.PhoneNumbers.Select(phone => new PayerPhoneItem(phone.PhoneNumber, phone.Label)).ToList(),
+            Emails = p.Emails.Select(email => new PayerEmailItem(email.EmailAddress, email.Label)).ToList(),
             Plans = p.Plans.OrderBy(x => x.PlanName).Select(x => new PayerPlanItem(x.Id, x.PlanName, x.Status)).ToList(),
             CreatedOn = p.CreatedAt, CreatedBy = p.CreatedBy, UpdatedOn = p.UpdatedAt, UpdatedBy = p.UpdatedBy
         };
