@@ -96,7 +96,7 @@ public static class CodeSetModel<TEntity> where TEntity : CodeSetEntity
             var bindings = typeof(TDto).GetProperties().Where(p => p.CanWrite)
                 .Select(p => (Dto: p, Entity: typeof(TEntity).GetProperty(p.Name)))
                 .Where(m => m.Entity != null)
-                .Select(m => (MemberBinding)Expression.Bind(m.Dto, Expression.Property(e, m.Entity!)));
+                .Select(m => Expression.Bind(m.Dto, Expression.Property(e, m.Entity!)));
             return Expression.Lambda<Func<TEntity, TDto>>(Expression.MemberInit(Expression.New(typeof(TDto)), bindings), e);
         }
     }
