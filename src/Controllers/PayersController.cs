@@ -19,13 +19,13 @@ using Microsoft.AspNetCore.Mvc;
 namespace MeldaLix.Api.Controllers;
 
 /// <summary>
-/// Payers CRUD (USM-03-04). Organization from current org when omitted.
+/// Payers CRUD. Organization from current org when omitted.
 /// Returns are structured for easier alteration for other modules:
 /// - Create → id (201 Created)
 /// - Update → no body (200 OK)
 /// - Delete → no body (200 OK)
 /// - Get detail → single entity shape
-/// - List → OnePager (data, total, page, pageSize, totalPages)
+/// - List → PaginatedList (data, total, page, pageSize, totalPages)
 /// </summary>
 [ApiController]
 [Route("api/[controller]")]
@@ -41,7 +41,7 @@ public class PayersController : ControllerBase
         _currentOrg = currentOrg;
     }
 
-    /// <summary>List payers (OnePager). Filters: status, search, searchField, sortBy (payerId|payerName|payerEntityType|insuranceSubCategory|aliases|status|currentPlanNames|createdOn|createdBy); Optional filters: filterPayerName, filterPayerAliases, filterPayerEntityType, filterInsuranceSubCategory, filterCreatedBy; filterCreatedFrom, filterCreatedTo, sortOrder, OrganizationId (query optional; when omitted use org from JWT).</summary>
+    /// <summary>List payers (PaginatedList). Filters: status, search, searchField, sortBy (payerId|payerName|payerEntityType|insuranceSubCategory|aliases|status|currentPlanNames|createdOn|createdBy); Optional filters: filterPayerName, filterPayerAliases, filterPayerEntityType, filterInsuranceSubCategory, filterCreatedBy; filterCreatedFrom, filterCreatedTo, sortOrder, OrganizationId (query optional; when omitted use org from JWT).</summary>
     [HttpGet]
     [ProducesResponseType(typeof(PaginatedList<PayerListItemDto>), StatusCodes.Status200OK)]
     public async Task<ActionResult<PaginatedList<PayerListItemDto>>> GetPayers(
@@ -240,7 +240,7 @@ public class PayersController : ControllerBase
         return Ok();
     }
 
-    /// <summary>Download Excel import template for payers (USM-03 BR 44–48).</summary>
+    /// <summary>Download Excel import template for payers.</summary>
     [HttpGet("templates/import")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<IActionResult> DownloadImportTemplate(CancellationToken cancellationToken)
