@@ -29,16 +29,16 @@ public class CreateFacilityCommandHandler : IRequestHandler<CreateFacilityComman
         return Result<Guid>.Success(facility.Id);
     }
 
-    internal static void Apply(Facility f, string name, string facilityType, string addressLine1, string? addressLine2,
+    internal static void Apply(Facility facility, string name, string facilityType, string addressLine1, string? addressLine2,
         string zipCode, Guid entityId, string? posCode, bool isActive)
     {
-        f.Name = name.Trim();
-        f.FacilityType = facilityType.Trim();
-        f.AddressLine1 = addressLine1.Trim();
-        f.AddressLine2 = addressLine2;
-        f.ZipCode = zipCode.Trim();
-        f.EntityId = entityId;
-        f.PosCode = posCode;
-        f.IsActive = isActive;
+        facility.Name = name.Trim();
+        facility.FacilityType = facilityType.Trim();
+        facility.AddressLine1 = addressLine1.Trim();
+        facility.AddressLine2 = addressLine2;
+        facility.ZipCode = zipCode.Trim();
+        facility.EntityId = entityId;
+        facility.PosCode = posCode;
+        facility.IsActive = isActive;
     }
 }
