@@ -33,7 +33,7 @@ public class EntityProvidersImporter : ISettingsImporter
             Specialty? specialty = null;
             if (row.Get("Primary Specialty").Length > 0)
             {
-                if (EntityRules.TryEnum<Specialty>(row.Get("Primary Specialty"), out var s)) specialty = s;
+                if (EntityRules.TryEnum<Specialty>(row.Get("Primary Specialty"), out var parsed)) specialty = parsed;
                 else errors.Add($"Primary specialty '{row.Get("Primary Specialty")}' is not valid.");
             }
             var active = EntityRules.ParseActive(row.Get("Active"));
