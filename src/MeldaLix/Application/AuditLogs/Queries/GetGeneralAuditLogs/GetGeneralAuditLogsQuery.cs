@@ -29,9 +29,9 @@ public class GetGeneralAuditLogsQueryHandler(IApplicationDbContext db)
                    select new { l, u };
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
-            var s = "%" + request.Search.Trim() + "%";
-            rows = rows.Where(r => EF.Functions.ILike(r.l.EntityName, s) || EF.Functions.ILike(r.l.EntityId, s)
-                || (r.u != null && EF.Functions.ILike(r.u.Email, s)) || (r.l.Changes != null && EF.Functions.ILike(r.l.Changes, s)));
+            var pattern = "%" + request.Search.Trim() + "%";
+            rows = rows.Where(r => EF.Functions.ILike(r.l.EntityName, pattern) || EF.Functions.ILike(r.l.EntityId, pattern)
+                || (r.u != null && EF.Functions.ILike(r.u.Email, pattern)) || (r.l.Changes != null && EF.Functions.ILike(r.l.Changes, pattern)));
         }
 
         return PaginatedList<GeneralAuditLogDto>.CreateAsync(rows.OrderByDescending(r => r.l.Timestamp)

@@ -22,9 +22,9 @@ public class GetMfaAuditLogsQueryHandler(IApplicationDbContext db) : IRequestHan
                    select new { l, u };
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
-            var s = "%" + request.Search.Trim() + "%";
-            rows = rows.Where(r => EF.Functions.ILike(r.l.Action, s) || (r.l.Reason != null && EF.Functions.ILike(r.l.Reason, s))
-                || (r.u != null && (EF.Functions.ILike(r.u.Email, s) || EF.Functions.ILike(r.u.FirstName + " " + r.u.LastName, s))));
+            var pattern = "%" + request.Search.Trim() + "%";
+            rows = rows.Where(r => EF.Functions.ILike(r.l.Action, pattern) || (r.l.Reason != null && EF.Functions.ILike(r.l.Reason, pattern))
+                || (r.u != null && (EF.Functions.ILike(r.u.Email, pattern) || EF.Functions.ILike(r.u.FirstName + " " + r.u.LastName, pattern))));
         }
         return PaginatedList<MfaAuditLogListItemDto>.CreateAsync(rows.OrderByDescending(r => r.l.CreatedAt)
             .Select(r => new MfaAuditLogListItemDto(r.l.Id, r.l.CreatedAt, r.l.UserId, r.u == null ? null : r.u.Email,
